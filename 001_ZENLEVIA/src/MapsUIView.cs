@@ -17,8 +17,6 @@ using BruTile;
 using BruTile.Web;
 using Mapsui.UI.Objects;
 
-using ZENLEVIA.Resx;
-using static ZENLEVIA.Resx.AppResources;
 
 namespace ZENLEVIA
 {

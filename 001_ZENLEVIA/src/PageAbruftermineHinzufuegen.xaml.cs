@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -10,7 +9,6 @@ using Xamarin.Forms.Xaml;
 namespace ZENLEVIA
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("PageAbruftermineHinzufuegen.xaml")]
     public partial class PageAbruftermineHinzufuegen : ContentPage
     {
         List<clDaten.clTermin> TmpListeTermine = new List<clDaten.clTermin>();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace ZENLEVIA
 {

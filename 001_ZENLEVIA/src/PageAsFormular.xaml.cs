@@ -378,9 +378,9 @@ namespace ZENLEVIA
                     for (int i = 0; i < Termin.ArtikelListe.Count; i++)
                     {
                         if (!string.IsNullOrWhiteSpace(Termin.ArtikelListe[i].EAN))
-                            sb.AppendLine(Termin.ArtikelListe[i].Menge.AlsBetrag() + " " + Termin.ArtikelListe[i].Mengeneinheit + " " + Termin.ArtikelListe[i].Nummer + "/" + Termin.ArtikelListe[i].EAN + " " + Termin.ArtikelListe[i].Bezeichnung);
+                            sb.AppendLine(clFunktionen.AlsBetrag(Termin.ArtikelListe[i].Menge) + " " + Termin.ArtikelListe[i].Mengeneinheit + " " + Termin.ArtikelListe[i].Nummer + "/" + Termin.ArtikelListe[i].EAN + " " + Termin.ArtikelListe[i].Bezeichnung);
                         else
-                            sb.AppendLine(Termin.ArtikelListe[i].Menge.AlsBetrag() + " " + Termin.ArtikelListe[i].Mengeneinheit + " " + Termin.ArtikelListe[i].Nummer + " " + Termin.ArtikelListe[i].Bezeichnung);
+                            sb.AppendLine(clFunktionen.AlsBetrag(Termin.ArtikelListe[i].Menge) + " " + Termin.ArtikelListe[i].Mengeneinheit + " " + Termin.ArtikelListe[i].Nummer + " " + Termin.ArtikelListe[i].Bezeichnung);
                     }
 
                     Parameter.Add("HinzugefuegteArtikel", clFunktionen.NewLineInRET(sb.ToString()));
@@ -392,7 +392,7 @@ namespace ZENLEVIA
                     StringBuilder sb = new StringBuilder();
                     for (int i = 0; i < Termin.DienstleistungsListe.Count; i++)
                     {
-                        sb.AppendLine(Termin.DienstleistungsListe[i].Menge.AlsBetrag() + " " + Termin.DienstleistungsListe[i].Mengeneinheit + " (" + Termin.DienstleistungsListe[i].Bezeichnung + ") " + Termin.DienstleistungsListe[i].Text);
+                        sb.AppendLine(clFunktionen.AlsBetrag(Termin.DienstleistungsListe[i].Menge) + " " + Termin.DienstleistungsListe[i].Mengeneinheit + " (" + Termin.DienstleistungsListe[i].Bezeichnung + ") " + Termin.DienstleistungsListe[i].Text);
                     }
 
                     Parameter.Add("HinzugefuegteDienstleistungen", clFunktionen.NewLineInRET(sb.ToString()));
@@ -598,9 +598,9 @@ namespace ZENLEVIA
                     for (int i = 0; i < Termin.ArtikelListe.Count; i++)
                     {
                         if (!string.IsNullOrWhiteSpace(Termin.ArtikelListe[i].EAN))
-                            sb.AppendLine(Termin.ArtikelListe[i].Menge.AlsBetrag() + " " + Termin.ArtikelListe[i].Mengeneinheit + " " + Termin.ArtikelListe[i].Nummer + "/" + Termin.ArtikelListe[i].EAN + " " + Termin.ArtikelListe[i].Bezeichnung);
+                            sb.AppendLine(clFunktionen.AlsBetrag(Termin.ArtikelListe[i].Menge) + " " + Termin.ArtikelListe[i].Mengeneinheit + " " + Termin.ArtikelListe[i].Nummer + "/" + Termin.ArtikelListe[i].EAN + " " + Termin.ArtikelListe[i].Bezeichnung);
                         else
-                            sb.AppendLine(Termin.ArtikelListe[i].Menge.AlsBetrag() + " " + Termin.ArtikelListe[i].Mengeneinheit + " " + Termin.ArtikelListe[i].Nummer + " " + Termin.ArtikelListe[i].Bezeichnung);
+                            sb.AppendLine(clFunktionen.AlsBetrag(Termin.ArtikelListe[i].Menge) + " " + Termin.ArtikelListe[i].Mengeneinheit + " " + Termin.ArtikelListe[i].Nummer + " " + Termin.ArtikelListe[i].Bezeichnung);
                     }
 
                     Parameter.Add("HinzugefuegteArtikel", clFunktionen.NewLineInRET(sb.ToString()));
@@ -612,7 +612,7 @@ namespace ZENLEVIA
                     StringBuilder sb = new StringBuilder();
                     for (int i = 0; i < Termin.DienstleistungsListe.Count; i++)
                     {
-                        sb.AppendLine(Termin.DienstleistungsListe[i].Menge.AlsBetrag() + " " + Termin.DienstleistungsListe[i].Mengeneinheit + " (" + Termin.DienstleistungsListe[i].Bezeichnung + ") " + Termin.DienstleistungsListe[i].Text);
+                        sb.AppendLine(clFunktionen.AlsBetrag(Termin.DienstleistungsListe[i].Menge) + " " + Termin.DienstleistungsListe[i].Mengeneinheit + " (" + Termin.DienstleistungsListe[i].Bezeichnung + ") " + Termin.DienstleistungsListe[i].Text);
                     }
 
                     Parameter.Add("HinzugefuegteDienstleistungen", clFunktionen.NewLineInRET(sb.ToString()));

@@ -1,4 +1,4 @@
-using clDaten;
+using static ZENLEVIA.clDaten;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

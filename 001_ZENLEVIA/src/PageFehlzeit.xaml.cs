@@ -1,4 +1,3 @@
-using Mapsui.Projections;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using SkiaSharp;
@@ -7,7 +6,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Xml;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Xamarin.CommunityToolkit;
-using Xamarin.CommunityToolkit.Extensions;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;

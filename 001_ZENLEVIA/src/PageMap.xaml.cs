@@ -3,9 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Reflection;
 using ZENLEVIA.Controls;
-using ZENLEVIA.Models;
 
-using ZXing.Net.Mobile.Forms;
 using ZXing;
 
 using Mapsui;

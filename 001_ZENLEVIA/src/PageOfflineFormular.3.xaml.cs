@@ -1,18 +1,11 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using ZENLEVIA.Models;
 
 namespace ZENLEVIA
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PageOfflineFormular : ContentPage
     {
-        public PageOfflineFormular()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreatePositionItemTemplate()
         {
             // The factory runs once per cell, so each row gets its own grid and labels instead of

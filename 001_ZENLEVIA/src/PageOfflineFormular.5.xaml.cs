@@ -1,7 +1,3 @@
-using ZENLEVIA.Data;
-using ZENLEVIA.Data.Offline;
-using ExCSS;
-using Offline_Components.Extensions;
 using System;
 using System.Linq;
 using Xamarin.Essentials;
@@ -10,12 +6,10 @@ using Xamarin.Forms.Xaml;
 
 namespace ZENLEVIA
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PageOfflineFormular : ContentPage
 	{
         /// <summary>
-        /// Builds the stock-taking page. The offline counter and toolbar images are set only in
-        /// offline mode, and the item template is set on every construction.
+        /// Builds the page and sets the item templates of the three lists on every construction.
         /// </summary>
         public PageOfflineFormular ()
 		{
@@ -24,31 +18,12 @@ namespace ZENLEVIA
             this.Title = "Formular";
             // Clears any toolbar items declared in XAML, so the page starts with none.
             ToolbarItems.Clear();
-
-            if (Settings.IsOfflineMode)
-            {
-                Images.SetImage(this.OfflineExitButton, Images.UpArrowAppBar);
-                Images.SetImage(this.OfflineDeleteButton, Images.CloseAppBarWhite);
-                
-                OfflineArray<BO.OfflineinventoryPosition> offlineCashValuesArray = new OfflineArray<BO.OfflineinventoryPosition>();
-
-                // A null array and an empty array are treated alike. Either one hides the counter,
-                // so no "(offline_Daten: 0)" label is shown.
-                if (offlineCashValuesArray.mArray == null || offlineCashValuesArray.mArray.Count() == 0)
-                {
-                    this.OfflineCashValueLabel.IsVisible = false;
-                }
-                else
-                {
-                    this.OfflineCashValueLabel.IsVisible = true;
-                    // With three saved positions, this shows "(offline_Daten: 3)".
-                    this.OfflineCashValueLabel.Text = "(offline_Daten: " + offlineCashValuesArray.mArray.Count().ToString() + ")";
-                }
-            }
+            lvDienstleistungen.ItemTemplate = CreatePositionItemTemplate();
+            lvMitarbeiter.ItemTemplate = CreatePersonalTemplate();
 
             // The factory runs once per created cell. Each cell gets its own grid and labels,
             // bound to the row's item through its binding context.
-            this.WarenBestandTable.ItemTemplate = new DataTemplate(() =>
+            this.lvArtikel.ItemTemplate = new DataTemplate(() =>
             {
                 // The layout is two Auto rows by three columns: a fixed 70-unit image column, an
                 // Auto column for quantity and unit, and a Star column that takes the remaining
@@ -146,15 +121,6 @@ namespace ZENLEVIA
 
                 return new ViewCell { View = horizontalStackLayout };
             });
-
-            if(Device.RuntimePlatform == Device.iOS)
-            {
-                // On iOS the top grid is pushed down by 64 units so it sits below the navigation
-                // bar area. Other platforms keep the margin from the XAML.
-                OfflineTopGrid.Margin = new Thickness( 0, 64, 0, 0);
-            }
-
-
 
         }
 	}

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Collections.Generic;
 using SQLite;
-using clDaten;
+using static ZENLEVIA.clDaten;
 using Xamarin.Essentials;
 using System.IO.Compression;
 
@@ -22,10 +22,9 @@ namespace ZENLEVIA
         /// "true". The caller reads it through GetErfolgreichGesendet after this page is closed.
         /// </summary>
         private bool EsWurdeErfolgreichGesendet = false;
-        public PageOfflineFormular(clTermin Termin)
+        public PageOfflineFormular(clTermin Termin) : this()
         {
             NavigationPage.SetHasNavigationBar(this, false);
-            InitializeComponent();
             app = Xamarin.Forms.Application.Current as App;
             this.Termin = Termin;
         }

@@ -1,5 +1,5 @@
 using ZENLEVIA.Controls;
-using clDaten;
+using static ZENLEVIA.clDaten;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

@@ -5,8 +5,7 @@ using System.Xml;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZXing.Net.Mobile.Forms;
-using static clDaten;
+using static ZENLEVIA.clDaten;
 
 namespace ZENLEVIA
 {
@@ -605,7 +604,7 @@ namespace ZENLEVIA
 
                 // The flag is also written through the full mapped row. The query must return the
                 // row, otherwise indexing [0] throws.
-                List<clDaten.Termin> liTerminTMP = _connection.Query<clDaten.Termin>("select * from Termin where Ablist_id=? and Tourenplan_id=?"
+                List<ZENLEVIA.Termin> liTerminTMP = _connection.Query<ZENLEVIA.Termin>("select * from Termin where Ablist_id=? and Tourenplan_id=?"
                                                                 , Termin.Ablist_id, Termin.Tourenplan_id);
                 liTerminTMP[0].OfflineVersendet = true;
                 _connection.Update(liTerminTMP[0]);

@@ -6,7 +6,6 @@ using System.Xml;
 using System.Security.Cryptography;
 using Xamarin.Essentials;
 using SQLite;
-using static ZENLEVIA.clSpeichern;
 
 namespace ZENLEVIA
 {

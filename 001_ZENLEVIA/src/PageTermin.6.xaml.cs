@@ -1,4 +1,3 @@
-using ZENLEVIA.ViewModels.BT;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
@@ -8,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZENLEVIA
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PageTermin : ContentPage
     {
         private Label lblUeberschrift;
@@ -16,26 +14,6 @@ namespace ZENLEVIA
         private ContentView MyLoadingView;
         private ActivityIndicator MyActivityIndicator;
         private Label MyLoadingText;
-
-        private PageLeistungskopf PageLeistungskopf { get; set; }
-
-        public PageTermin(PageTerminViewModel pageTerminViewModel, string dtsAppointmentHeader)
-        {
-            InitializeComponent();
-            On<iOS>().SetUseSafeArea(true);
-            this.BindingContext = pageTerminViewModel;
-            Title = "Termin";
-            var (existingElement, element) = XFTable.GeneriereXFTable(pageTerminViewModel.DtbAppointmentDetail, false, PfeileClicked);
-            // The table grid spans one column per entry in element and one row more than its row
-            // definitions, placed from the top-left cell of gdGesamt.
-            gdGesamt.Children.Add(existingElement, 0, element.Count, 0, 1 + element.RowDefinitions.Count);
-            setGrid(element);
-
-            // The sync controller's show and hide events drive the loading overlay for this page's
-            // lifetime.
-            pageTerminViewModel.SyncController.LoadButtonShow += PageExtensions.ButtonExtension.ShowButton;
-            pageTerminViewModel.SyncController.LoadButtonHide += PageExtensions.ButtonExtension.HideButton;
-        }
 
         private void InitializeComponent()
         {
@@ -124,7 +102,7 @@ namespace ZENLEVIA
             gdGesamt.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1d, GridUnitType.Star) });
             gdGesamt.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(40d) });
 
-            var scrollView = new ScrollView
+            var scrollView = new Xamarin.Forms.ScrollView
             {
                 Content = gdGesamt
             };
@@ -206,76 +184,5 @@ namespace ZENLEVIA
             return (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = resourceName }).ProvideValue(null);
         }
 
-        public void PfeileClicked(object sender, EventArgs e)
-        {
-            // Only arrow buttons whose binding context is a row dictionary open a detail view; any
-            // other sender is ignored.
-            if (sender is ImageButton imgButton && imgButton.BindingContext is Dictionary<string, object?> rowData) 
-            {
-                if (rowData != null)
-                {
-
-                    // The casts require UNI_ORDER and PRONR to hold boxed longs and AUFNR a
-                    // string; a missing key or other type throws here.
-                    long uniOrder = (long)rowData["UNI_ORDER"];
-                    string aufNr = (string)rowData["AUFNR"];
-                    long pronr = (long)rowData["PRONR"];
-                    // The tab title joins the order type and its text, with "--" when the text is
-                    // absent, e.g. "12 - Wartung".
-                    string tmpAuart = TableTypeHelper.GetLongValueByTableType(PageTerminViewModel.PageTerminTableTypes, rowData, "AUART", null, false) + " - "
-                        + TableTypeHelper.GetStringValueByTableType(PageTerminViewModel.PageTerminTableTypes, rowData, "KTEXT", "--", false);
-                    TabbedPage tabPage;
-                    // A nonzero UNI_ORDER marks a work order; zero opens the row as a purchase
-                    // instead.
-                    if (uniOrder != 0)
-                    {
-
-                        tabPage = new PageMenueTermin(
-                            (PageTerminViewModel)this.BindingContext,
-                            PageMenueTermin.ORDERARTDATA,
-                            aufNr,
-                            pronr,
-                            PageMenueTermin.MELDUNG_SONSTIGES,
-                            PageMenueTermin.DEFAULT_NUMOUNT,
-                            MaterialEntryType.Unknown.ToString(), false, tmpAuart);
-                        
-                    }
-                    else
-                    {
-
-                        tabPage = new PageMenueTermin(
-                            (PageTerminViewModel)this.BindingContext,
-                            PageMenueTermin.PURCHASEDATA,
-                            aufNr,
-                            pronr,
-                            PageMenueTermin.MELDUNG_SONSTIGES,
-                            PageMenueTermin.DEFAULT_NUMOUNT,
-                            MaterialEntryType.Unknown.ToString(), false, tmpAuart);
-                       
-                    }
-
-                    // The push is not awaited, so the tap handler returns before the navigation
-                    // finishes.
-                    Navigation.PushAsync(tabPage);
-
-                }
-            }
-        }
-
-
-        private async void PfeilLinks_Clicked(object sender, EventArgs e)
-        {
-            
-            await Navigation.PopAsync();
-            
-        }
-
-        private async void Menu_Clicked(object sender, EventArgs e)
-        {
-            
-            // Navigates through the shell route of the main menu rather than popping the stack.
-            await AppShell.Current.GoToAsync(nameof(MenuItems.PageMainMenu), true);
-           
-        }
     }
 }

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using SQLite;
 using Xamarin.Essentials;
 using static ZENLEVIA.clFunktionen;
-using Xamarin.CommunityToolkit.Extensions;
 
 namespace ZENLEVIA
 {

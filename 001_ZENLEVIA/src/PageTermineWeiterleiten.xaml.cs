@@ -1,5 +1,4 @@
-using ZENLEVIA.Models;
-using InfoClass;
+using static ZENLEVIA.InfoClass;
 using System;
 using System.Collections.Generic;
 using System.Linq;

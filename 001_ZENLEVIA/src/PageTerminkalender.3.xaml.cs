@@ -1,6 +1,5 @@
 using System.CodeDom.Compiler;
 using System.Linq;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -8,9 +7,17 @@ using Plugin.Permissions.Abstractions;
 
 namespace ZENLEVIA
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PageTerminkalender : ContentPage
     {
+        private Label lblUeberschrift, lblTerminUeberschrift, lblTermin, lblMonat, lblTerminedestages, lblTerminHierhinVerschieben, MyLoadingText;
+        private Grid grUeberschrift, Kalender;
+        private ImageButton imgMitOhneListe;
+        private ScrollView svScrollView;
+        private StackLayout slFeiertage;
+        private ListView lvTermine;
+        private ContentView MyLoadingView;
+        private ActivityIndicator MyActivityIndicator;
+
         /// <summary>
         /// Builds the page in code: the loading overlay is added last to the AbsoluteLayout so it
         /// draws above the content, and it starts hidden.
@@ -252,8 +259,7 @@ namespace ZENLEVIA
                 BackgroundColor = Color.Transparent
             };
             lvTermine.ItemTapped += LvTermine_ItemTapped;
-            var termineTemplate = new TermineTemplate { root = this };
-            lvTermine.ItemTemplate = new DataTemplate(termineTemplate.LoadDataTemplate);
+            lvTermine.ItemTemplate = new DataTemplate(CreateTerminCell);
             scrollLayout.Children.Add(lvTermine);
 
             svScrollView.Content = scrollLayout;

@@ -2,10 +2,7 @@ using System;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Mapsui.Geometries;
 
-using BTL;
-using Mapsui.Utilities;
 using Xamarin.Essentials;
 
 namespace ZENLEVIA

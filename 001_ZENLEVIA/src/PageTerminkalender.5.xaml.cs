@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZENLEVIA
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PageTerminkalender : ContentPage
     {
         /// <summary>

@@ -5,7 +5,7 @@ using SQLite;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using clDaten;
+using static ZENLEVIA.clDaten;
 
 namespace ZENLEVIA
 {

@@ -1258,5 +1258,19 @@ namespace ZENLEVIA
 		static double Density = 0;
 
 		#endregion
+
+		#region -- Status --
+
+		/// <summary>
+		/// Status eines Termins (Termin.Status)
+		/// </summary>
+		public enum TerminStatus { offen = 0, gestartet = 1, pausiert = 2, beendet = 3 }
+
+		/// <summary>
+		/// Status eines Mitarbeiters im Termin (TerminMitarbeiter.Status)
+		/// </summary>
+		public enum TerminMitarbeiterStatus { offen = 0, gestartet = 1, pausiert = 2, beendet = 3 }
+
+		#endregion
 	}
 }

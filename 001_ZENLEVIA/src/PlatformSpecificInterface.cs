@@ -1,0 +1,11 @@
+namespace ZENLEVIA
+{
+	/// <summary>
+	/// Device services the platform head provides through DependencyService.
+	/// </summary>
+	public interface PlatformSpecificInterface
+	{
+		string GetDeviceId();
+		bool CheckIfSimulator();
+	}
+}

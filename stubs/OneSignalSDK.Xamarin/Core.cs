@@ -1,0 +1,38 @@
+// Stand-in for the OneSignalSDK.Xamarin package (not served here): the notification types of
+// OneSignalSDK.Xamarin.Core the app names.
+namespace OneSignalSDK.Xamarin.Core
+{
+	public delegate Notification NotificationWillShowDelegate(Notification notification);
+
+	public delegate void NotificationActionDelegate(NotificationOpenedResult result);
+
+	public class Notification
+	{
+		public string title;
+		public string body;
+	}
+
+	public class NotificationAction
+	{
+		public enum ActionType
+		{
+			Opened,
+			ActionTaken
+		}
+
+		public ActionType type;
+	}
+
+	public class NotificationOpenedResult
+	{
+		public Notification notification;
+		public NotificationAction action;
+	}
+
+	public class PushSubscriptionState
+	{
+		public bool isSubscribed;
+		public string userId;
+		public string pushToken;
+	}
+}
