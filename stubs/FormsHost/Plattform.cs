@@ -273,6 +273,11 @@ namespace FormsHost
 	/// <summary>Screen of the phone the host stands in for.</summary>
 	class Geraeteinfo : DeviceInfo
 	{
+		public Geraeteinfo()
+		{
+			CurrentOrientation = DeviceOrientation.Portrait;
+		}
+
 		public override Size PixelScreenSize => new Size(Plattform.Bildschirm.Width * Plattform.Dichte, Plattform.Bildschirm.Height * Plattform.Dichte);
 
 		public override Size ScaledScreenSize => Plattform.Bildschirm;
