@@ -197,7 +197,7 @@ namespace ZENLEVIA
                             if (clXML.GetElementAlsString(xmlDoc, tnNode, "Firmeninfo").ToLower() == "true")
                             {
                                 SQLiteConnection _connection = DependencyService.Get<ISQLiteDb>().GetSyncConnection();
-                                List<Firma> einFirma = _connection.Query<Firma>("select bezeichnung,logo from firma LIMIT 1");
+                                List<Firma> einFirma = _connection.Query<Firma>("select firma_id,bezeichnung,logo from firma LIMIT 1");
                                 // isNewType stays true when there is no stored row or the stored
                                 // id differs. In that case the table is cleared and refilled, so
                                 // it holds at most one company.

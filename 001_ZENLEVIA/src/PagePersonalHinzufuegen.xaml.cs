@@ -337,7 +337,7 @@ namespace ZENLEVIA
                 {
                     var newRow = new clRow();
                     newRow.Bezeichnung = Row.Bezeichnung;
-                    newRow.Nummer = Row.Bezeichnung;
+                    newRow.Nummer = Row.Nummer.ToString();
                     newRow.Id = Row.Id;
 
                     if (String.IsNullOrWhiteSpace(SearchText))

@@ -130,8 +130,8 @@ namespace ZENLEVIA
                     // The server gets "ablist_id,tourenplan_id" pairs. Ablist 12 with Tourenplan 3
                     // becomes "12,3", and two picks joined with ";" give "12,3;15,3".
                     ablist_und_tourenplan_ids.Add(termin.Ablist_id.ToString() + "," + termin.Tourenplan_id.ToString());
-                    // Only the Ablist ids are kept for the local delete, since the Termin rows are
-                    // keyed by that id.
+                    // Only the Ablist ids are kept for the local delete, which finds the Termin
+                    // rows and their child rows by Ablist_id.
                     ablist_ids.Add(termin.Ablist_id);
                 }
             }
@@ -230,11 +230,11 @@ namespace ZENLEVIA
                                         // left pointing at a missing appointment. The delete runs
                                         // once for every "SetDatenAusZENLEVIA" node whose result is
                                         // true, so a repeat only finds rows already gone.
-                                        MyDatenbank.Execute("delete from TerminFotos where Termin_id=?", id);
-                                        MyDatenbank.Execute("delete from TerminMitarbeiter where Termin_id=?", id);
-                                        MyDatenbank.Execute("delete from TerminArtikel where Termin_id=?", id);
-                                        MyDatenbank.Execute("delete from TerminDienstleistung where Termin_id=?", id);
-                                        MyDatenbank.Execute("delete from Termin where id=?", id);
+                                        MyDatenbank.Execute("delete from TerminFotos where Ablist_id=?", id);
+                                        MyDatenbank.Execute("delete from TerminMitarbeiter where Ablist_id=?", id);
+                                        MyDatenbank.Execute("delete from TerminArtikel where Ablist_id=?", id);
+                                        MyDatenbank.Execute("delete from TerminDienstleistung where Ablist_id=?", id);
+                                        MyDatenbank.Execute("delete from Termin where Ablist_id=?", id);
                                     }
 
                                     await DisplayAlert("freigegeben", "Die Termine wurden freigegeben/zurückgeschickt.", "OK");

@@ -400,12 +400,12 @@ namespace ZENLEVIA
 
                                     foreach (long Ablist_id in ablist_ids)
                                     {
-                                        con.Execute("delete from TerminFotos where Termin_id=?", Ablist_id);
-                                        con.Execute("delete from TerminMitarbeiter where Termin_id=?", Ablist_id);
-                                        con.Execute("delete from TerminArtikel where Termin_id=?", Ablist_id);
-                                        con.Execute("delete from TerminDienstleistung where Termin_id=?", Ablist_id);
+                                        con.Execute("delete from TerminFotos where Ablist_id=?", Ablist_id);
+                                        con.Execute("delete from TerminMitarbeiter where Ablist_id=?", Ablist_id);
+                                        con.Execute("delete from TerminArtikel where Ablist_id=?", Ablist_id);
+                                        con.Execute("delete from TerminDienstleistung where Ablist_id=?", Ablist_id);
 
-                                        con.Execute("delete from Termin where id=?", Ablist_id);
+                                        con.Execute("delete from Termin where Ablist_id=?", Ablist_id);
                                     }
 
                                     await DisplayAlert("Weitergeleitet", "Die Termine wurden weitergeleitet.", "OK");

@@ -554,7 +554,7 @@ namespace ZENLEVIA
             double Start_longitude = App.Standort_longitude;
             double Start_latitude = App.Standort_latitude;
 
-            int iZaehler = Liste.Count(x => x.Kunde_id == 0 && x.Objekt_id == 0);
+            int iZaehler = Liste.Count(x => x.Latitude == 0 && x.Longitude == 0);
             {
                 if (iZaehler > 0)
                 {

@@ -222,6 +222,11 @@ namespace ZENLEVIA
 
         private async void btnOffeneDatenSenden_Clicked(object sender, EventArgs e)
         {
+            if (Connectivity.NetworkAccess == NetworkAccess.None)
+            {
+                await DisplayAlert("Keine Internetverbindung", "Es besteht im Moment keine Internetverbindung.", "OK");
+                return;
+            }
             if (!await DisplayAlert("Hinweis", "Wollen Sie alle beendeten Termine zur Übermittlung prüfen und senden?\nDies kann einen Moment in Anspruch nehmen.", "JA", "NEIN"))
             {
                 return;

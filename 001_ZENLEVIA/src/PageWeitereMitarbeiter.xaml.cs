@@ -168,14 +168,9 @@ namespace ZENLEVIA
                 {
                     //Personal wurde auf Webschnittstelle neu hinzugefügt.
                     clDaten.clPersonal x = new clDaten.clPersonal();
-                    x.Personal_id = p.Personal_id;
-                    x.Adresse = p.Adresse;
-                    x.Bezeichnung = p.Bezeichnung;
-                    x.Bildalsbase64 = p.BildAlsBase64;
-                    x.Email = p.Email;
-                    x.Mobiltelefon = p.Mobiltelefon;
-                    x.Nummer = p.Nummer;
-                    x.Telefon = p.Telefon;
+                    x.Personal_id = Personal_id;
+                    x.Bezeichnung = e.Row.Bezeichnung;
+                    x.Nummer = clFunktionen.StringToInt32(e.Row.Nummer);
                     clDaten.ListePersonal.Add(x);
 
                     clDaten.clMitarbeiter m = new clDaten.clMitarbeiter();

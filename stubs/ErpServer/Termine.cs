@@ -267,9 +267,10 @@ internal static class Termine
 		foreach (var (schluessel, spalte) in new[] { ("status", "status"), ("ananmeldungen", "ananmeldungen"), ("kommentar", "kommentar") })
 			if (w.ContainsKey(schluessel))
 				db.Ausfuehren($"update aufablist set {spalte}=@p0 where id=@p1", W(schluessel), ablist);
+		// The app sends True with the change made back-dated and False afterwards: the mark stays once set.
 		foreach (var schluessel in new[] { "rueckwirkendgestartet", "rueckwirkendgestoppt" })
-			if (w.ContainsKey(schluessel))
-				db.Ausfuehren($"update aufablist set {schluessel}=@p0 where id=@p1", Db.AlsBool(W(schluessel)) ? 1 : 0, ablist);
+			if (Db.AlsBool(W(schluessel)))
+				db.Ausfuehren($"update aufablist set {schluessel}=1 where id=@p0", ablist);
 
 		string[] Liste(string name, int i, int teile) => (W(name + "_" + i) + new string('|', teile)).Split('|', teile);
 		if (w.ContainsKey("mitarbeiter_anzahl"))

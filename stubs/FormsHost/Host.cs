@@ -319,6 +319,7 @@ namespace FormsHost
 				seite.Popped -= Navigation_Geaendert;
 				seite.PoppedToRoot -= Navigation_Geaendert;
 				seite.ChildRemoved -= Navigation_KindEntfernt;
+				((INavigationPageController)seite).PopRequested -= Navigation_PopAngefordert;
 			}
 			beobachtet.Clear();
 			Schleife.TimerLoeschen();
@@ -362,6 +363,14 @@ namespace FormsHost
 			nav.Popped += Navigation_Geaendert;
 			nav.PoppedToRoot += Navigation_Geaendert;
 			nav.ChildRemoved += Navigation_KindEntfernt;
+			((INavigationPageController)nav).PopRequested += Navigation_PopAngefordert;
+		}
+
+		/// <summary>As on Android, the popped page disappears while it is still the last page of the stack.</summary>
+		void Navigation_PopAngefordert(object sender, NavigationRequestedEventArgs e)
+		{
+			if (sichtbar.Contains(e.Page))
+				e.Page.SendDisappearing();
 		}
 
 		void Navigation_Geaendert(object sender, NavigationEventArgs e) => Planen();
@@ -549,6 +558,10 @@ namespace FormsHost
 						throw new BefehlsFehler("gps LAT LON | gps off");
 					Xamarin.Essentials.Geolocation.Position = new Xamarin.Essentials.Location(ZahlLesen(teile[1]), ZahlLesen(teile[2]));
 					meldungen.Add($"(position {teile[1]} {teile[2]})");
+					return;
+				case "push":
+					var push = OneSignalSDK.Xamarin.OneSignal.Default.DeliverNotification(new OneSignalSDK.Xamarin.Core.Notification { body = befehl.Substring(4).Trim() });
+					meldungen.Add(push == null ? "(push suppressed by the app)" : "(push notification shown)");
 					return;
 				case "camera":
 					string bild = DateiPruefen(befehl, teile);
@@ -798,6 +811,11 @@ namespace FormsHost
 		/// </summary>
 		void Beruehren(Eintrag e, List<SKPoint> punkte)
 		{
+			if (e.Element is ZENLEVIA.MapsUIView karte && e.Art != "pin" && punkte.Count == 1)
+			{
+				Karte.TippenBei(karte, punkte[0].X, punkte[0].Y);
+				return;
+			}
 			if (!(e.Element is SKCanvasView leinwand))
 				throw new BefehlsFehler($"{e.Nummer} is not a canvas");
 			if (punkte.Count == 1)

@@ -52,5 +52,13 @@ namespace FormsHost
 			}
 			steuerung.Tap(new Point(punkt.X + dx * aufloesung, punkt.Y + dy * aufloesung));
 		}
+
+		/// <summary>Taps the map x/y pixels right of/below the middle of what it shows (beside the pins, say).</summary>
+		public static void TippenBei(ZENLEVIA.MapsUIView ansicht, double x, double y)
+		{
+			Verbinden(ansicht);
+			var sicht = ansicht.Control.Viewport;
+			((MapControl)ansicht.Control).Tap(new Point(sicht.Center.X + x * sicht.Resolution, sicht.Center.Y - y * sicht.Resolution));
+		}
 	}
 }

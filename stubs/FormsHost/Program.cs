@@ -8,6 +8,7 @@
 //                  a date (dd.MM.yyyy) or a time (HH:mm)
 //   N x y [x y ..] touch canvas N: press at the first point, move, release at the last
 //                  (canvas pixels, as in its PNG)
+//                  on a map: a tap x y pixels right of/below its middle
 //   png N FILE     save canvas N as PNG
 //   swipe N DIR    swipe element N left|right|up|down
 //   back           the Android back key (also closes an open dialog)
@@ -15,6 +16,7 @@
 //   scan FILE      the shown scanner sees this picture
 //   gps LAT LON    the device position (gps off: none)
 //   net on|off     network access
+//   push TEXT      a push notification arrives (OneSignal)
 //   wait S         let S seconds pass (timers run)
 //   show           print the page again
 //   quit           the app goes to sleep (settings are saved) and the host ends

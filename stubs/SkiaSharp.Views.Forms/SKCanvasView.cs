@@ -31,21 +31,13 @@ namespace SkiaSharp.Views.Forms
 		public SKSize CanvasSize { get; private set; }
 
 		bool painting;
-		bool invalidAgain;
 
-		/// <summary>Repaints at once; a call from inside PaintSurface repaints after it returns.</summary>
+		/// <summary>Repaints at once; a call from inside PaintSurface is served by the paint under way.</summary>
 		public void InvalidateSurface()
 		{
 			if (painting)
-			{
-				invalidAgain = true;
 				return;
-			}
-			do
-			{
-				invalidAgain = false;
-				using (Paint()) { }
-			} while (invalidAgain);
+			using (Paint()) { }
 		}
 
 		/// <summary>Host hook: paints the view and writes the picture as PNG.</summary>

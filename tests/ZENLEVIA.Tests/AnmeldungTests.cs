@@ -21,11 +21,31 @@ namespace ZENLEVIA.Tests
 		public void J2_AnmeldenOeffnetDieTerminuebersicht()
 		{
 			erp.Anmelden(app);
+			app.Host.Antworten("OK"); // unread answers and info texts
 
 			Assert.IsType<PageTerminuebersicht>(app.Host.TopPage);
 			SQLiteConnection db = DependencyService.Get<ISQLiteDb>().GetSyncConnection();
-			Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Firma where Firma_id>0"));
+			Assert.Equal("Gebäudereinigung Sauber & Co. KG", db.ExecuteScalar<string>("select Bezeichnung from Firma where Firma_id=1"));
+			Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Firma"));
+			Assert.True(db.ExecuteScalar<int>("select count(*) from Termin") > 1);
 			Assert.Equal(1, clDaten.Personal_id);
+			Assert.Equal("30,00", clDaten.UrlaubAnspruch);
+			Assert.Equal("3,50", clDaten.UrlaubRestVorjahr);
+			Assert.True(clDaten.IstAbsenderkontoInOnlineEinstellungenVorhanden);
+			Assert.NotEmpty(((App)app.Host.App).Profilbild);
+		}
+
+		[Fact]
+		public void J2_FalschesPasswortZeigtDieMeldungDesServers()
+		{
+			erp.Einstellen(app);
+			app.Host.Eingeben("txPasswort", "falsch");
+			app.Host.Tippen("Login_weiss.png");
+
+			Assert.Equal("Kein Login möglich!", app.Host.Dialog?.Titel);
+			Assert.Contains("Benutzername oder das Passwort ist falsch", app.Host.Dialog.Text);
+			app.Host.Antworten("OK");
+			Assert.IsType<PageLoginNeu>(app.Host.TopPage);
 		}
 	}
 }

@@ -42,6 +42,16 @@ namespace ZENLEVIA.Tests
 		/// <summary>Settings, then login as the user would; the overview (PageTerminuebersicht) is on top afterwards.</summary>
 		public void Anmelden(AppSitzung app, string benutzer = "mueller", string passwort = "geheim")
 		{
+			Einstellen(app, benutzer, passwort);
+			var host = app.Host;
+			host.Eingeben("txBenutzer", benutzer);
+			host.Eingeben("txPasswort", passwort);
+			host.Tippen("Login_weiss.png");
+		}
+
+		/// <summary>Server, port, user and password on the settings page of the login page's menu; back on the login page afterwards.</summary>
+		public void Einstellen(AppSitzung app, string benutzer = "mueller", string passwort = "geheim")
+		{
 			var host = app.Host;
 			host.Tippen("menue.png");
 			host.Tippen("\"Einstellungen\"");
@@ -51,9 +61,6 @@ namespace ZENLEVIA.Tests
 			host.Eingeben("txPasswort", passwort);
 			host.Tippen("Speichern und Firmendaten laden");
 			Assert.IsType<PageLoginNeu>(host.TopPage);
-			host.Eingeben("txBenutzer", benutzer);
-			host.Eingeben("txPasswort", passwort);
-			host.Tippen("Login_weiss.png");
 		}
 
 		public void Dispose()
