@@ -558,6 +558,10 @@ namespace ZENLEVIA
                 }
             }
 
+            // Zuletzt verwendete Artikel (auch für die Suche ohne Internet)
+            _connection.Execute("delete from Artikel where Artikel_id=? and EAN=?", this.Artikel.Artikel_id, this.Artikel.EAN);
+            _connection.Insert(new Artikel { Artikel_id = this.Artikel.Artikel_id, Nummer = this.Artikel.Nummer, EAN = this.Artikel.EAN, Bezeichnung = this.Artikel.Bezeichnung, Mengeneinheit = this.Artikel.Mengeneinheit, Bildalsbase64 = this.Artikel.Bildalsbase64, ZuletztVerwendet = DateTime.Now });
+
             ArtikelWurdeGespeichert = true;
             await Navigation.PopAsync();
         }

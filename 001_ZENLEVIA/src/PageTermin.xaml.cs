@@ -566,8 +566,10 @@ namespace ZENLEVIA
                 await DisplayAlert("Nicht gestartet", "Der Termin wurde noch nicht gestartet.", "OK");
                 return;
             }
+            // A paused appointment already has its closing entry from the pause, as its staff do.
+            if (Termin.Status != 2)
+                Termin.AnAbmeldungen = AddAnAbmeldung(Termin.AnAbmeldungen, StopDatum);
             Termin.Status = 3;
-            Termin.AnAbmeldungen = AddAnAbmeldung(Termin.AnAbmeldungen, StopDatum);
             foreach (var m in Termin.Mitarbeiter)
             {
                 // Only staff at 1 or 2 are touched. Staff not started (0) or already stopped (3)

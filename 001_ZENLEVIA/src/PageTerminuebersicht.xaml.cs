@@ -360,11 +360,9 @@ namespace ZENLEVIA
             {
                 foreach (clDaten.clTermin TerminNeu in alleTermine)
                 {
-                    // A match needs the same Ablist_id, Datum and Tourenplan_id. If the date has
-                    // changed, no match is found and the entry is added as new; the removal pass
-                    // below keys only on Ablist_id and Tourenplan_id, so the old entry remains as
-                    // well.
-                    clDaten.clTermin TerminAlt = clDaten.ListeTermine.Find(x => x.Ablist_id == TerminNeu.Ablist_id && x.Datum == TerminNeu.Datum && x.Tourenplan_id == TerminNeu.Tourenplan_id);
+                    // A match needs the same Ablist_id and Tourenplan_id; a changed date is
+                    // copied onto the kept entry below.
+                    clDaten.clTermin TerminAlt = clDaten.ListeTermine.Find(x => x.Ablist_id == TerminNeu.Ablist_id && x.Tourenplan_id == TerminNeu.Tourenplan_id);
                     if (TerminAlt == null)
                     {
                         clDaten.ListeTermine.Add(TerminNeu);

@@ -17,6 +17,11 @@ namespace ZENLEVIA.Tests
 		public ErpSitzung()
 		{
 			Server = ErpServerHost.Start(0, datei);
+			// A fresh phone: the app's in-memory appointments and what it reported last start empty,
+			// as after a start (the tests share one process).
+			clDaten.ListeTermine.Clear();
+			clDaten.ListePersonal.Clear();
+			((System.Collections.IDictionary)typeof(clDaten).GetField("ZuletztGemeldet", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		}
 
 		public ErpServerHost Server { get; }
@@ -36,6 +41,17 @@ namespace ZENLEVIA.Tests
 			{
 				cmd.CommandText = sql;
 				return Convert.ToInt64(cmd.ExecuteScalar());
+			}
+		}
+
+		/// <summary>Changes the server's data as its office would.</summary>
+		public int Ausfuehren(string sql)
+		{
+			using (var db = Db())
+			using (var cmd = db.CreateCommand())
+			{
+				cmd.CommandText = sql;
+				return cmd.ExecuteNonQuery();
 			}
 		}
 

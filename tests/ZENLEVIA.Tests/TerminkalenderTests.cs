@@ -1,19 +1,20 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using FormsHost;
+using SQLite;
 using Xamarin.Forms;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace ZENLEVIA.Tests
 {
+	/// <summary>J7: the calendar of the overview (PageTerminkalender) against the ERP stand-in.</summary>
 	public class TerminkalenderTests : IDisposable
 	{
 		readonly ErpSitzung erp = new ErpSitzung();
 		readonly AppSitzung app = new AppSitzung();
-		readonly ITestOutputHelper aus;
+
 		Host Host => app.Host;
-		public TerminkalenderTests(ITestOutputHelper aus) { this.aus = aus; }
 
 		public void Dispose()
 		{
@@ -22,18 +23,42 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void Debug()
+		public void J7_MonatTageslisteUndTerminVerschieben()
 		{
+			var de = new CultureInfo("de-DE");
+			DateTime heute = DateTime.Today, ziel = heute.AddDays(3);
 			erp.Anmelden(app);
 			Host.Antworten("OK");
 			Host.Tippen("imgKalender");
-			aus.WriteLine(Host.Ausgabe);
-			aus.WriteLine(Host.Tippen("Kalender_01_blau"));
-			var p = (PageDatumZeit)Host.TopPage;
-			p.Disappearing += (s, e) => aus.WriteLine("DISAPPEAR " + string.Join(",", Host.App.MainPage.Navigation.NavigationStack.Select(x => x.GetType().Name)));
-			Host.Eingeben("dpDatum", DateTime.Today.AddDays(3).ToString("dd.MM.yyyy"));
-			aus.WriteLine(Host.Tippen("btnUebernehmen"));
-			aus.WriteLine(string.Join("\n", Host.Fehler));
+
+			Assert.IsType<PageTerminkalender>(Host.TopPage);
+			Assert.Equal(heute.ToString("MMMM yyyy", de), ((Label)Host.Suchen("lblMonat").Element).Text);
+			// Holidays, leave and absences of the month from the answer's lists.
+			Assert.Contains(" (FT)", Host.Ausgabe);
+			Assert.Contains(" (UR)", Host.Ausgabe);
+			Assert.Contains(" (FZ)", Host.Ausgabe);
+			Assert.Contains("Termine für " + heute.ToString("D", de), Host.Ausgabe);
+			var termin = (clDaten.clTermin)Host.Suchen("row lvTermine").Element.BindingContext;
+
+			Host.Tippen("info_button.png");
+			Assert.IsType<PageObjektdetails>(Host.TopPage);
+			Host.Execute("back");
+
+			Host.Tippen("Kalender_01_blau.png");
+			Host.Eingeben("dpDatum", ziel.ToString("dd.MM.yyyy"));
+			Host.Eingeben("tpUhrzeit", "09:15");
+			Host.Tippen("btnUebernehmen");
+
+			Assert.Equal(1, erp.Zahl($"select count(*) from aufablist where id={termin.Ablist_id} and datum='{ziel:yyyy-MM-dd}' and uhrzeit='09:15'"));
+			SQLiteConnection db = DependencyService.Get<ISQLiteDb>().GetSyncConnection();
+			Assert.Equal(ziel, db.ExecuteScalar<DateTime>("select Datum from Termin where Ablist_id=?", termin.Ablist_id));
+			Assert.Equal(0, db.ExecuteScalar<int>("select count(*) from Sendeprotokoll"));
+
+			Host.Tippen("pfeil_blau_rechts.png");
+			Assert.Equal(heute.AddMonths(1).ToString("MMMM yyyy", de), ((Label)Host.Suchen("lblMonat").Element).Text);
+			Host.Tippen("pfeil_blau_links.png");
+			Host.Tippen("pfeil_blau_links.png");
+			Assert.Equal(heute.AddMonths(-1).ToString("MMMM yyyy", de), ((Label)Host.Suchen("lblMonat").Element).Text);
 		}
 	}
 }

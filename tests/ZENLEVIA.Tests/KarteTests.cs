@@ -1,0 +1,69 @@
+using System;
+using System.Linq;
+using FormsHost;
+using Xunit;
+
+namespace ZENLEVIA.Tests
+{
+	/// <summary>J18: the map of the listed appointments' customers/sites (PageMap from the overview's menu).</summary>
+	public class KarteTests : IDisposable
+	{
+		readonly ErpSitzung erp = new ErpSitzung();
+		readonly AppSitzung app = new AppSitzung();
+
+		Host Host => app.Host;
+
+		public void Dispose()
+		{
+			App.Standort_latitude = App.Standort_longitude = 0;
+			app.Dispose();
+			erp.Dispose();
+		}
+
+		/// <summary>Logs in, sets the position and opens the map from the menu; the sites of the listed appointments.</summary>
+		string[] KarteOeffnen()
+		{
+			erp.Anmelden(app);
+			Host.Antworten("OK");
+			var orte = Host.Eintraege.Where(e => e.Art == "row").Select(e => ((clDaten.clTermin)e.Element.BindingContext).Bezeichnung).Distinct().ToArray();
+			Host.Execute("gps 48.1374 11.5755");
+			Host.Tippen("Images.menue.png");
+			Host.Tippen("\"Karten-/Terminübersicht\"");
+			return orte;
+		}
+
+		[Fact]
+		public void J18_PinsDetailsUndUebernehmenInDieSuche()
+		{
+			var orte = KarteOeffnen();
+			var pins = Host.Eintraege.Where(e => e.Art == "pin" && e.Text.StartsWith("pin \"pin")).Select(e => e.Text).ToList();
+			Assert.True(orte.Length > 1);
+			Assert.Equal(new[] { "Standort" }.Concat(orte).Select(o => $"pin \"pin{o}\""), pins);
+
+			Host.Tippen("pin" + orte[1]);
+			Assert.NotNull(Host.Suchen("\"" + orte[1] + "\\n"));
+			Host.Execute($"{Host.Nummer("map mapControl")} 150 150");
+			Assert.Null(Host.Suchen("\"" + orte[1] + "\\n"));
+
+			Host.Tippen("pin" + orte[0]);
+			Host.Tippen("Checked.png");
+			Assert.IsType<PageTerminuebersicht>(Host.TopPage);
+			Assert.Contains($"search sbSuche = \"{orte[0]}\"", Host.Ausgabe);
+			Assert.All(Host.Eintraege.Where(e => e.Art == "row"), e => Assert.StartsWith($"row lvTermine \"{orte[0]}", e.Text));
+		}
+
+		[Fact]
+		public void AdressenOhneKoordinatenWerdenGezaehltUndNichtEingezeichnet()
+		{
+			// The site "Filiale Sendling" and its customer have no coordinates.
+			erp.Ausfuehren("update gemadressen set latitude=null, longitude=null where anzeigename in ('Filiale Sendling', 'Bäckerei Schön')");
+			KarteOeffnen();
+
+			Assert.Equal("Ohne Koordinaten", Host.Dialog?.Titel);
+			Assert.Equal("Es gibt 1 Adressen ohne Koordinaten.", Host.Dialog.Text);
+			Host.Antworten("OK");
+			Assert.IsType<PageMap>(Host.TopPage);
+			Assert.DoesNotContain("Filiale Sendling", Host.Ausgabe);
+		}
+	}
+}

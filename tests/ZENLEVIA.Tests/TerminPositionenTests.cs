@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using SkiaSharp;
+using Xunit;
+using ZXing;
+using ZXing.Common;
+
+namespace ZENLEVIA.Tests
+{
+	/// <summary>What an appointment lists: J27 staff, J28 articles, J29 services.</summary>
+	public class TerminPositionenTests : TerminSitzung
+	{
+		/// <summary>An EAN-13 barcode as the scanner's camera sees it.</summary>
+		string Barcode(string ean)
+		{
+			var pixel = new BarcodeWriterPixelData { Format = BarcodeFormat.EAN_13, Options = new EncodingOptions { Width = 300, Height = 120, Margin = 10 } }.Write(ean);
+			string datei = Path.Combine(app.DatenOrdner, ean + ".png");
+			using (var bild = new SKBitmap(new SKImageInfo(pixel.Width, pixel.Height, SKColorType.Bgra8888, SKAlphaType.Premul)))
+			{
+				Marshal.Copy(pixel.Pixels, 0, bild.GetPixels(), pixel.Pixels.Length);
+				using (var daten = bild.Encode(SKEncodedImageFormat.Png, 100))
+					File.WriteAllBytes(datei, daten.ToArray());
+			}
+			return datei;
+		}
+
+		[Fact]
+		public void J27_MitarbeiterHinzufuegenEntfernenStartenPausierenStoppen()
+		{
+			Anmelden();
+			// Taken on in the office after the phone fetched its staff list.
+			erp.Ausfuehren("insert into gempersonen (id, vorname, nachname, anzeigename) values (8, 'Lena', 'Neu', 'Lena Neu'); " +
+				"insert into personalstamm values (7, 106, 8, 0, 1, 1, 0, null, null); insert into pereinaustritte values (7, 7, '2020-01-01', '0001-01-01')");
+			Oeffnen(2);
+			Host.Tippen("team_weiss.png");
+			Assert.IsType<PageWeitereMitarbeiter>(Host.TopPage);
+			foreach (string name in new[] { "Anna Weber", "Petra Schmidt", "Anna Weber" })
+			{
+				Host.Tippen("arbeitnehmer_neuanlage.png");
+				Host.Tippen(name);
+			}
+			Assert.Equal("Mitarbeiter bereits vorhanden", Host.Dialog?.Titel);
+			Host.Antworten("OK");
+			// Without network the person comes from the list the server sent before.
+			Host.Tippen("arbeitnehmer_neuanlage.png");
+			Host.Execute("net off");
+			Host.Tippen("Lena Neu");
+			Host.Execute("net on");
+			Assert.Equal(4, Host.Eintraege.Count(e => e.Art == "row"));
+
+			ZeileTippen<clDaten.clMitarbeiter>(m => m.Personal.Personal_id == 2);
+			Assert.IsType<PagePersonaldetails>(Host.TopPage);
+			Assert.Contains("p.schmidt@sauber-co.example", Host.Ausgabe);
+			Zurueck();
+			MinusTippen<clDaten.clMitarbeiter>(m => m.Personal.Personal_id == 2);
+			Host.Antworten("Ja");
+			Zurueck();
+			Assert.Equal("1,3,7", Server("select group_concat(personal_id) from (select personal_id from aufablistmitarbeiter where ablist_id=2 order by personal_id)"));
+
+			// Weber starts (her start moved back), pauses and stops.
+			DateTime beginn = DateTime.Now.AddMinutes(-20);
+			ZeileTippen<clDaten.clMitarbeiter>(m => m.Personal.Personal_id == 3);
+			Assert.IsType<PageMitarbeiter>(Host.TopPage);
+			Host.Tippen("Aufnahme_start.png");
+			Host.Tippen("Änderung Datum/Uhrzeit");
+			Host.Execute($"{Host.Eintraege.First(e => e.Art == "date").Nummer} = {beginn:dd.MM.yyyy}");
+			Host.Execute($"{Host.Eintraege.First(e => e.Art == "time").Nummer} = {beginn:HH:mm}");
+			Host.Tippen("Speichern");
+			Host.Tippen("Aufnahme_stop_weiss.png");
+			Host.Tippen("Aufnahme_weiss.png");
+			Assert.Contains("Status (beendet)", Host.Ausgabe);
+			Zurueck();
+			Assert.Equal("3", Server("select status from aufablistmitarbeiter where ablist_id=2 and personal_id=3"));
+			Assert.StartsWith(Stempel(beginn) + ":00;", Server("select ananmeldungen from aufablistmitarbeiter where ablist_id=2 and personal_id=3"));
+
+			// Müller is the only one signed on while the appointment runs.
+			ZeileTippen<clDaten.clMitarbeiter>(m => m.Personal.Personal_id == 1);
+			Host.Tippen("Aufnahme_weiss.png");
+			Assert.Equal("Achtung", Host.Dialog?.Titel);
+			Host.Antworten("Okay");
+		}
+
+		[Fact]
+		public void J28_ArtikelSuchenScannenMengeAendernLoeschen()
+		{
+			Anmelden();
+			Oeffnen(3);
+			Host.Tippen("Images.Plus.png");
+			Assert.IsType<PageArtikelBearbeitung>(Host.TopPage);
+			Host.Tippen("btnUebernehmen");
+			Assert.Equal("Keine Auswahl!", Host.Dialog?.Titel);
+			Host.Antworten("OK");
+			Host.Eingeben("sbServerSuche", "reiniger");
+			Host.Tippen("btnLupe");
+			Assert.IsType<PageInfo>(Host.TopPage);
+			Assert.Equal(2, Host.Eintraege.Count(e => e.Art == "row"));
+			Host.Tippen("Glasreiniger");
+			Host.Eingeben("enMenge", "1,5");
+			Host.Tippen("btnUebernehmen");
+
+			Host.Tippen("Images.Plus.png");
+			Host.Tippen("btnQrCode");
+			Host.Execute("scan " + Barcode("4006381333931"));
+			Assert.Contains("\"1001/4006381333931\"", Host.Ausgabe);
+			Host.Eingeben("enMenge", "3");
+			Host.Tippen("btnUebernehmen");
+			Assert.Equal("2:15 1:30", Server("select group_concat(artikel_id || ':' || cast(menge*10 as int), ' ') from (select * from aufablistartikel where ablist_id=3 order by lfdnr)"));
+
+			Host.Tippen("Bestellung_weiss.png");
+			Assert.IsType<PageWeitereArtikel>(Host.TopPage);
+			ZeileTippen<clDaten.clArtikel>(a => a.Artikel_id == 2);
+			Host.Eingeben("enMenge", "2,5");
+			Host.Tippen("btnUebernehmen");
+			MinusTippen<clDaten.clArtikel>(a => a.Artikel_id == 1);
+			Host.Antworten("Ja");
+			Zurueck();
+			Assert.Equal("2:25:Liter", Server("select group_concat(artikel_id || ':' || cast(menge*10 as int) || ':' || mengeneinheit) from aufablistartikel where ablist_id=3"));
+			Assert.Equal(2.5, Lokal.ExecuteScalar<double>("select Menge from TerminArtikel where Ablist_id=3 and Artikel_id=2"));
+			Assert.Equal(1, Lokal.ExecuteScalar<int>("select count(*) from TerminArtikel where Ablist_id=3"));
+
+			// Both stay among the last used articles.
+			Host.Tippen("Images.Plus.png");
+			Host.Tippen("btnZuletzt");
+			Assert.Equal(2, Host.Eintraege.Count(e => e.Art == "row"));
+		}
+
+		[Fact]
+		public void J29_DienstleistungenErfassenAendernLoeschen()
+		{
+			Anmelden();
+			Oeffnen(3);
+			foreach (var (name, text, menge) in new[] { ("Sonderreinigung", "Keller nach Wasserschaden", "2"), ("Entsorgung Sperrmüll", "Sperrmüll Hof", "3") })
+			{
+				// The second plus is the one for services.
+				Host.Execute(Host.Eintraege.Where(e => e.Text.Contains("Images.Plus.png")).ElementAt(1).Nummer.ToString());
+				Assert.IsType<PageDienstleistungBearbeitung>(Host.TopPage);
+				Host.Tippen("suche.png");
+				Host.Tippen(name);
+				Host.Eingeben("enMenge", menge);
+				if (text == "Sperrmüll Hof")
+				{
+					Host.Tippen("btnUebernehmen");
+					Assert.Equal("Kein Text!", Host.Dialog?.Titel);
+					Host.Antworten("OK");
+				}
+				Host.Eingeben("enText", text);
+				Host.Tippen("btnUebernehmen");
+			}
+			Assert.Equal("2", Server("select count(*) from aufablistdienstleistungen where ablist_id=3"));
+
+			Host.Tippen("dienstleistung_weiss.png");
+			Assert.IsType<PageWeitereDienstleistungen>(Host.TopPage);
+			ZeileTippen<clDaten.clDienstleistung>(d => d.Dienstleistung_id == 1);
+			Host.Eingeben("enMenge", "1,5");
+			Host.Tippen("btnUebernehmen");
+			MinusTippen<clDaten.clDienstleistung>(d => d.Dienstleistung_id == 3);
+			Host.Antworten("Ja");
+			Zurueck();
+			Assert.Equal("1:15:Std.:Keller nach Wasserschaden", Server("select group_concat(dienstleistung_id || ':' || cast(menge*10 as int) || ':' || mengeneinheit || ':' || text) from aufablistdienstleistungen where ablist_id=3"));
+			Assert.Equal(1, Lokal.ExecuteScalar<int>("select count(*) from TerminDienstleistung where Ablist_id=3"));
+		}
+	}
+}
