@@ -119,6 +119,12 @@ namespace ZENLEVIA.Tests
 			UeberZehnStunden();
 			Assert.Equal("2", Server("select status from aufablist where id=2"));
 			Assert.Equal("2", Server("select status from aufablistmitarbeiter where ablist_id=2 and personal_id=1"));
+			// Stopped while paused: the pause's entry closes the last pair, no further entry.
+			Host.Tippen("Aufnahme_weiss.png");
+			if (Host.Dialog?.Titel == "Arbeitsschein fehlt")
+				Host.Antworten("OK");
+			Assert.Equal("3", Server("select status from aufablist where id=2"));
+			Assert.Equal(0, Server("select ananmeldungen from aufablist where id=2").Split(';').Length % 2);
 			Zurueck();
 
 			// Started back-dated, together with 6 but not 16 (ticked off in the choice).
