@@ -473,7 +473,7 @@ namespace ZENLEVIA
                         var child = stackLayout.Children[0] as Label;
                         if (child != null)
                         {
-                            if (child.Text == Tag.ToString())
+                            if ((child.FormattedText?.Spans[0].Text ?? child.Text) == Tag.ToString())
                             {
                                 stackLayout.BackgroundColor = Color.LightBlue;
                                 child.TextColor = Color.Black;

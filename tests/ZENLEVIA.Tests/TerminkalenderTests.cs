@@ -38,6 +38,9 @@ namespace ZENLEVIA.Tests
 			Assert.Contains(" (UR)", Host.Ausgabe);
 			Assert.Contains(" (FZ)", Host.Ausgabe);
 			Assert.Contains("Termine für " + heute.ToString("D", de), Host.Ausgabe);
+			// The shown day is marked in the grid, and only that one.
+			Assert.Equal(heute.Day.ToString(), Assert.Single(Host.Eintraege.Select(e => e.Element).OfType<Label>(),
+				l => l.Parent is StackLayout z && z.Children[0] == l && z.BackgroundColor == Color.LightBlue).FormattedText.Spans[0].Text);
 			var termin = (clDaten.clTermin)Host.Suchen("row lvTermine").Element.BindingContext;
 
 			Host.Tippen("info_button.png");
