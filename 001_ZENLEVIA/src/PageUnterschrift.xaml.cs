@@ -106,12 +106,7 @@ namespace ZENLEVIA
         private void CanvasView_Touch(object sender, SKTouchEventArgs e)
         {
             SKSize groesse = canvasView.CanvasSize;
-            if (groesse.Width <= 0 || groesse.Height <= 0)
-            {
-                canvasView.InvalidateSurface();
-                groesse = canvasView.CanvasSize;
-                if (groesse.Width <= 0 || groesse.Height <= 0) { return; }
-            }
+            if (groesse.Width <= 0 || groesse.Height <= 0) { return; }
             SKPoint punkt = new SKPoint(e.Location.X / groesse.Width, e.Location.Y / groesse.Height);
 
             switch (e.ActionType)

@@ -73,7 +73,7 @@ namespace ZENLEVIA
 		/// </summary>
 		public class clTermin : Termin, INotifyPropertyChanged
 		{
-			public enum enStatus { gestartet = 1, pausiert = 2, beendet = 3 }
+			public enum enStatus { gestartet = 1, beendet = 3 }
 
 			public event PropertyChangedEventHandler PropertyChanged;
 

@@ -1264,12 +1264,12 @@ namespace ZENLEVIA
 		/// <summary>
 		/// Status eines Termins (Termin.Status)
 		/// </summary>
-		public enum TerminStatus { offen = 0, gestartet = 1, pausiert = 2, beendet = 3 }
+		public enum TerminStatus { pausiert = 2, beendet = 3 }
 
 		/// <summary>
 		/// Status eines Mitarbeiters im Termin (TerminMitarbeiter.Status)
 		/// </summary>
-		public enum TerminMitarbeiterStatus { offen = 0, gestartet = 1, pausiert = 2, beendet = 3 }
+		public enum TerminMitarbeiterStatus { pausiert = 2, beendet = 3 }
 
 		#endregion
 	}

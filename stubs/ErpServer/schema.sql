@@ -4,7 +4,7 @@
 
 -- Stammdaten
 create table firma (id integer primary key, bezeichnung varchar, latitude double, longitude double, logo blob);
-create table aufbezeichnungstamm (id integer primary key, art varchar, bezeichnung varchar);
+create table aufbezeichnungstamm (id integer primary key, bezeichnung varchar);
 create table gemintern (intnr integer, nummer integer, bezeichnung varchar);
 create table gempersonen (id integer primary key, vorname varchar, namensvorsatz varchar, nachname varchar, anzeigename varchar,
   anrede_id integer, titel_id integer, strasse varchar, hausnummer varchar, land varchar, plz varchar, ort varchar, latitude double, longitude double);
@@ -14,11 +14,11 @@ create table gemadressen (id integer primary key, anzeigename varchar, strasse v
 create table personalstamm (id integer primary key, nummer integer, person_id integer, dsstat integer default 0, firma_id integer,
   app_zenlevia smallint default 0, olw_immer_aktiv smallint default 0, fotos blob, kommunikation_id integer);
 create table pereinaustritte (id integer primary key, personal_id integer, eintrittsdatum date, austrittsdatum date);
-create table sysbenutzer (id integer primary key, person_id integer, name varchar);
+create table sysbenutzer (id integer primary key, person_id integer);
 create table dlgteamstamm (id integer primary key, nummer integer, anzeigename varchar, dsstat integer default 0, firma_id integer);
 create table dlgteammitglieder (team_id integer, personal_id integer);
 create table aufkundenstamm (id integer primary key, nummer integer, adresse_id integer, dsstat integer default 0, firma_id integer, mobas_email varchar);
-create table aufbereichestamm (id integer primary key, nummer integer, adresse_id integer, kunden_id integer, dsstat integer default 0, firma_id integer);
+create table aufbereichestamm (id integer primary key, nummer integer, adresse_id integer, dsstat integer default 0, firma_id integer);
 create table kostenstellen (id integer primary key, bezeichnung varchar);
 create table artartikelstamm (id integer primary key, nummer varchar, ean varchar, anzeigename varchar, sortname varchar, bild blob,
   aktiv smallint default 1, mobil smallint default 1, dsstat integer default 0, firma_id integer, mengeneinheit_id integer);
@@ -26,7 +26,7 @@ create table dlgdienstleistungstamm (id integer primary key, nummer integer, bez
   dsstat integer default 0, firma_id integer);
 
 -- Aufträge und Termine (aufablist = Ablaufliste, ein Termin je Zeile)
-create table aufauftragkopf (id integer primary key, nummer integer, stamm_id integer, dsstat integer default 0, auftragsart smallint, firma_id integer);
+create table aufauftragkopf (id integer primary key, stamm_id integer, dsstat integer default 0, auftragsart smallint, firma_id integer);
 create table aufauftragpositionen (id integer primary key, kopf_id integer, bereich_id integer, aufabruf smallint default 0,
   dsstat integer default 0, bezeichnung varchar, text varchar, stunden double, leistungsart_id integer, kostenstelle_id integer);
 create table aufablist (id integer primary key, tourenplan_id integer default 0, position_id integer, personal_id integer default 0,
@@ -57,7 +57,7 @@ create table offlinearbeitsscheine (id integer primary key, erhalten timestamp, 
   koordinaten_kz varchar, latitude varchar, longitude varchar, altitude varchar, koordinaten_fehler varchar);
 create table mailausgang (id integer primary key, erstellt timestamp, personal_id integer, ablist_id integer, absender varchar,
   empfaenger varchar, betreff varchar, text varchar, belegnummer varchar, anhang text);
-create table onlineeinstellungen (schluessel varchar primary key, absender_email varchar, smtp_server varchar);
+create table onlineeinstellungen (schluessel varchar primary key, absender_email varchar);
 
 -- Leistungsverzeichnis je Objekt
 create table lvkopf (id integer primary key, bereich_id integer, bezeichnung varchar, gueltig_ab date);

@@ -5,11 +5,10 @@
 insert into firma values (1, 'Gebäudereinigung Sauber & Co. KG', 48.1372, 11.5755, '#bild:1F4E99');
 insert into firma values (2, 'Sauber Nord GmbH', 53.5511, 9.9937, null);
 
-insert into aufbezeichnungstamm values (1, 'anrede', 'Herr'), (2, 'anrede', 'Frau'), (3, 'titel', 'Dr.'),
-  (10, 'mengeneinheit', 'Stück'), (11, 'mengeneinheit', 'Liter'), (12, 'mengeneinheit', 'm²'), (13, 'mengeneinheit', 'Std.'),
-  (14, 'mengeneinheit', 'kg'), (15, 'mengeneinheit', 'Sack'),
-  (20, 'leistungsart', 'Unterhaltsreinigung'), (21, 'leistungsart', 'Glasreinigung'), (22, 'leistungsart', 'Winterdienst'),
-  (23, 'leistungsart', 'Grundreinigung'), (24, 'leistungsart', 'Treppenhausreinigung');
+-- Bezeichnungen: 1-3 Anreden und Titel, 10-15 Mengeneinheiten, 20-24 Leistungsarten
+insert into aufbezeichnungstamm values (1, 'Herr'), (2, 'Frau'), (3, 'Dr.'),
+  (10, 'Stück'), (11, 'Liter'), (12, 'm²'), (13, 'Std.'), (14, 'kg'), (15, 'Sack'),
+  (20, 'Unterhaltsreinigung'), (21, 'Glasreinigung'), (22, 'Winterdienst'), (23, 'Grundreinigung'), (24, 'Treppenhausreinigung');
 
 insert into gemintern values (296, 1, 'Urlaubsanfrage'), (296, 2, 'Krank-/Fehlzeitmeldung'), (296, 3, 'Allgemeine Info'),
   (296, 4, 'Rückfrage'), (296, 5, 'Sonstiges');
@@ -32,7 +31,7 @@ insert into personalstamm values (1, 101, 1, 0, 1, 1, 0, '#bild:C0504D', 1), (2,
 insert into pereinaustritte values (1, 1, '2015-04-01', '0001-01-01'), (2, 2, '2018-09-01', '0001-01-01'),
   (3, 3, date('now', 'localtime', '-2 years'), '0001-01-01'), (4, 4, '2020-01-15', '0001-01-01'),
   (5, 5, '2010-01-01', date('now', 'localtime', 'start of year', '-1 day')), (6, 6, '2019-01-01', '0001-01-01');
-insert into sysbenutzer values (1, 6, 'sbrandt');
+insert into sysbenutzer values (1, 6);
 insert into appbenutzer (id, benutzername, passwort, personal_id, app_arbeitszeit) values
   (1, 'mueller', 'geheim', 1, 1), (2, 'schmidt', 'geheim', 2, 0), (3, 'weber', 'geheim', 3, 1), (4, 'neumann', 'geheim', 6, 0);
 insert into dlgteamstamm values (1, 1, 'Team Nord', 0, 1), (2, 2, 'Team Süd', 0, 1), (3, 3, 'Team Hamburg', 0, 2);
@@ -49,9 +48,9 @@ insert into gemadressen values
   (7, 'Ausstellungshalle Gruber', 'Landsberger Straße', '302', '80687', 'München', 48.1421, 11.5090);
 insert into aufkundenstamm values (1, 10001, 1, 0, 1, 'hausverwaltung@mueller-immobilien.example'),
   (2, 10002, 2, 0, 1, 'info@baeckerei-schoen.example'), (3, 10003, 3, 0, 1, null);
-insert into aufbereichestamm values (1, 20001, 4, 1, 0, 1), (2, 20002, 5, 1, 0, 1), (3, 20003, 6, 2, 0, 1), (4, 20004, 7, 3, 0, 1);
+insert into aufbereichestamm values (1, 20001, 4, 0, 1), (2, 20002, 5, 0, 1), (3, 20003, 6, 0, 1), (4, 20004, 7, 0, 1);
 insert into kostenstellen values (1, 'Reinigung'), (2, 'Winterdienst');
-insert into aufauftragkopf values (1, 5001, 1, 0, 2, 1), (2, 5002, 2, 0, 2, 1), (3, 5003, 3, 0, 2, 1);
+insert into aufauftragkopf values (1, 1, 0, 2, 1), (2, 2, 0, 2, 1), (3, 3, 0, 2, 1);
 insert into aufauftragpositionen values
   (1, 1, 1, 0, 0, 'Unterhaltsreinigung Büroflächen', 'Büroflächen EG und 1. OG:
 - Papierkörbe leeren
@@ -422,7 +421,7 @@ insert into perappdokumente values (3, 'Arbeitsschein Nord', 0, 2, '/F2/', null)
   (5, 'Arbeitsschein (alt)', 1, 2, ' ', null);
 -- Ein im Büro gedruckter Arbeitsschein (Seiten werden beim Anlegen der Datenbank aus der Vorlage erzeugt)
 insert into dlgarchiv values (1, '100001', date('now', 'localtime'), 1, 2, 12, 1, 2, datetime('now', 'localtime'));
-insert into onlineeinstellungen values ('Einstellungen.OnlineArbeitsscheine', 'arbeitsschein@sauber-co.example', 'smtp.sauber-co.example');
+insert into onlineeinstellungen values ('Einstellungen.OnlineArbeitsscheine', 'arbeitsschein@sauber-co.example');
 
 -- Leistungsverzeichnisse
 insert into lvkopf values (1, 1, 'LV Bürohaus Leopoldstraße', date('now', 'localtime', 'start of year')),

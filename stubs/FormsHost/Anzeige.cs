@@ -20,7 +20,7 @@ namespace FormsHost
 		public int Nummer { get; internal set; }
 
 		/// <summary>label, button, imagebutton, entry, editor, search, switch, checkbox, slider,
-		/// stepper, picker, date, time, tap, swipe, row, menu, toolbar, webview, canvas, map, pin.</summary>
+		/// picker, date, time, tap, swipe, row, menu, webview, canvas, map, pin.</summary>
 		public string Art { get; internal set; }
 
 		/// <summary>The printed line without the number.</summary>
@@ -94,10 +94,6 @@ namespace FormsHost
 				ve.IsPlatformEnabled = true;
 			if (element is ZENLEVIA.MapsUIView karte)
 				Karte.Verbinden(karte);
-			if (element is ListView liste && liste.Header is Element kopf)
-				Aktivieren(kopf);
-			if (element is ListView liste2 && liste2.Footer is Element fuss)
-				Aktivieren(fuss);
 			foreach (var kind in Kinder(element))
 				Aktivieren(kind);
 		}
@@ -134,12 +130,10 @@ namespace FormsHost
 				sb.Append(" \"").Append(Einzeilig(titel)).Append('"');
 			if (kette != null && kette.Count > 1)
 				sb.Append("   [").Append(string.Join(" > ", kette.Select(p => p.GetType().Name))).Append(']');
-			sb.AppendLine(" ==" + (seite.IsBusy ? " (busy)" : ""));
+			sb.AppendLine(" ==");
 
 			var d = new Drucker(sb, eintraege, namen);
 			d.NamenSammeln(seite);
-			foreach (var punkt in seite.ToolbarItems)
-				d.Zeile("toolbar", $"toolbar \"{punkt.Text}\"" + (((IMenuItemController)punkt).IsEnabled ? "" : " (disabled)"), punkt, 0);
 			d.Besuchen(seite, 0);
 			return sb.ToString();
 		}
@@ -238,9 +232,6 @@ namespace FormsHost
 					case Slider regler:
 						Zeile("slider", $"slider {NamePraefix(regler)}= {Zahl(regler.Value)} ({Zahl(regler.Minimum)}..{Zahl(regler.Maximum)}){marken}", regler, tiefe);
 						return;
-					case Stepper stufen:
-						Zeile("stepper", $"stepper {NamePraefix(stufen)}= {Zahl(stufen.Value)} ({Zahl(stufen.Minimum)}..{Zahl(stufen.Maximum)}){marken}", stufen, tiefe);
-						return;
 					case Picker auswahl:
 						var punkte = auswahl.Items.Select((p, i) => $"{i + 1}:{p}");
 						string gewaehlt = auswahl.SelectedIndex >= 0 && auswahl.SelectedIndex < auswahl.Items.Count ? auswahl.Items[auswahl.SelectedIndex] : "";
@@ -257,7 +248,7 @@ namespace FormsHost
 							Hinweis("(busy indicator running)", tiefe);
 						return;
 					case WebView web:
-						Zeile("webview", $"webview {NamePraefix(web)}{(web.Source is UrlWebViewSource u ? u.Url : "")}", web, tiefe);
+						Zeile("webview", $"webview {NamePraefix(web)}".TrimEnd(), web, tiefe);
 						if (web.Source is HtmlWebViewSource html)
 							foreach (var z in HtmlText(html.Html))
 								Hinweis("| " + z, tiefe + 1);
@@ -291,11 +282,6 @@ namespace FormsHost
 
 			void Liste(ListView liste, int tiefe)
 			{
-				if (liste.Header is View kopf)
-					Besuchen(kopf, tiefe);
-				else if (liste.Header != null)
-					Hinweis(liste.Header.ToString(), tiefe);
-
 				var vorlagen = liste.TemplatedItems;
 				if (liste.IsGroupingEnabled)
 				{
@@ -314,9 +300,6 @@ namespace FormsHost
 					for (int i = 0; i < vorlagen.Count; i++)
 						Zeilenzelle(liste, -1, i, vorlagen[i], tiefe);
 				}
-
-				if (liste.Footer is View fuss)
-					Besuchen(fuss, tiefe);
 			}
 
 			void Zeilenzelle(ListView liste, int gruppe, int index, Cell zelle, int tiefe)
@@ -335,22 +318,9 @@ namespace FormsHost
 			}
 		}
 
-		static IEnumerable<string> ZellenTexte(Cell zelle)
-		{
-			switch (zelle)
-			{
-				case TextCell tc:
-					return new[] { tc.Text, tc.Detail }.Where(t => !string.IsNullOrEmpty(t));
-				case SwitchCell sc:
-					return new[] { sc.Text, sc.On ? "[on]" : "[off]" };
-				case EntryCell ec:
-					return new[] { ec.Label, ec.Text }.Where(t => !string.IsNullOrEmpty(t));
-				case ViewCell vc when vc.View != null:
-					return Texte(vc.View);
-				default:
-					return Enumerable.Empty<string>();
-			}
-		}
+		/// <summary>The app's lists all use ViewCells.</summary>
+		static IEnumerable<string> ZellenTexte(Cell zelle) =>
+			zelle is ViewCell vc && vc.View != null ? Texte(vc.View) : Enumerable.Empty<string>();
 
 		/// <summary>Texts of the visible labels (and inputs) inside an element.</summary>
 		internal static IEnumerable<string> Texte(Element element)
@@ -398,21 +368,15 @@ namespace FormsHost
 			return text.Split('\n').Select(z => Regex.Replace(z, @"\s+", " ").Trim()).Where(z => z.Length > 0);
 		}
 
-		/// <summary>The name of an image: the embedded resource, the file or the address.</summary>
+		/// <summary>The name of an image: the embedded resource (the app's images are resources or streams).</summary>
 		public static string Bildname(ImageSource quelle)
 		{
 			switch (quelle)
 			{
 				case null:
 					return "(no image)";
-				case FileImageSource datei:
-					return datei.File;
-				case UriImageSource uri:
-					return uri.Uri?.ToString();
 				case StreamImageSource strom:
 					return Ressourcenname(strom.Stream, 0) ?? "(image from stream)";
-				case FontImageSource schrift:
-					return $"(glyph {schrift.Glyph})";
 				default:
 					return quelle.GetType().Name;
 			}

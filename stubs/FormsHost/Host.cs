@@ -29,8 +29,6 @@ namespace FormsHost
 		/// <summary>The buttons, numbered from 1 in this order.</summary>
 		public List<string> Knoepfe { get; } = new List<string>();
 
-		public Page Seite { get; internal set; }
-
 		internal object Argumente;
 	}
 
@@ -48,6 +46,12 @@ namespace FormsHost
 		bool abgleichGeplant;
 		Dialog gezeigterDialog;
 
+		/// <summary>How long the app must stay quiet to count as idle.</summary>
+		static readonly TimeSpan Ruhezeit = TimeSpan.FromMilliseconds(60);
+
+		/// <summary>Waiting for the app to become idle gives up after this long.</summary>
+		static readonly TimeSpan Hoechstzeit = TimeSpan.FromSeconds(30);
+
 		public Host(string datenOrdner)
 		{
 			DatenOrdner = Path.GetFullPath(datenOrdner);
@@ -64,12 +68,6 @@ namespace FormsHost
 
 		public Application App { get; private set; }
 
-		/// <summary>How long the app must stay quiet to count as idle.</summary>
-		public TimeSpan Ruhezeit { get; set; } = TimeSpan.FromMilliseconds(60);
-
-		/// <summary>RunUntilIdle gives up after this long.</summary>
-		public TimeSpan Hoechstzeit { get; set; } = TimeSpan.FromSeconds(30);
-
 		/// <summary>The lines of the last printed page, by number.</summary>
 		public IReadOnlyList<Eintrag> Eintraege => eintraege;
 
@@ -78,9 +76,6 @@ namespace FormsHost
 
 		/// <summary>Exceptions that reached the loop unhandled (the app would have crashed).</summary>
 		public List<Exception> Fehler => Schleife.Fehler;
-
-		/// <summary>The shown pages from the root (MainPage or top modal page) to the page on top.</summary>
-		public IReadOnlyList<Page> Seitenkette => Kette();
 
 		/// <summary>The page the user sees.</summary>
 		public Page TopPage => Kette().LastOrDefault();
@@ -92,7 +87,7 @@ namespace FormsHost
 		public string Ausgabe { get; private set; } = "";
 
 		/// <summary>Sets up the platform in the data folder, builds the app and shows its main page.</summary>
-		public string Start(Func<Application> appErzeugen = null)
+		public string Start()
 		{
 			return Aufruf(() =>
 			{
@@ -102,13 +97,13 @@ namespace FormsHost
 				Xamarin.Essentials.Geolocation.Position = null;
 				lock (Plugin.Media.CrossMedia.Pictures)
 					Plugin.Media.CrossMedia.Pictures.Clear();
-				App = appErzeugen != null ? appErzeugen() : new ZENLEVIA.App();
+				App = new ZENLEVIA.App();
 				App.PropertyChanged += App_PropertyChanged;
 				App.ModalPushed += App_ModalGeaendert;
 				App.ModalPopped += App_ModalGeaendert;
-				MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (seite, a) => DialogMelden(seite, a));
-				MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (seite, a) => DialogMelden(seite, a));
-				MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (seite, a) => DialogMelden(seite, a));
+				MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, a) => DialogMelden(a));
+				MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (_, a) => DialogMelden(a));
+				MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (_, a) => DialogMelden(a));
 				App.SendStart();
 				Abgleichen();
 				RunUntilIdleIntern();
@@ -144,9 +139,6 @@ namespace FormsHost
 				return Drucken();
 			});
 		}
-
-		/// <summary>Runs posted work, timers and awaits until the app is idle; false if it never was.</summary>
-		public bool RunUntilIdle() => Aufruf(RunUntilIdleIntern);
 
 		/// <summary>Lets the loop run for a while (timers fire), then until idle.</summary>
 		public string Warten(TimeSpan dauer)
@@ -339,18 +331,7 @@ namespace FormsHost
 			{
 				kette.Add(seite);
 				Beobachten(seite);
-				switch (seite)
-				{
-					case IPageContainer<Page> behaelter:
-						seite = behaelter.CurrentPage;
-						break;
-					case FlyoutPage flyout:
-						seite = flyout.Detail;
-						break;
-					default:
-						seite = null;
-						break;
-				}
+				seite = (seite as IPageContainer<Page>)?.CurrentPage;
 			}
 			return kette;
 		}
@@ -420,9 +401,9 @@ namespace FormsHost
 		#endregion
 
 		#region Dialoge
-		void DialogMelden(Page seite, object argumente)
+		void DialogMelden(object argumente)
 		{
-			var d = new Dialog { Seite = seite, Argumente = argumente };
+			var d = new Dialog { Argumente = argumente };
 			switch (argumente)
 			{
 				case AlertArguments a:
@@ -478,9 +459,7 @@ namespace FormsHost
 					break;
 				case PromptArguments p:
 					dialoge.RemoveAt(0);
-					if (antwort.StartsWith("="))
-						p.SetResult(antwort.Substring(1).TrimStart());
-					else if (knopf == 0)
+					if (knopf == 0)
 						p.SetResult(p.InitialValue ?? "");
 					else if (knopf == 1)
 						p.SetResult(null);
@@ -517,7 +496,7 @@ namespace FormsHost
 			var teile = befehl.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 			string wort = teile.Length > 0 ? teile[0].ToLowerInvariant() : "";
 
-			if (wort == "quit" || wort == "exit")
+			if (wort == "quit")
 			{
 				Beenden();
 				return;
@@ -750,9 +729,6 @@ namespace FormsHost
 					return;
 				case Slider regler:
 					regler.Value = ZahlLesen(wert.Trim());
-					return;
-				case Stepper stufen:
-					stufen.Value = ZahlLesen(wert.Trim());
 					return;
 				case Picker auswahl:
 					int index = auswahl.Items.IndexOf(wert);

@@ -2,12 +2,12 @@
 // platform services Xamarin.Forms needs (RuntimePlatform "Android", phone idiom, main-thread
 // dispatch onto the host's loop, timers, named font sizes, native sizes of controls), the system
 // resources, the store of Application.Properties and the app's PlatformSpecificInterface, all
-// kept in one data folder.
+// kept in one data folder. What the app never asks for (opening a URI, web images, isolated
+// storage) is not supported.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
@@ -25,8 +25,8 @@ namespace FormsHost
 		/// <summary>Screen size in device-independent units (a 6" Android phone).</summary>
 		public static Size Bildschirm { get; } = new Size(411, 823);
 
-		/// <summary>Pixels per device-independent unit.</summary>
-		public const double Dichte = 2.625;
+		/// <summary>Pixels per device-independent unit (the display of the Xamarin.Essentials stand-in).</summary>
+		public static double Dichte => Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Density;
 
 		public static Plattform Aktuell { get; private set; }
 
@@ -39,9 +39,6 @@ namespace FormsHost
 		/// <summary>Set when the app asked to quit (Application.Quit).</summary>
 		public bool BeendenAngefordert { get; internal set; }
 
-		/// <summary>Uris the app asked the device to open (Device.OpenUri).</summary>
-		public List<Uri> GeoeffneteUris { get; } = new List<Uri>();
-
 		static bool dienstRegistriert;
 
 		/// <summary>
@@ -50,14 +47,14 @@ namespace FormsHost
 		/// interface, all in dataDir (made if missing). ZENLEVIA_DATA names dataDir for the app's
 		/// database. Call again with another folder for a fresh device.
 		/// </summary>
-		public static Plattform Init(string dataDir, Schleife schleife = null)
+		public static Plattform Init(string dataDir, Schleife schleife)
 		{
 			dataDir = Path.GetFullPath(dataDir);
 			Directory.CreateDirectory(dataDir);
 			DatenOrdner = dataDir;
 			Environment.SetEnvironmentVariable("ZENLEVIA_DATA", dataDir);
 
-			var plattform = new Plattform { Schleife = schleife ?? new Schleife() };
+			var plattform = new Plattform { Schleife = schleife };
 			Aktuell = plattform;
 			Device.PlatformServices = plattform;
 			Device.Info = new Geraeteinfo();
@@ -135,19 +132,11 @@ namespace FormsHost
 
 		public Color GetNamedColor(string name) => Color.Default;
 
-		public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
-		{
-			using (var client = new HttpClient())
-			{
-				var antwort = await client.GetAsync(uri, cancellationToken).ConfigureAwait(false);
-				antwort.EnsureSuccessStatusCode();
-				return new MemoryStream(await antwort.Content.ReadAsByteArrayAsync().ConfigureAwait(false));
-			}
-		}
+		public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
 
-		public IIsolatedStorageFile GetUserStoreForApplication() => new Speicherordner(Path.Combine(DatenOrdner, "isolated"));
+		public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
 
-		public void OpenUriAction(Uri uri) => GeoeffneteUris.Add(uri);
+		public void OpenUriAction(Uri uri) => throw new NotSupportedException();
 
 		public void StartTimer(TimeSpan interval, Func<bool> callback) => Schleife.StartTimer(interval, callback);
 
@@ -194,19 +183,12 @@ namespace FormsHost
 					groesse = new Size(52, 48);
 					break;
 				case CheckBox _:
-					groesse = new Size(48, 48);
-					break;
 				case ActivityIndicator _:
+				case ImageButton _:
 					groesse = new Size(48, 48);
 					break;
 				case Slider _:
 					groesse = new Size(Breite(widthConstraint, 200), 40);
-					break;
-				case ProgressBar _:
-					groesse = new Size(Breite(widthConstraint, 200), 4);
-					break;
-				case ImageButton _:
-					groesse = new Size(48, 48);
 					break;
 				case Image _:
 					groesse = new Size(40, 40);
@@ -311,27 +293,10 @@ namespace FormsHost
 		protected override void DisableTimer() => laeuft = false;
 	}
 
-	/// <summary>The platform's system styles (Device.Styles keys).</summary>
+	/// <summary>The platform's system styles (Device.Styles keys): the app uses none of them.</summary>
 	public class Systemressourcen : ISystemResourcesProvider
 	{
-		public IResourceDictionary GetSystemResources()
-		{
-			var stile = new ResourceDictionary();
-			void Stil(string schluessel, double groesse, FontAttributes attribute = FontAttributes.None)
-			{
-				var stil = new Style(typeof(Label));
-				stil.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = groesse });
-				stil.Setters.Add(new Setter { Property = Label.FontAttributesProperty, Value = attribute });
-				stile[schluessel] = stil;
-			}
-			Stil(Device.Styles.TitleStyleKey, 24, FontAttributes.Bold);
-			Stil(Device.Styles.SubtitleStyleKey, 16);
-			Stil(Device.Styles.BodyStyleKey, 16);
-			Stil(Device.Styles.CaptionStyleKey, 12);
-			Stil(Device.Styles.ListItemTextStyleKey, 16);
-			Stil(Device.Styles.ListItemDetailTextStyleKey, 14);
-			return stile;
-		}
+		public IResourceDictionary GetSystemResources() => new ResourceDictionary();
 	}
 
 	/// <summary>
@@ -393,37 +358,5 @@ namespace FormsHost
 		}
 
 		public bool CheckIfSimulator() => false;
-	}
-
-	/// <summary>The app's isolated storage: a folder inside the data folder.</summary>
-	class Speicherordner : IIsolatedStorageFile
-	{
-		readonly string wurzel;
-
-		public Speicherordner(string wurzel)
-		{
-			this.wurzel = wurzel;
-			Directory.CreateDirectory(wurzel);
-		}
-
-		string Pfad(string pfad) => Path.Combine(wurzel, pfad.TrimStart('/', '\\'));
-
-		public Task CreateDirectoryAsync(string path)
-		{
-			Directory.CreateDirectory(Pfad(path));
-			return Task.CompletedTask;
-		}
-
-		public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Pfad(path)));
-
-		public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Pfad(path)));
-
-		public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Pfad(path))));
-
-		public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) =>
-			Task.FromResult<Stream>(new FileStream(Pfad(path), mode, access));
-
-		public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
-			Task.FromResult<Stream>(new FileStream(Pfad(path), mode, access, share));
 	}
 }

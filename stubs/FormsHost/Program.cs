@@ -1,8 +1,8 @@
 // Stand-in for the Android head (002_ZENLEVIADroid, not buildable here): starts ZENLEVIA on a
 // headless phone and draws each page as text. Commands, one per line on stdin:
 //   N              tap/click/select element N (button, tappable image/label/frame, list row,
-//                  context menu, toolbar item; toggles a switch/checkbox; search on a search bar;
-//                  a canvas is tapped in its middle, a map pin where it is drawn)
+//                  context menu; toggles a switch/checkbox; search on a search bar; a canvas is
+//                  tapped in its middle, a map pin where it is drawn)
 //   N = text       type into an entry/editor/search bar (entries then get Completed), pick a
 //                  picker item (text or 1-based number), set a switch/checkbox (on|off), a slider,
 //                  a date (dd.MM.yyyy) or a time (HH:mm)

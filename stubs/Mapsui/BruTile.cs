@@ -25,8 +25,6 @@ namespace BruTile
 		public double MaxY { get; }
 
 		public double Width => MaxX - MinX;
-
-		public double Height => MaxY - MinY;
 	}
 
 	public readonly struct Resolution
@@ -138,7 +136,7 @@ namespace BruTile.Web
 	public class HttpTileSource : ITileSource
 	{
 		public HttpTileSource(ITileSchema tileSchema, string urlFormatter, IEnumerable<string> serverNodes = null,
-			string apiKey = null, string name = null)
+			string apiKey = null)
 		{
 			Schema = tileSchema ?? throw new ArgumentNullException(nameof(tileSchema));
 			if (string.IsNullOrEmpty(urlFormatter))

@@ -17,11 +17,9 @@ namespace Mapsui.Geometries
 			Y = y;
 		}
 
-		public double X { get; set; }
+		public double X { get; }
 
-		public double Y { get; set; }
-
-		public double Distance(Point p) => Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y));
+		public double Y { get; }
 	}
 }
 

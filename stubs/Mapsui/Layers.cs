@@ -49,11 +49,11 @@ namespace Mapsui.Layers
 
 	public class Layer : BaseLayer
 	{
-		public Layer(string layerName = "Layer") : base(layerName)
+		public Layer(string layerName) : base(layerName)
 		{
 		}
 
-		public IProvider<IFeature> DataSource { get; set; }
+		public MemoryProvider DataSource { get; set; }
 
 		public override IEnumerable<IFeature> GetFeatures() => DataSource?.GetFeatures() ?? Enumerable.Empty<IFeature>();
 	}
@@ -82,15 +82,7 @@ namespace Mapsui.Layers
 	{
 		readonly List<ILayer> layers = new List<ILayer>();
 
-		public int Count => layers.Count;
-
-		public ILayer this[int index] => layers[index];
-
-		public void Add(params ILayer[] layersToAdd)
-		{
-			foreach (var layer in layersToAdd)
-				layers.Add(layer ?? throw new ArgumentNullException(nameof(layersToAdd)));
-		}
+		public void Add(ILayer layer) => layers.Add(layer ?? throw new ArgumentNullException(nameof(layer)));
 
 		public IEnumerator<ILayer> GetEnumerator() => layers.GetEnumerator();
 

@@ -20,8 +20,6 @@ namespace Mapsui.Providers
 	{
 		readonly List<IFeature> features = new List<IFeature>();
 
-		public int Count => features.Count;
-
 		public void Add(IFeature feature) => features.Add(feature ?? throw new ArgumentNullException(nameof(feature)));
 
 		public IEnumerator<IFeature> GetEnumerator() => features.GetEnumerator();
@@ -29,20 +27,15 @@ namespace Mapsui.Providers
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 
-	public interface IProvider<out T> where T : IFeature
+	public class MemoryProvider
 	{
-		IEnumerable<T> GetFeatures();
-	}
+		readonly List<IFeature> features;
 
-	public class MemoryProvider : IProvider<IFeature>
-	{
 		public MemoryProvider(IEnumerable<IFeature> features)
 		{
-			Features = new List<IFeature>(features ?? throw new ArgumentNullException(nameof(features)));
+			this.features = new List<IFeature>(features ?? throw new ArgumentNullException(nameof(features)));
 		}
 
-		public IReadOnlyList<IFeature> Features { get; }
-
-		public IEnumerable<IFeature> GetFeatures() => Features;
+		public IEnumerable<IFeature> GetFeatures() => features;
 	}
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Mapsui package (2.x API, not served here): the styles of Mapsui.Styles the app
 // sets. Nothing is rendered; MapControl reads offsets and scales for hit-testing.
-using System;
 using System.Collections.Generic;
 using System.IO;
 
@@ -8,18 +7,16 @@ namespace Mapsui.Styles
 {
 	public class Color
 	{
-		public Color(int r, int g, int b, int a = 255)
+		public Color(int r, int g, int b)
 		{
 			R = r;
 			G = g;
 			B = b;
-			A = a;
 		}
 
-		public int R { get; set; }
-		public int G { get; set; }
-		public int B { get; set; }
-		public int A { get; set; }
+		public int R { get; }
+		public int G { get; }
+		public int B { get; }
 
 		public static Color White => new Color(255, 255, 255);
 		public static Color Black => new Color(0, 0, 0);
@@ -34,14 +31,14 @@ namespace Mapsui.Styles
 			Color = color;
 		}
 
-		public Color Color { get; set; }
+		public Color Color { get; }
 	}
 
 	public class Pen
 	{
-		public Color Color { get; set; } = Color.Black;
+		public Color Color { get; set; }
 
-		public double Width { get; set; } = 1;
+		public double Width { get; set; }
 	}
 
 	/// <summary>A screen offset in pixels; positive Y is up.</summary>
@@ -53,9 +50,9 @@ namespace Mapsui.Styles
 			Y = y;
 		}
 
-		public double X { get; set; }
+		public double X { get; }
 
-		public double Y { get; set; }
+		public double Y { get; }
 	}
 
 	public interface IStyle
@@ -64,7 +61,7 @@ namespace Mapsui.Styles
 
 	public abstract class VectorStyle : IStyle
 	{
-		public Brush Fill { get; set; } = new Brush(Color.White);
+		public Brush Fill { get; set; }
 
 		public Pen Outline { get; set; } = new Pen();
 	}
@@ -83,27 +80,26 @@ namespace Mapsui.Styles
 		public Offset SymbolOffset { get; set; } = new Offset(0, 0);
 	}
 
+	/// <summary>A text centred on its point (the app uses no other alignment), shifted by Offset.</summary>
 	public class LabelStyle : IStyle
 	{
 		public enum HorizontalAlignmentEnum
 		{
-			Left,
-			Center,
-			Right
+			Center
 		}
 
 		public string Text { get; set; }
 
-		public HorizontalAlignmentEnum HorizontalAlignment { get; set; } = HorizontalAlignmentEnum.Center;
+		public HorizontalAlignmentEnum HorizontalAlignment { get; set; }
 
 		public Offset Offset { get; set; } = new Offset(0, 0);
 
 		public Brush BackColor { get; set; }
 
-		public Color ForeColor { get; set; } = Color.Black;
+		public Color ForeColor { get; set; }
 	}
 
-	/// <summary>Keeps bitmap data (e.g. a stream) under an id that SymbolStyle.BitmapId refers to.</summary>
+	/// <summary>Keeps bitmap data (a stream) under an id that SymbolStyle.BitmapId refers to.</summary>
 	public class BitmapRegistry
 	{
 		readonly List<object> bitmaps = new List<object>();
@@ -127,25 +123,20 @@ namespace Mapsui.Styles
 			object data;
 			lock (bitmaps)
 				data = id >= 0 && id < bitmaps.Count ? bitmaps[id] : null;
-			var header = new byte[24];
-			if (data is byte[] bytes && bytes.Length >= 24)
-				Array.Copy(bytes, header, 24);
-			else if (data is Stream stream && stream.CanSeek)
-			{
-				lock (stream)
-				{
-					long position = stream.Position;
-					stream.Position = 0;
-					int read = 0, n;
-					while (read < 24 && (n = stream.Read(header, read, 24 - read)) > 0)
-						read += n;
-					stream.Position = position;
-					if (read < 24)
-						return false;
-				}
-			}
-			else
+			if (!(data is Stream stream) || !stream.CanSeek)
 				return false;
+			var header = new byte[24];
+			lock (stream)
+			{
+				long position = stream.Position;
+				stream.Position = 0;
+				int read = 0, n;
+				while (read < 24 && (n = stream.Read(header, read, 24 - read)) > 0)
+					read += n;
+				stream.Position = position;
+				if (read < 24)
+					return false;
+			}
 			// PNG signature, then the IHDR chunk with big-endian width and height.
 			if (header[0] != 0x89 || header[1] != 'P' || header[2] != 'N' || header[3] != 'G')
 				return false;

@@ -14,25 +14,15 @@ namespace Mapsui.UI
 	{
 		/// <summary>The layer hit, or null.</summary>
 		public ILayer Layer { get; set; }
-
-		public IFeature Feature { get; set; }
-
-		public Point WorldPosition { get; set; }
-
-		public double Resolution { get; set; }
 	}
 
 	public class MapInfoEventArgs : EventArgs
 	{
 		public MapInfo MapInfo { get; set; }
-
-		public bool Handled { get; set; }
 	}
 
 	public interface IMapControl
 	{
-		Map Map { get; }
-
 		IReadOnlyViewport Viewport { get; }
 
 		event EventHandler<MapInfoEventArgs> Info;
@@ -44,7 +34,7 @@ namespace Mapsui.UI.Forms
 	public class MapControl : IMapControl
 	{
 		/// <summary>Slack in pixels around what is drawn, for a fingertip.</summary>
-		public const double TouchMarginPixels = 10;
+		const double TouchMarginPixels = 10;
 
 		readonly MapViewport viewport = new MapViewport();
 		bool wentHome;
@@ -54,7 +44,7 @@ namespace Mapsui.UI.Forms
 			Map = map ?? throw new ArgumentNullException(nameof(map));
 		}
 
-		public Map Map { get; }
+		Map Map { get; }
 
 		/// <summary>Where the map is shown; on first use the control navigates to Map.Home.</summary>
 		public IReadOnlyViewport Viewport
@@ -73,25 +63,14 @@ namespace Mapsui.UI.Forms
 		/// topmost layer first, against what their styles draw at the current resolution, and raises
 		/// Info with the layer hit (Layer null when nothing is hit).
 		/// </summary>
-		public MapInfo Tap(Point worldPosition)
+		public void Tap(Point worldPosition)
 		{
 			if (worldPosition == null)
 				throw new ArgumentNullException(nameof(worldPosition));
 			double resolution = Viewport.Resolution;
-			var info = new MapInfo { WorldPosition = worldPosition, Resolution = resolution };
-
-			foreach (var layer in Map.Layers.Reverse().Where(l => l.IsMapInfoLayer))
-			{
-				var feature = layer.GetFeatures().FirstOrDefault(f => IsHit(f, layer.Style, worldPosition, resolution));
-				if (feature != null)
-				{
-					info.Layer = layer;
-					info.Feature = feature;
-					break;
-				}
-			}
-			Info?.Invoke(this, new MapInfoEventArgs { MapInfo = info });
-			return info;
+			var hit = Map.Layers.Reverse().Where(l => l.IsMapInfoLayer)
+				.FirstOrDefault(l => l.GetFeatures().Any(f => IsHit(f, l.Style, worldPosition, resolution)));
+			Info?.Invoke(this, new MapInfoEventArgs { MapInfo = new MapInfo { Layer = hit } });
 		}
 
 		void GoHome()
@@ -111,8 +90,8 @@ namespace Mapsui.UI.Forms
 
 		/// <summary>
 		/// Symbols: the box of the bitmap (or the default symbol) scaled and shifted by the offset,
-		/// plus the anchor point itself. Labels: the box of the text (approximate glyph size) at
-		/// its offset. Each widened by TouchMarginPixels. Offsets are pixels with Y up.
+		/// plus the anchor point itself. Labels: the box of the text (approximate glyph size) centred
+		/// at its offset. Each widened by TouchMarginPixels. Offsets are pixels with Y up.
 		/// </summary>
 		static bool IsHit(IFeature feature, IStyle style, Point tap, double resolution)
 		{
@@ -127,11 +106,7 @@ namespace Mapsui.UI.Forms
 			{
 				double width = (label.Text ?? string.Empty).Length * 7 + 8;
 				const double height = 20;
-				double left = label.HorizontalAlignment == LabelStyle.HorizontalAlignmentEnum.Left ? 0
-					: label.HorizontalAlignment == LabelStyle.HorizontalAlignmentEnum.Right ? -width : -width / 2;
-				double x = dx - label.Offset.X - left;
-				double y = dy - label.Offset.Y;
-				return x >= -m && x <= width + m && Math.Abs(y) <= height / 2 + m;
+				return Math.Abs(dx - label.Offset.X) <= width / 2 + m && Math.Abs(dy - label.Offset.Y) <= height / 2 + m;
 			}
 
 			if (Math.Sqrt(dx * dx + dy * dy) <= m)

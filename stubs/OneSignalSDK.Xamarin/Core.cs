@@ -8,19 +8,11 @@ namespace OneSignalSDK.Xamarin.Core
 
 	public class Notification
 	{
-		public string title;
 		public string body;
 	}
 
 	public class NotificationAction
 	{
-		public enum ActionType
-		{
-			Opened,
-			ActionTaken
-		}
-
-		public ActionType type;
 	}
 
 	public class NotificationOpenedResult

@@ -1,5 +1,5 @@
-// Stand-in for the OneSignalSDK.Xamarin package (not served here): OneSignal.Default keeps the app
-// id, the handlers and the subscription; the host delivers pushes through DeliverNotification and
+// Stand-in for the OneSignalSDK.Xamarin package (not served here): OneSignal.Default keeps the
+// handlers and the subscription; the host delivers pushes through DeliverNotification and
 // subscribes the device through Subscribe.
 using System;
 using System.Threading.Tasks;
@@ -9,14 +9,13 @@ namespace OneSignalSDK.Xamarin
 {
 	public class OneSignalImplementation
 	{
-		public string AppId { get; private set; }
-
 		/// <summary>Notifications shown so far and not cleared.</summary>
 		public int ShownNotifications { get; private set; }
 
 		public event NotificationWillShowDelegate NotificationWillShow;
 
-		public event NotificationActionDelegate NotificationOpened;
+		/// <summary>The host opens no notification, so this is never raised.</summary>
+		public event NotificationActionDelegate NotificationOpened { add { } remove { } }
 
 		/// <summary>The current subscription; a copy, as the SDK hands out a state object.</summary>
 		public PushSubscriptionState PushSubscriptionState
@@ -24,15 +23,15 @@ namespace OneSignalSDK.Xamarin
 			get
 			{
 				lock (state)
-					return new PushSubscriptionState { isSubscribed = state.isSubscribed, userId = state.userId, pushToken = state.pushToken };
+					return new PushSubscriptionState { isSubscribed = state.isSubscribed, userId = state.userId };
 			}
 		}
 
 		readonly PushSubscriptionState state = new PushSubscriptionState();
 
+		/// <summary>No OneSignal service is reached: the host delivers the pushes itself.</summary>
 		public void Initialize(string appId)
 		{
-			AppId = appId;
 		}
 
 		/// <summary>Answers with the subscription state: true when the device is subscribed.</summary>
@@ -62,18 +61,8 @@ namespace OneSignalSDK.Xamarin
 			return shown;
 		}
 
-		/// <summary>Host hook: the user opens a notification.</summary>
-		public void OpenNotification(Notification n)
-		{
-			NotificationOpened?.Invoke(new NotificationOpenedResult
-			{
-				notification = n,
-				action = new NotificationAction { type = NotificationAction.ActionType.Opened }
-			});
-		}
-
-		/// <summary>Host hook: the device is subscribed under userId.</summary>
-		public void Subscribe(string userId, string pushToken = null)
+		/// <summary>Host hook: the device is subscribed under userId (no push token).</summary>
+		public void Subscribe(string userId)
 		{
 			if (string.IsNullOrEmpty(userId))
 				throw new ArgumentException("A user id is needed.", nameof(userId));
@@ -81,7 +70,6 @@ namespace OneSignalSDK.Xamarin
 			{
 				state.isSubscribed = true;
 				state.userId = userId;
-				state.pushToken = pushToken;
 			}
 		}
 	}

@@ -7,8 +7,7 @@ namespace Plugin.Media.Abstractions
 {
 	public enum CameraDevice
 	{
-		Rear,
-		Front
+		Rear
 	}
 
 	public enum PhotoSize

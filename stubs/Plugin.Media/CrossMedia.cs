@@ -13,20 +13,18 @@ namespace Plugin.Media
 {
 	public class MediaImplementation
 	{
-		public bool IsCameraAvailable { get; set; } = true;
+		/// <summary>The host's phone has a camera and a gallery (both fed through CrossMedia.Pictures).</summary>
+		public bool IsCameraAvailable => true;
 
-		public bool IsTakePhotoSupported { get; set; } = true;
+		public bool IsTakePhotoSupported => true;
 
-		public bool IsPickPhotoSupported { get; set; } = true;
+		public bool IsPickPhotoSupported => true;
 
 		public Task<bool> Initialize() => Task.FromResult(true);
 
 		/// <summary>Takes the first queued picture; null when none is queued (cancelled).</summary>
 		public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
 		{
-			if (!IsCameraAvailable || !IsTakePhotoSupported)
-				throw new NotSupportedException("No camera available.");
-
 			string file;
 			lock (CrossMedia.Pictures)
 			{
@@ -41,9 +39,6 @@ namespace Plugin.Media
 		/// <summary>Takes all queued pictures; null when none is queued (cancelled).</summary>
 		public Task<List<MediaFile>> PickPhotosAsync(PickMediaOptions options = null)
 		{
-			if (!IsPickPhotoSupported)
-				throw new NotSupportedException("No gallery available.");
-
 			List<string> files;
 			lock (CrossMedia.Pictures)
 			{

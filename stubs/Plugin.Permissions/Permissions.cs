@@ -10,10 +10,7 @@ namespace Plugin.Permissions.Abstractions
 	public enum PermissionStatus
 	{
 		Denied,
-		Disabled,
-		Granted,
-		Restricted,
-		Unknown
+		Granted
 	}
 }
 

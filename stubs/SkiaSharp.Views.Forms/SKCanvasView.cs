@@ -51,13 +51,14 @@ namespace SkiaSharp.Views.Forms
 
 		/// <summary>
 		/// Host hook: a touch at location (pixels on the canvas). Raises Touch when touch events are
-		/// enabled and returns whether a handler marked it handled.
+		/// enabled and returns whether a handler marked it handled. The app reads neither the touch
+		/// id nor the contact flag, so the event does not carry them.
 		/// </summary>
 		public bool SendTouch(long id, SKTouchAction action, SKPoint location, bool inContact)
 		{
 			if (!EnableTouchEvents)
 				return false;
-			var e = new SKTouchEventArgs(id, action, location, inContact);
+			var e = new SKTouchEventArgs(action, location);
 			Touch?.Invoke(this, e);
 			return e.Handled;
 		}
@@ -105,32 +106,23 @@ namespace SkiaSharp.Views.Forms
 
 	public enum SKTouchAction
 	{
-		Entered,
 		Pressed,
 		Moved,
 		Released,
-		Cancelled,
-		Exited,
-		WheelChanged
+		Cancelled
 	}
 
 	public class SKTouchEventArgs : EventArgs
 	{
-		public SKTouchEventArgs(long id, SKTouchAction type, SKPoint location, bool inContact)
+		public SKTouchEventArgs(SKTouchAction type, SKPoint location)
 		{
-			Id = id;
 			ActionType = type;
 			Location = location;
-			InContact = inContact;
 		}
-
-		public long Id { get; }
 
 		public SKTouchAction ActionType { get; }
 
 		public SKPoint Location { get; }
-
-		public bool InContact { get; }
 
 		public bool Handled { get; set; }
 	}

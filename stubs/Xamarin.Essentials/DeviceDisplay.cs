@@ -1,20 +1,13 @@
-// Stand-in for Xamarin.Essentials DeviceDisplay: the display of the device the host stands in for;
-// the host may set another one.
+// Stand-in for Xamarin.Essentials DeviceDisplay: the display density of the phone the host stands
+// in for (the host reads it too).
 namespace Xamarin.Essentials
 {
 	public readonly struct DisplayInfo
 	{
-		public DisplayInfo(double width, double height, double density)
+		public DisplayInfo(double density)
 		{
-			Width = width;
-			Height = height;
 			Density = density;
 		}
-
-		/// <summary>Size in pixels.</summary>
-		public double Width { get; }
-
-		public double Height { get; }
 
 		/// <summary>Pixels per device-independent unit.</summary>
 		public double Density { get; }
@@ -22,6 +15,6 @@ namespace Xamarin.Essentials
 
 	public static class DeviceDisplay
 	{
-		public static DisplayInfo MainDisplayInfo { get; set; } = new DisplayInfo(1080, 2220, 2.625);
+		public static DisplayInfo MainDisplayInfo { get; } = new DisplayInfo(2.625);
 	}
 }

@@ -1,30 +1,18 @@
-using System;
-using SQLite;
-using Xamarin.Forms;
 using Xunit;
 
 namespace ZENLEVIA.Tests
 {
 	/// <summary>J2: logging in on PageLoginNeu against the ERP stand-in.</summary>
-	public class AnmeldungTests : IDisposable
+	public class AnmeldungTests : ErpTest
 	{
-		readonly ErpSitzung erp = new ErpSitzung();
-		readonly AppSitzung app = new AppSitzung();
-
-		public void Dispose()
-		{
-			app.Dispose();
-			erp.Dispose();
-		}
-
 		[Fact]
 		public void J2_AnmeldenOeffnetDieTerminuebersicht()
 		{
 			erp.Anmelden(app);
-			app.Host.Antworten("OK"); // unread answers and info texts
+			Host.Antworten("OK"); // unread answers and info texts
 
-			Assert.IsType<PageTerminuebersicht>(app.Host.TopPage);
-			SQLiteConnection db = DependencyService.Get<ISQLiteDb>().GetSyncConnection();
+			Assert.IsType<PageTerminuebersicht>(Host.TopPage);
+			var db = app.Db;
 			Assert.Equal("Gebäudereinigung Sauber & Co. KG", db.ExecuteScalar<string>("select Bezeichnung from Firma where Firma_id=1"));
 			Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Firma"));
 			Assert.True(db.ExecuteScalar<int>("select count(*) from Termin") > 1);
@@ -32,20 +20,20 @@ namespace ZENLEVIA.Tests
 			Assert.Equal("30,00", clDaten.UrlaubAnspruch);
 			Assert.Equal("3,50", clDaten.UrlaubRestVorjahr);
 			Assert.True(clDaten.IstAbsenderkontoInOnlineEinstellungenVorhanden);
-			Assert.NotEmpty(((App)app.Host.App).Profilbild);
+			Assert.NotEmpty(((App)Host.App).Profilbild);
 		}
 
 		[Fact]
 		public void J2_FalschesPasswortZeigtDieMeldungDesServers()
 		{
 			erp.Einstellen(app);
-			app.Host.Eingeben("txPasswort", "falsch");
-			app.Host.Tippen("Login_weiss.png");
+			Host.Eingeben("txPasswort", "falsch");
+			Host.Tippen("Login_weiss.png");
 
-			Assert.Equal("Kein Login möglich!", app.Host.Dialog?.Titel);
-			Assert.Contains("Benutzername oder das Passwort ist falsch", app.Host.Dialog.Text);
-			app.Host.Antworten("OK");
-			Assert.IsType<PageLoginNeu>(app.Host.TopPage);
+			Assert.Equal("Kein Login möglich!", Host.Dialog?.Titel);
+			Assert.Contains("Benutzername oder das Passwort ist falsch", Host.Dialog.Text);
+			Host.Antworten("OK");
+			Assert.IsType<PageLoginNeu>(Host.TopPage);
 		}
 	}
 }

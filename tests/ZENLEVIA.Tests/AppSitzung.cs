@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using FormsHost;
+using SQLite;
+using Xamarin.Forms;
 using Xunit;
 
 // Xamarin.Forms keeps its state in statics (Application.Current, DependencyService, MessagingCenter),
@@ -14,7 +17,7 @@ namespace ZENLEVIA.Tests
 	/// <summary>
 	/// The app started headless through the FormsHost on a fresh phone (an empty data folder in the
 	/// temp folder, removed again at the end). Test classes make one per test:
-	/// <c>readonly AppSitzung app = new AppSitzung();</c> and dispose it in Dispose.
+	/// <c>readonly AppSitzung app = new AppSitzung();</c> and dispose it in Dispose (ErpTest does so with the server).
 	/// </summary>
 	public sealed class AppSitzung : IDisposable
 	{
@@ -22,6 +25,13 @@ namespace ZENLEVIA.Tests
 
 		public AppSitzung()
 		{
+			// A fresh phone: what the app keeps in statics (its appointments, what it reported last, the position)
+			// starts empty, as after a start (the tests share one process).
+			clDaten.ListeTermine.Clear();
+			clDaten.ListePersonal.Clear();
+			((System.Collections.IDictionary)typeof(clDaten).GetField("ZuletztGemeldet", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+			App.GpsButtonAn = false;
+			App.Standort_latitude = App.Standort_longitude = 0;
 			DatenOrdner = Path.Combine(Path.GetTempPath(), "zenlevia-test-" + Guid.NewGuid().ToString("N"));
 			Host = new Host(DatenOrdner);
 			Host.Start();
@@ -31,6 +41,9 @@ namespace ZENLEVIA.Tests
 		public string DatenOrdner { get; }
 
 		public Host Host { get; private set; }
+
+		/// <summary>The app's own database on the phone.</summary>
+		public SQLiteConnection Db => DependencyService.Get<ISQLiteDb>().GetSyncConnection();
 
 		/// <summary>The app is closed (it goes to sleep and saves its properties) and started again on the same phone.</summary>
 		public void Neustart()

@@ -1,9 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
-using FormsHost;
 using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
@@ -16,52 +11,8 @@ namespace ZENLEVIA.Tests
 	/// Work sheets against the ERP stand-in: J30 online sheet, J31 offline sheet, J32 e-mail, J14 take over
 	/// an archived sheet, J33 Leistungsverzeichnis.
 	/// </summary>
-	public class ArbeitsscheinTests : IDisposable
+	public class ArbeitsscheinTests : ErpTest
 	{
-		readonly ErpSitzung erp = new ErpSitzung();
-		readonly AppSitzung app = new AppSitzung();
-		readonly string bild = Path.Combine(Path.GetTempPath(), "zenlevia-as-" + Guid.NewGuid().ToString("N") + ".png");
-
-		Host Host => app.Host;
-
-		public void Dispose()
-		{
-			app.Dispose();
-			erp.Dispose();
-			File.Delete(bild);
-		}
-
-		void Anmelden()
-		{
-			erp.Anmelden(app);
-			if (Host.Dialog?.Titel == "Rückmeldungen")
-				Host.Antworten("OK");
-			Assert.IsType<PageTerminuebersicht>(Host.TopPage);
-		}
-
-		List<string> Texte(string sql)
-		{
-			using (var db = erp.Db())
-			using (var cmd = db.CreateCommand())
-			{
-				cmd.CommandText = sql;
-				var liste = new List<string>();
-				using (var r = cmd.ExecuteReader())
-					while (r.Read())
-						liste.Add(r.GetString(0));
-				return liste;
-			}
-		}
-
-		void Bild(SKColor farbe)
-		{
-			using (var b = new SKBitmap(40, 30))
-			{
-				b.Erase(farbe);
-				File.WriteAllBytes(bild, b.Encode(SKEncodedImageFormat.Png, 100).ToArray());
-			}
-		}
-
 		/// <summary>A tap on the sheet at a point in millimetres; the view is zoomed out (0.6) and not moved.</summary>
 		void Markierung(float x, float y)
 			=> Host.Execute($"{Host.Nummer("canvasView")} {(int)(clFunktionen.MMToPixel(x) * 0.6)} {(int)(clFunktionen.MMToPixel(y) * 0.6)}");
@@ -119,8 +70,7 @@ namespace ZENLEVIA.Tests
 			Host.Eingeben("edText", "Treppenhaus sauber");
 			Host.Tippen("btnSpeichern");
 			Markierung(18, 91);
-			Bild(SKColors.Orange);
-			Host.Execute("camera " + bild);
+			Host.Execute("camera " + Bild("foto.png", SKColors.Orange));
 			Host.Tippen("imgKamera");
 			Host.Tippen("btnSpeichern");
 			Assert.Equal("E-Mail", Host.Dialog?.Titel);
@@ -128,7 +78,7 @@ namespace ZENLEVIA.Tests
 
 			Assert.IsType<PageTermin>(Host.TopPage);
 			Assert.Contains("Es gibt einen Arbeitsschein/Unterschrift.", Host.Ausgabe);
-			var seiten = Texte("select s.metafile from dlgarchivseiten s join dlgarchiv a on a.id=s.archiv_id where a.ablist_id=2 order by s.seite");
+			var seiten = erp.Texte("select s.metafile from dlgarchivseiten s join dlgarchiv a on a.id=s.archiv_id where a.ablist_id=2 order by s.seite");
 			Assert.Equal(2, seiten.Count);
 			Assert.Contains("Text=2,50 Liter 1001/4006381333931 Allzweckreiniger 1 l<<RET>>4,00 Stück 1005/4260123456788 Mikrofasertuch blau", seiten[0]);
 			Assert.Contains("Id=Anmerkung_Kunde\nText=Treppenhaus sauber\n", seiten[1]);
@@ -203,14 +153,13 @@ namespace ZENLEVIA.Tests
 			Assert.Equal("Die E-Mail wurde versendet.", Host.Dialog?.Text);
 			Host.Antworten("OK");
 			Assert.Equal(new[] { "buero@mueller-immobilien.example;hausmeister@mueller-immobilien.example|Arbeitsschein 100002" },
-				Texte("select empfaenger || '|' || betreff from mailausgang where ablist_id=1 and absender='arbeitsschein@sauber-co.example'"));
+				erp.Texte("select empfaenger || '|' || betreff from mailausgang where ablist_id=1 and absender='arbeitsschein@sauber-co.example'"));
 
-			erp.Zahl("update onlineeinstellungen set absender_email=null");
+			erp.Ausfuehren("update onlineeinstellungen set absender_email=null");
 			Host.Execute("back");
 			Host.Execute("back");
 			Host.Tippen("Login_weiss.png");
-			if (Host.Dialog?.Titel == "Rückmeldungen")
-				Host.Antworten("OK");
+			RueckmeldungenBestaetigen();
 			Host.Tippen("Unterhaltsreinigung Büroflächen");
 			Assert.Contains("Es wurde in der Zentrale kein Absenderkonto eingetragen!", Host.Ausgabe);
 			Assert.Null(Host.Suchen("weiterleitenMail_weiss.png"));
@@ -219,15 +168,8 @@ namespace ZENLEVIA.Tests
 		[Fact]
 		public void J14_ArbeitsscheinPerQrCodeUebernehmenBringtDenTerminMit()
 		{
-			var qr = new BarcodeWriterPixelData { Format = BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }.Write("100001");
-			using (var b = new SKBitmap(new SKImageInfo(qr.Width, qr.Height, SKColorType.Bgra8888)))
-			{
-				Marshal.Copy(qr.Pixels, 0, b.GetPixels(), qr.Pixels.Length);
-				File.WriteAllBytes(bild, b.Encode(SKEncodedImageFormat.Png, 100).ToArray());
-			}
 			Anmelden();
-			Host.Tippen("Images.menue.png");
-			Host.Tippen("\"Arbeitsschein übernehmen\"");
+			Menue("Arbeitsschein übernehmen");
 			Host.Eingeben("enAsNummer", "999999");
 			Host.Tippen("btnLupe");
 			Assert.Contains("\"0 / 0\"", Host.Ausgabe);
@@ -237,7 +179,7 @@ namespace ZENLEVIA.Tests
 
 			Host.Tippen("btnNeu");
 			Host.Tippen("QR_weiss.png");
-			Host.Execute("scan " + bild);
+			Host.Execute("scan " + Code(BarcodeFormat.QR_CODE, "100001", 200, 200));
 			Assert.IsType<PageArbeitsscheinUebernehmen>(Host.TopPage);
 			Assert.Contains("\"1 / 2\"", Host.Ausgabe);
 			Assert.Contains("Text=Arbeitsschein 100001", Host.TopPage.FindByName<ViewMetafile>("mfViewer").MetafilesAsString[0]);
@@ -245,8 +187,7 @@ namespace ZENLEVIA.Tests
 			Assert.Equal("Arbeitsschein übernommen", Host.Dialog?.Titel);
 			Host.Antworten("OK");
 			Host.Execute("back");
-			if (Host.Dialog?.Titel == "Rückmeldungen")
-				Host.Antworten("OK");
+			RueckmeldungenBestaetigen();
 			Host.Tippen("imgKalenderWoche");
 
 			Assert.Equal(1, erp.Zahl("select count(*) from aufablist a join aufablistmitarbeiter m on m.ablist_id=a.id where a.id=12 and a.personal_id=1 and m.personal_id=1"));
@@ -258,8 +199,7 @@ namespace ZENLEVIA.Tests
 		{
 			Anmelden();
 			Host.Tippen("Unterhaltsreinigung Büroflächen");
-			Host.Tippen("Images.menue.png");
-			Host.Tippen("\"Leistungsverzeichnis\"");
+			Menue("Leistungsverzeichnis");
 
 			Assert.Contains("row lvListe \"Unterhaltsreinigung\"", Host.Ausgabe);
 			Host.Eingeben("Suche...", "wc");

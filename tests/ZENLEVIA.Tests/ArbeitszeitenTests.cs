@@ -1,26 +1,12 @@
 using System;
 using System.Linq;
-using FormsHost;
-using SQLite;
-using Xamarin.Forms;
 using Xunit;
 
 namespace ZENLEVIA.Tests
 {
 	/// <summary>J8: working times of a day (PageArbeitszeiten) recorded, edited and deleted, and sent to the ERP stand-in.</summary>
-	public class ArbeitszeitenTests : IDisposable
+	public class ArbeitszeitenTests : ErpTest
 	{
-		readonly ErpSitzung erp = new ErpSitzung();
-		readonly AppSitzung app = new AppSitzung();
-
-		Host Host => app.Host;
-
-		public void Dispose()
-		{
-			app.Dispose();
-			erp.Dispose();
-		}
-
 		/// <summary>The input next to a field's label: the clock button, or the time picker once set.</summary>
 		int Feld(string bezeichnung, int wievielte = 1) =>
 			Host.Eintraege.Where(e => e.Text.StartsWith("\"" + bezeichnung + "\"")).ElementAt(wievielte - 1).Nummer + 1;
@@ -43,9 +29,8 @@ namespace ZENLEVIA.Tests
 		public void J8_ErfassenAendernLoeschenErreichtDenServer()
 		{
 			string gestern = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
-			erp.Anmelden(app);
-			Host.Antworten("OK");
-			SQLiteConnection db = DependencyService.Get<ISQLiteDb>().GetSyncConnection();
+			Anmelden();
+			var db = app.Db;
 
 			GesternOeffnen();
 			Zeit("Arbeitstag Beginn", "07:00");

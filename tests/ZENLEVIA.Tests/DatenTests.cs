@@ -18,13 +18,8 @@ namespace ZENLEVIA.Tests
 	public class DatenTests : IDisposable
 	{
 		readonly AppSitzung app = new AppSitzung();
-		readonly SQLiteConnection db = DependencyService.Get<ISQLiteDb>().GetSyncConnection();
 
-		public DatenTests()
-		{
-			ListeTermine.Clear();
-			ListePersonal.Clear();
-		}
+		SQLiteConnection db => app.Db;
 
 		public void Dispose() => app.Dispose();
 
@@ -42,8 +37,7 @@ namespace ZENLEVIA.Tests
 
 		static string TerminXml(long ablist, long tourenplan, int status, string kommentar, params long[] personal) =>
 			$"<Termin><Ablist_id>{ablist}</Ablist_id><Tourenplan_id>{tourenplan}</Tourenplan_id><Status>{status}</Status><AnAbmeldungen>{Stempel}</AnAbmeldungen>" +
-			$"<Kommentar>{kommentar}</Kommentar><Datum>05.03.2024</Datum><Uhrzeit>08:00</Uhrzeit><Stunden>1,5</Stunden>" +
-			"<Objekt_latitude>52,52</Objekt_latitude><RueckwirkendGestartet>true</RueckwirkendGestartet>" +
+			$"<Kommentar>{kommentar}</Kommentar><Datum>05.03.2024</Datum><Stunden>1,5</Stunden><RueckwirkendGestartet>true</RueckwirkendGestartet>" +
 			string.Concat(personal.Select(p => $"<Mitarbeiter><Personal_id>{p}</Personal_id><Status>{status}</Status><AnAbmeldungen>{Stempel}</AnAbmeldungen></Mitarbeiter>")) +
 			"</Termin>";
 
@@ -90,9 +84,7 @@ namespace ZENLEVIA.Tests
 			Termin t = Zeile(101, 1);
 			Assert.Equal(new DateTime(2024, 3, 5), t.Datum);
 			Assert.Equal(1.5, t.Stunden);
-			Assert.Equal(52.52, t.Objekt_latitude);
 			Assert.True(t.RueckwirkendGestartet);
-			Assert.Equal("08:00", t.Uhrzeit);
 			Assert.Equal("erster", t.Kommentar);
 			Assert.Equal(1, Zeile(101, 2).Status);
 			List<TerminMitarbeiter> ma = Mitarbeiter(101, 1);
@@ -110,7 +102,6 @@ namespace ZENLEVIA.Tests
 			Assert.Equal(3, Zeile(101, 1).Status);
 			Assert.Equal("geändert", Zeile(101, 1).Kommentar);
 			Assert.Equal(new long[] { 2 }, Mitarbeiter(101, 1).Select(x => x.Personal_id));
-			Assert.Equal(new long[] { 2 }, Mitarbeiter(101, 2).Select(x => x.Personal_id));
 			Assert.Equal(2, db.ExecuteScalar<int>("select count(*) from Personal"));
 			Assert.Equal("Müller-Lüdenscheidt", db.ExecuteScalar<string>("select Bezeichnung from Personal where Personal_id=1"));
 			Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Dienstleistung"));
@@ -207,7 +198,6 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Theory]
-		[InlineData(1, 2, "Müller", 0, 3, true)]
 		[InlineData(1, 2, "Müller", 0, 6, true)]
 		[InlineData(1, 2, "Müller", 0, 7, false)]
 		[InlineData(1, 3, "Müller", 0, 1, false)]

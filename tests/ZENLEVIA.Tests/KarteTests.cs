@@ -1,34 +1,18 @@
-using System;
 using System.Linq;
-using FormsHost;
 using Xunit;
 
 namespace ZENLEVIA.Tests
 {
 	/// <summary>J18: the map of the listed appointments' customers/sites (PageMap from the overview's menu).</summary>
-	public class KarteTests : IDisposable
+	public class KarteTests : ErpTest
 	{
-		readonly ErpSitzung erp = new ErpSitzung();
-		readonly AppSitzung app = new AppSitzung();
-
-		Host Host => app.Host;
-
-		public void Dispose()
-		{
-			App.Standort_latitude = App.Standort_longitude = 0;
-			app.Dispose();
-			erp.Dispose();
-		}
-
 		/// <summary>Logs in, sets the position and opens the map from the menu; the sites of the listed appointments.</summary>
 		string[] KarteOeffnen()
 		{
-			erp.Anmelden(app);
-			Host.Antworten("OK");
-			var orte = Host.Eintraege.Where(e => e.Art == "row").Select(e => ((clDaten.clTermin)e.Element.BindingContext).Bezeichnung).Distinct().ToArray();
+			Anmelden();
+			var orte = Zeilen<clDaten.clTermin>().Select(t => t.Bezeichnung).Distinct().ToArray();
 			Host.Execute("gps 48.1374 11.5755");
-			Host.Tippen("Images.menue.png");
-			Host.Tippen("\"Karten-/Terminübersicht\"");
+			Menue("Karten-/Terminübersicht");
 			return orte;
 		}
 
@@ -49,7 +33,7 @@ namespace ZENLEVIA.Tests
 			Host.Tippen("Checked.png");
 			Assert.IsType<PageTerminuebersicht>(Host.TopPage);
 			Assert.Contains($"search sbSuche = \"{orte[0]}\"", Host.Ausgabe);
-			Assert.All(Host.Eintraege.Where(e => e.Art == "row"), e => Assert.StartsWith($"row lvTermine \"{orte[0]}", e.Text));
+			Assert.All(Zeilen(), z => Assert.StartsWith($"row lvTermine \"{orte[0]}", z));
 		}
 
 		[Fact]

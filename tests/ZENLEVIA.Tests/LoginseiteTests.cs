@@ -1,6 +1,5 @@
 using System;
 using FormsHost;
-using SQLite;
 using Xamarin.Forms;
 using Xunit;
 
@@ -55,7 +54,7 @@ namespace ZENLEVIA.Tests
 		[Fact]
 		public void J4_DatenbankLoeschenLeertDieTabellenNachDerRueckfrage()
 		{
-			SQLiteConnection db = DependencyService.Get<ISQLiteDb>().GetSyncConnection();
+			var db = app.Db;
 			db.Insert(new Firma { Firma_id = 1, Bezeichnung = "Firma" });
 			db.Insert(new Personal());
 			db.Insert(new Artikel());

@@ -1,11 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using FormsHost;
 using SkiaSharp;
-using SQLite;
-using Xamarin.Forms;
 using Xunit;
 
 namespace ZENLEVIA.Tests
@@ -14,52 +10,11 @@ namespace ZENLEVIA.Tests
 	/// The overview's menu against the ERP stand-in: J10 remark, J12 staff, J15 on-call appointments, J16 forward,
 	/// J17 release, J19 leave, J20 absence, J21 sent log, J35 push.
 	/// </summary>
-	public class MenueTests : IDisposable
+	public class MenueTests : ErpTest
 	{
-		readonly ErpSitzung erp = new ErpSitzung();
-		readonly AppSitzung app = new AppSitzung();
-		readonly string bild = Path.Combine(Path.GetTempPath(), "zenlevia-bild-" + Guid.NewGuid().ToString("N") + ".png");
-
-		Host Host => app.Host;
-
-		static SQLiteConnection Lokal => DependencyService.Get<ISQLiteDb>().GetSyncConnection();
-
 		static string Tag(int tage) => DateTime.Today.AddDays(tage).ToString("dd.MM.yyyy");
 
 		static string Iso(int tage) => DateTime.Today.AddDays(tage).ToString("yyyy-MM-dd");
-
-		public MenueTests()
-		{
-			using (var b = new SKBitmap(40, 30))
-			{
-				b.Erase(SKColors.Orange);
-				File.WriteAllBytes(bild, b.Encode(SKEncodedImageFormat.Png, 100).ToArray());
-			}
-		}
-
-		public void Dispose()
-		{
-			app.Dispose();
-			erp.Dispose();
-			File.Delete(bild);
-		}
-
-		/// <summary>Login; the overview's note about unread infotexts/answers is confirmed.</summary>
-		void Anmelden()
-		{
-			erp.Anmelden(app);
-			if (Host.Dialog?.Titel == "Rückmeldungen")
-				Host.Antworten("OK");
-			Assert.IsType<PageTerminuebersicht>(Host.TopPage);
-		}
-
-		void Menue(string eintrag)
-		{
-			Host.Tippen("Images.menue.png");
-			Host.Tippen($"\"{eintrag}\"");
-		}
-
-		List<string> Zeilen() => Host.Eintraege.Where(e => e.Art == "row").Select(e => e.Text).ToList();
 
 		[Fact]
 		public void J10_BemerkungMitFotosKommtMitAnlagenBeimServerAn()
@@ -70,6 +25,7 @@ namespace ZENLEVIA.Tests
 			Assert.Equal("Bitte geben Sie einen Text ein.", Host.Dialog?.Text);
 			Host.Antworten("OK");
 
+			string bild = Bild("foto.png", SKColors.Orange);
 			Host.Execute("camera " + bild);
 			Host.Tippen("Kamera_weiss.png");
 			Host.Execute("camera " + bild);
@@ -86,8 +42,8 @@ namespace ZENLEVIA.Tests
 			Assert.Equal(1, erp.Zahl("select count(*) from perappinfo where personal_id=1 and kz=3 and text='Leiter im Keller defekt' and rmstatus=1"));
 			Assert.Equal(2, erp.Zahl("select count(*) from perappinfoanlagen a join perappinfo i on i.id=a.appinfo_id " +
 				"where i.text='Leiter im Keller defekt' and length(a.anlage)=" + new FileInfo(bild).Length));
-			Assert.Equal(1, Lokal.ExecuteScalar<int>("select count(*) from AppInfo where kz=3 and rm=1 and gesendet_kz=1"));
-			Assert.Equal(new[] { "Galerie", "Galerie" }, Lokal.Query<AppInfoAnlagen>("select * from AppInfoAnlagen order by lfdnr").Select(a => a.ursprung));
+			Assert.Equal(1, app.Db.ExecuteScalar<int>("select count(*) from AppInfo where kz=3 and rm=1 and gesendet_kz=1"));
+			Assert.Equal(new[] { "Galerie", "Galerie" }, app.Db.Query<AppInfoAnlagen>("select * from AppInfoAnlagen order by lfdnr").Select(a => a.ursprung));
 		}
 
 		[Fact]
@@ -151,9 +107,8 @@ namespace ZENLEVIA.Tests
 			Host.Antworten("Ja");
 			Assert.Equal("Termine angelegt", Host.Dialog?.Titel);
 			Host.Antworten("OK");
-			Host.Tippen("pfeil_menue.png");
-			if (Host.Dialog?.Titel == "Rückmeldungen")
-				Host.Antworten("OK");
+			Zurueck();
+			RueckmeldungenBestaetigen();
 
 			Assert.Equal(vorher + 2, erp.Zahl("select count(*) from aufablist where personal_id=1"));
 			Assert.Equal(1, erp.Zahl($"select count(*) from aufablist where personal_id=1 and position_id=4 and datum='{Iso(0)}'"));
@@ -165,7 +120,7 @@ namespace ZENLEVIA.Tests
 		public void J16_TermineAnEinTeamWeiterleitenEntferntSieLokal()
 		{
 			Anmelden();
-			int termine = Lokal.ExecuteScalar<int>("select count(*) from Termin");
+			int termine = app.Db.ExecuteScalar<int>("select count(*) from Termin");
 			Menue("Termine weiterleiten");
 			Host.Tippen("Unterhaltsreinigung (3)");
 			Host.Tippen("btnWeiterleiten");
@@ -179,14 +134,13 @@ namespace ZENLEVIA.Tests
 			Assert.Equal("Möchten Sie die 2 Termine an Team Süd weiterleiten?", Host.Dialog?.Text);
 			Host.Antworten("Ja");
 			Host.Antworten("OK");
-			if (Host.Dialog?.Titel == "Rückmeldungen")
-				Host.Antworten("OK");
+			RueckmeldungenBestaetigen();
 
 			Assert.Equal(2, erp.Zahl("select count(*) from aufablist where id in (3, 4) and personal_id=0 and team_id=2"));
 			Assert.Equal(0, erp.Zahl("select count(*) from aufablistmitarbeiter where ablist_id in (3, 4) and personal_id=1"));
-			Assert.Equal(termine - 2, Lokal.ExecuteScalar<int>("select count(*) from Termin"));
-			Assert.Equal(0, Lokal.ExecuteScalar<int>("select count(*) from Termin where Ablist_id in (3, 4)"));
-			Assert.Equal(0, Lokal.ExecuteScalar<int>("select count(*) from TerminMitarbeiter where Ablist_id in (3, 4)"));
+			Assert.Equal(termine - 2, app.Db.ExecuteScalar<int>("select count(*) from Termin"));
+			Assert.Equal(0, app.Db.ExecuteScalar<int>("select count(*) from Termin where Ablist_id in (3, 4)"));
+			Assert.Equal(0, app.Db.ExecuteScalar<int>("select count(*) from TerminMitarbeiter where Ablist_id in (3, 4)"));
 			Assert.DoesNotContain("Verkaufsraum", Host.Ausgabe);
 		}
 
@@ -203,12 +157,11 @@ namespace ZENLEVIA.Tests
 			Host.Antworten("Ja");
 			Assert.Equal("freigegeben", Host.Dialog?.Titel);
 			Host.Antworten("OK");
-			if (Host.Dialog?.Titel == "Rückmeldungen")
-				Host.Antworten("OK");
+			RueckmeldungenBestaetigen();
 
 			Assert.Equal(1, erp.Zahl("select count(*) from aufablist where id=3 and personal_id=0 and freigegeben=1"));
-			Assert.Equal(0, Lokal.ExecuteScalar<int>("select count(*) from Termin where Ablist_id=3"));
-			Assert.Equal(1, Lokal.ExecuteScalar<int>("select count(*) from Termin where Ablist_id=4"));
+			Assert.Equal(0, app.Db.ExecuteScalar<int>("select count(*) from Termin where Ablist_id=3"));
+			Assert.Equal(1, app.Db.ExecuteScalar<int>("select count(*) from Termin where Ablist_id=4"));
 			Assert.DoesNotContain("Verkaufsraum", Host.Ausgabe);
 			Assert.Contains("Glasreinigung Fensterfront", Host.Ausgabe);
 		}
@@ -233,7 +186,7 @@ namespace ZENLEVIA.Tests
 			Host.Antworten("OK");
 
 			Assert.Equal(1, erp.Zahl($"select count(*) from perappinfo where personal_id=1 and kz=1 and von='{Iso(20)}' and bis='{Iso(24)}' and text='Familienfeier' and rmstatus=1"));
-			Assert.Equal(1, Lokal.ExecuteScalar<int>("select count(*) from AppInfo where kz=1 and gesendet_kz=1"));
+			Assert.Equal(1, app.Db.ExecuteScalar<int>("select count(*) from AppInfo where kz=1 and gesendet_kz=1"));
 		}
 
 		[Fact]
@@ -243,6 +196,7 @@ namespace ZENLEVIA.Tests
 			Menue("Krankheit/Fehlzeit melden");
 			Host.Eingeben("dpVon", Tag(-1));
 			Host.Eingeben("dpBis", Tag(2));
+			string bild = Bild("foto.png", SKColors.Orange);
 			Host.Execute("camera " + bild);
 			Host.Tippen("Kamera_weiss.png");
 			Host.Execute("camera " + bild);
@@ -256,8 +210,8 @@ namespace ZENLEVIA.Tests
 			Host.Antworten("OK");
 
 			Assert.Equal(2, erp.Zahl($"select count(*) from perappinfoanlagen a join perappinfo i on i.id=a.appinfo_id where i.kz=2 and i.von='{Iso(-1)}' and i.bis='{Iso(2)}'"));
-			Assert.Equal(1, Lokal.ExecuteScalar<int>("select count(*) from AppInfo"));
-			Assert.Equal(2, Lokal.ExecuteScalar<int>("select count(*) from AppInfoAnlagen"));
+			Assert.Equal(1, app.Db.ExecuteScalar<int>("select count(*) from AppInfo"));
+			Assert.Equal(2, app.Db.ExecuteScalar<int>("select count(*) from AppInfoAnlagen"));
 		}
 
 		[Fact]
@@ -273,7 +227,7 @@ namespace ZENLEVIA.Tests
 			Host.Tippen("senden_button_gruen.png");
 			Assert.Equal("Kein Login möglich!", Host.Dialog?.Titel);
 			Host.Antworten("OK");
-			Host.Tippen("pfeil_menue.png");
+			Zurueck();
 			Menue("Protokoll Urlaub/Krank/Bemerkung");
 
 			var zeilen = Zeilen();
@@ -291,14 +245,8 @@ namespace ZENLEVIA.Tests
 			app.Neustart();
 			Anmelden();
 			Assert.Equal(1, erp.Zahl("select count(*) from appbenutzer where personal_id=1 and push_user_id='push-4711'"));
-			using (var db = erp.Db())
-			using (var cmd = db.CreateCommand())
-			{
-				cmd.CommandText = "insert into aufablist (id, tourenplan_id, position_id, personal_id, datum, uhrzeit, stunden) values (40, 7, 6, 1, @d, '16:00', 4); " +
-					"insert into aufablistmitarbeiter (ablist_id, personal_id) values (40, 1)";
-				cmd.Parameters.AddWithValue("@d", Iso(0));
-				cmd.ExecuteNonQuery();
-			}
+			erp.Ausfuehren("insert into aufablist (id, tourenplan_id, position_id, personal_id, datum, uhrzeit, stunden) values (40, 7, 6, 1, date('now', 'localtime'), '16:00', 4); " +
+				"insert into aufablistmitarbeiter (ablist_id, personal_id) values (40, 1)");
 
 			Host.Execute("push Neuer Termin");
 			Assert.True(App.NeuePushNachrichten);

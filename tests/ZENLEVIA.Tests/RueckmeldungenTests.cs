@@ -1,31 +1,14 @@
 using System;
 using System.Linq;
-using FormsHost;
 using Xunit;
 
 namespace ZENLEVIA.Tests
 {
 	/// <summary>J11: answers and info texts from the office (PageRueckmeldungen), marked read on the server.</summary>
-	public class RueckmeldungenTests : IDisposable
+	public class RueckmeldungenTests : ErpTest
 	{
-		readonly ErpSitzung erp = new ErpSitzung();
-		readonly AppSitzung app = new AppSitzung();
-
-		Host Host => app.Host;
-
-		public void Dispose()
-		{
-			app.Dispose();
-			erp.Dispose();
-		}
-
-		string[] Zeilen() => Host.Eintraege.Where(e => e.Art == "row").Select(e => e.Text.Split('"')[1]).ToArray();
-
-		void Menue(string eintrag)
-		{
-			Host.Tippen("Images.menue.png");
-			Host.Tippen($"\"{eintrag}\"");
-		}
+		/// <summary>The rows' texts.</summary>
+		string[] Texte() => Zeilen().Select(z => z.Split('"')[1]).ToArray();
 
 		[Fact]
 		public void J11_AntwortenUndInfotexteWerdenGefiltertUndAlsGelesenGemeldet()
@@ -35,16 +18,16 @@ namespace ZENLEVIA.Tests
 			Host.Antworten("OK");
 			Menue("Infotexte/Antworten");
 
-			Assert.Equal(6, Zeilen().Length);
+			Assert.Equal(6, Texte().Length);
 			Assert.Contains("Urlaubsanfrage  (Ungelesene Antwort!) | Ihr Urlaub wurde genehmigt. | Angefordert: " +
-				DateTime.Today.AddDays(-5).ToString("dd.MM.yyyy") + " Antwort: " + DateTime.Today.AddDays(-1).ToString("dd.MM.yyyy"), Zeilen());
+				DateTime.Today.AddDays(-5).ToString("dd.MM.yyyy") + " Antwort: " + DateTime.Today.AddDays(-1).ToString("dd.MM.yyyy"), Texte());
 			Host.Eingeben("piArt", "Infotexte");
 			Host.Eingeben("piStatus", "Gelesen");
 			Assert.Equal(new[] { "Infotext | Betriebsversammlung am Freitag um 15 Uhr. | Gesendet von: Sabine Brandt (Büro) am: " +
-				DateTime.Today.AddDays(-6).ToString("dd.MM.yyyy") }, Zeilen());
+				DateTime.Today.AddDays(-6).ToString("dd.MM.yyyy") }, Texte());
 			Host.Eingeben("piArt", "Allgemeine Infos");
 			Host.Eingeben("piStatus", "Offen");
-			Assert.Single(Zeilen(), z => z.Contains("Der Staubsauger im Bürohaus ist defekt.") && z.Contains("Es gibt noch keine Rückmeldung."));
+			Assert.Single(Texte(), z => z.Contains("Der Staubsauger im Bürohaus ist defekt.") && z.Contains("Es gibt noch keine Rückmeldung."));
 
 			// Read on the server: the login's infotexts (1, 2) and answer (1); another person's stay unread.
 			Assert.Equal(2, erp.Zahl($"select count(*) from mabinfotext where id in (1, 2) and status=1 and abgeholtam='{DateTime.Today:yyyy-MM-dd}'"));
@@ -53,15 +36,10 @@ namespace ZENLEVIA.Tests
 			Assert.Equal(2, erp.Zahl("select rmstatus from perappinfo where id=4"));
 
 			// The overview's count drops to nothing, and a new answer is counted again.
-			Host.Tippen("pfeil_menue.png");
+			Zurueck();
 			Menue("Neue Termine abrufen");
 			Assert.Null(Host.Dialog);
-			using (var db = erp.Db())
-			using (var cmd = db.CreateCommand())
-			{
-				cmd.CommandText = "update perappinfo set rmstatus=2, rmtext='Wird repariert.' where id=2";
-				cmd.ExecuteNonQuery();
-			}
+			erp.Ausfuehren("update perappinfo set rmstatus=2, rmtext='Wird repariert.' where id=2");
 			Menue("Neue Termine abrufen");
 			Assert.Equal("Sie haben einen Infotext oder eine Rückmeldung auf Ihre Anfragen erhalten.", Host.Dialog?.Text);
 			Host.Antworten("OK");

@@ -1,31 +1,13 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
-using SkiaSharp;
 using Xunit;
 using ZXing;
-using ZXing.Common;
 
 namespace ZENLEVIA.Tests
 {
 	/// <summary>What an appointment lists: J27 staff, J28 articles, J29 services.</summary>
 	public class TerminPositionenTests : TerminSitzung
 	{
-		/// <summary>An EAN-13 barcode as the scanner's camera sees it.</summary>
-		string Barcode(string ean)
-		{
-			var pixel = new BarcodeWriterPixelData { Format = BarcodeFormat.EAN_13, Options = new EncodingOptions { Width = 300, Height = 120, Margin = 10 } }.Write(ean);
-			string datei = Path.Combine(app.DatenOrdner, ean + ".png");
-			using (var bild = new SKBitmap(new SKImageInfo(pixel.Width, pixel.Height, SKColorType.Bgra8888, SKAlphaType.Premul)))
-			{
-				Marshal.Copy(pixel.Pixels, 0, bild.GetPixels(), pixel.Pixels.Length);
-				using (var daten = bild.Encode(SKEncodedImageFormat.Png, 100))
-					File.WriteAllBytes(datei, daten.ToArray());
-			}
-			return datei;
-		}
-
 		[Fact]
 		public void J27_MitarbeiterHinzufuegenEntfernenStartenPausierenStoppen()
 		{
@@ -48,7 +30,7 @@ namespace ZENLEVIA.Tests
 			Host.Execute("net off");
 			Host.Tippen("Lena Neu");
 			Host.Execute("net on");
-			Assert.Equal(4, Host.Eintraege.Count(e => e.Art == "row"));
+			Assert.Equal(4, Zeilen().Count);
 
 			ZeileTippen<clDaten.clMitarbeiter>(m => m.Personal.Personal_id == 2);
 			Assert.IsType<PagePersonaldetails>(Host.TopPage);
@@ -57,7 +39,7 @@ namespace ZENLEVIA.Tests
 			MinusTippen<clDaten.clMitarbeiter>(m => m.Personal.Personal_id == 2);
 			Host.Antworten("Ja");
 			Zurueck();
-			Assert.Equal("1,3,7", Server("select group_concat(personal_id) from (select personal_id from aufablistmitarbeiter where ablist_id=2 order by personal_id)"));
+			Assert.Equal("1,3,7", erp.Text("select group_concat(personal_id) from (select personal_id from aufablistmitarbeiter where ablist_id=2 order by personal_id)"));
 
 			// Weber starts (her start moved back), pauses and stops.
 			DateTime beginn = DateTime.Now.AddMinutes(-20);
@@ -72,8 +54,8 @@ namespace ZENLEVIA.Tests
 			Host.Tippen("Aufnahme_weiss.png");
 			Assert.Contains("Status (beendet)", Host.Ausgabe);
 			Zurueck();
-			Assert.Equal("3", Server("select status from aufablistmitarbeiter where ablist_id=2 and personal_id=3"));
-			Assert.StartsWith(Stempel(beginn) + ":00;", Server("select ananmeldungen from aufablistmitarbeiter where ablist_id=2 and personal_id=3"));
+			Assert.Equal("3", erp.Text("select status from aufablistmitarbeiter where ablist_id=2 and personal_id=3"));
+			Assert.StartsWith(Stempel(beginn) + ":00;", erp.Text("select ananmeldungen from aufablistmitarbeiter where ablist_id=2 and personal_id=3"));
 
 			// Müller is the only one signed on while the appointment runs.
 			ZeileTippen<clDaten.clMitarbeiter>(m => m.Personal.Personal_id == 1);
@@ -95,18 +77,18 @@ namespace ZENLEVIA.Tests
 			Host.Eingeben("sbServerSuche", "reiniger");
 			Host.Tippen("btnLupe");
 			Assert.IsType<PageInfo>(Host.TopPage);
-			Assert.Equal(2, Host.Eintraege.Count(e => e.Art == "row"));
+			Assert.Equal(2, Zeilen().Count);
 			Host.Tippen("Glasreiniger");
 			Host.Eingeben("enMenge", "1,5");
 			Host.Tippen("btnUebernehmen");
 
 			Host.Tippen("Images.Plus.png");
 			Host.Tippen("btnQrCode");
-			Host.Execute("scan " + Barcode("4006381333931"));
+			Host.Execute("scan " + Code(BarcodeFormat.EAN_13, "4006381333931", 300, 120));
 			Assert.Contains("\"1001/4006381333931\"", Host.Ausgabe);
 			Host.Eingeben("enMenge", "3");
 			Host.Tippen("btnUebernehmen");
-			Assert.Equal("2:15 1:30", Server("select group_concat(artikel_id || ':' || cast(menge*10 as int), ' ') from (select * from aufablistartikel where ablist_id=3 order by lfdnr)"));
+			Assert.Equal("2:15 1:30", erp.Text("select group_concat(artikel_id || ':' || cast(menge*10 as int), ' ') from (select * from aufablistartikel where ablist_id=3 order by lfdnr)"));
 
 			Host.Tippen("Bestellung_weiss.png");
 			Assert.IsType<PageWeitereArtikel>(Host.TopPage);
@@ -116,14 +98,14 @@ namespace ZENLEVIA.Tests
 			MinusTippen<clDaten.clArtikel>(a => a.Artikel_id == 1);
 			Host.Antworten("Ja");
 			Zurueck();
-			Assert.Equal("2:25:Liter", Server("select group_concat(artikel_id || ':' || cast(menge*10 as int) || ':' || mengeneinheit) from aufablistartikel where ablist_id=3"));
-			Assert.Equal(2.5, Lokal.ExecuteScalar<double>("select Menge from TerminArtikel where Ablist_id=3 and Artikel_id=2"));
-			Assert.Equal(1, Lokal.ExecuteScalar<int>("select count(*) from TerminArtikel where Ablist_id=3"));
+			Assert.Equal("2:25:Liter", erp.Text("select group_concat(artikel_id || ':' || cast(menge*10 as int) || ':' || mengeneinheit) from aufablistartikel where ablist_id=3"));
+			Assert.Equal(2.5, app.Db.ExecuteScalar<double>("select Menge from TerminArtikel where Ablist_id=3 and Artikel_id=2"));
+			Assert.Equal(1, app.Db.ExecuteScalar<int>("select count(*) from TerminArtikel where Ablist_id=3"));
 
 			// Both stay among the last used articles.
 			Host.Tippen("Images.Plus.png");
 			Host.Tippen("btnZuletzt");
-			Assert.Equal(2, Host.Eintraege.Count(e => e.Art == "row"));
+			Assert.Equal(2, Zeilen().Count);
 		}
 
 		[Fact]
@@ -148,7 +130,7 @@ namespace ZENLEVIA.Tests
 				Host.Eingeben("enText", text);
 				Host.Tippen("btnUebernehmen");
 			}
-			Assert.Equal("2", Server("select count(*) from aufablistdienstleistungen where ablist_id=3"));
+			Assert.Equal("2", erp.Text("select count(*) from aufablistdienstleistungen where ablist_id=3"));
 
 			Host.Tippen("dienstleistung_weiss.png");
 			Assert.IsType<PageWeitereDienstleistungen>(Host.TopPage);
@@ -158,8 +140,8 @@ namespace ZENLEVIA.Tests
 			MinusTippen<clDaten.clDienstleistung>(d => d.Dienstleistung_id == 3);
 			Host.Antworten("Ja");
 			Zurueck();
-			Assert.Equal("1:15:Std.:Keller nach Wasserschaden", Server("select group_concat(dienstleistung_id || ':' || cast(menge*10 as int) || ':' || mengeneinheit || ':' || text) from aufablistdienstleistungen where ablist_id=3"));
-			Assert.Equal(1, Lokal.ExecuteScalar<int>("select count(*) from TerminDienstleistung where Ablist_id=3"));
+			Assert.Equal("1:15:Std.:Keller nach Wasserschaden", erp.Text("select group_concat(dienstleistung_id || ':' || cast(menge*10 as int) || ':' || mengeneinheit || ':' || text) from aufablistdienstleistungen where ablist_id=3"));
+			Assert.Equal(1, app.Db.ExecuteScalar<int>("select count(*) from TerminDienstleistung where Ablist_id=3"));
 		}
 	}
 }

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using FormsHost;
 using SkiaSharp;
-using SQLite;
 using Xamarin.Forms;
 using Xunit;
 
@@ -13,32 +11,8 @@ namespace ZENLEVIA.Tests
 	/// mueller logged in against the ERP stand-in; an appointment is opened by tapping its row in the
 	/// overview, as the user does.
 	/// </summary>
-	public abstract class TerminSitzung : IDisposable
+	public abstract class TerminSitzung : ErpTest
 	{
-		protected readonly ErpSitzung erp = new ErpSitzung();
-		protected readonly AppSitzung app = new AppSitzung();
-
-		protected Host Host => app.Host;
-
-		protected SQLiteConnection Lokal => DependencyService.Get<ISQLiteDb>().GetSyncConnection();
-
-		public void Dispose()
-		{
-			app.Dispose();
-			erp.Dispose();
-		}
-
-		protected void Anmelden()
-		{
-			erp.Anmelden(app);
-			if (Host.Dialog?.Titel == "Rückmeldungen")
-				Host.Antworten("OK");
-		}
-
-		/// <summary>Taps the list row whose item is a T that fits.</summary>
-		protected void ZeileTippen<T>(Func<T, bool> passt) =>
-			Host.Execute(Host.Eintraege.First(e => e.Art == "row" && e.Element.BindingContext is T x && passt(x)).Nummer.ToString());
-
 		/// <summary>Taps the minus (delete) button of the list row whose item is a T that fits.</summary>
 		protected void MinusTippen<T>(Func<T, bool> passt) =>
 			Host.Execute(Host.Eintraege.First(e => e.Art != "row" && e.Text.Contains("Minus.png") && e.Element.BindingContext is T x && passt(x)).Nummer.ToString());
@@ -49,14 +23,6 @@ namespace ZENLEVIA.Tests
 			Assert.IsType<PageTermin>(Host.TopPage);
 		}
 
-		protected void Zurueck() => Host.Tippen("pfeil_menue.png");
-
-		protected void MenuWaehlen(string eintrag)
-		{
-			Host.Tippen("Images.menue.png");
-			Host.Tippen($"\"{eintrag}\"");
-		}
-
 		/// <summary>The seed's running appointment began in the morning: late in the day a pause asks first.</summary>
 		protected void UeberZehnStunden()
 		{
@@ -64,31 +30,7 @@ namespace ZENLEVIA.Tests
 				Host.Antworten("Ja");
 		}
 
-		/// <summary>One value from the server's database, as text.</summary>
-		protected string Server(string sql)
-		{
-			using (var db = erp.Db())
-			using (var cmd = db.CreateCommand())
-			{
-				cmd.CommandText = sql;
-				return Convert.ToString(cmd.ExecuteScalar(), System.Globalization.CultureInfo.InvariantCulture);
-			}
-		}
-
 		protected static string Stempel(DateTime t) => t.ToString("dd.MM.yyyy HH:mm");
-
-		/// <summary>A small picture as a camera would store it (in the phone's folder, removed at the end).</summary>
-		protected string Bild(string name, SKColor farbe)
-		{
-			string datei = Path.Combine(app.DatenOrdner, name);
-			using (var bild = new SKBitmap(64, 48))
-			{
-				bild.Erase(farbe);
-				using (var daten = bild.Encode(name.EndsWith(".png") ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, 80))
-					File.WriteAllBytes(datei, daten.ToArray());
-			}
-			return datei;
-		}
 	}
 
 	/// <summary>The appointment page PageTermin: J22 start/pause/stop, J23 photos, J24 comment, J25 position text, J26 site details, J34 next appointment and stamps.</summary>
@@ -107,7 +49,7 @@ namespace ZENLEVIA.Tests
 			Host.Tippen("Aufnahme_start_weiss.png");
 			Assert.Equal("Offener Termin", Host.Dialog?.Titel);
 			Host.Antworten("OK");
-			MenuWaehlen("Rückwirkender Stop");
+			Menue("Rückwirkender Stop");
 			Assert.IsType<PageDatumZeit>(Host.TopPage);
 			Host.Tippen("btnUebernehmen");
 			Assert.Equal("Nicht gestartet", Host.Dialog?.Titel);
@@ -117,33 +59,33 @@ namespace ZENLEVIA.Tests
 			Oeffnen(2);
 			Host.Tippen("Aufnahme_stop_weiss.png");
 			UeberZehnStunden();
-			Assert.Equal("2", Server("select status from aufablist where id=2"));
-			Assert.Equal("2", Server("select status from aufablistmitarbeiter where ablist_id=2 and personal_id=1"));
+			Assert.Equal("2", erp.Text("select status from aufablist where id=2"));
+			Assert.Equal("2", erp.Text("select status from aufablistmitarbeiter where ablist_id=2 and personal_id=1"));
 			// Stopped while paused: the pause's entry closes the last pair, no further entry.
 			Host.Tippen("Aufnahme_weiss.png");
 			if (Host.Dialog?.Titel == "Arbeitsschein fehlt")
 				Host.Antworten("OK");
-			Assert.Equal("3", Server("select status from aufablist where id=2"));
-			Assert.Equal(0, Server("select ananmeldungen from aufablist where id=2").Split(';').Length % 2);
+			Assert.Equal("3", erp.Text("select status from aufablist where id=2"));
+			Assert.Equal(0, erp.Text("select ananmeldungen from aufablist where id=2").Split(';').Length % 2);
 			Zurueck();
 
 			// Started back-dated, together with 6 but not 16 (ticked off in the choice).
 			DateTime beginn = DateTime.Now.AddMinutes(-30);
 			Oeffnen(4);
-			MenuWaehlen("Rückwirkender Start");
+			Menue("Rückwirkender Start");
 			Host.Eingeben("dpDatum", beginn.ToString("dd.MM.yyyy"));
 			Host.Eingeben("tpUhrzeit", beginn.ToString("HH:mm"));
 			Host.Tippen("btnUebernehmen");
 			Assert.Equal("Weitere Termine", Host.Dialog?.Titel);
 			Host.Antworten("Ja");
 			Assert.IsType<PageTerminauswahlZumKndObj>(Host.TopPage);
-			Assert.Equal(new long[] { 16, 6 }, Host.Eintraege.Where(e => e.Art == "row").Select(e => ((clDaten.clTermin)e.Element.BindingContext).Ablist_id));
+			Assert.Equal(new long[] { 16, 6 }, Zeilen<clDaten.clTermin>().Select(t => t.Ablist_id));
 			ZeileTippen<clDaten.clTermin>(t => t.Ablist_id == 16);
 			Host.Tippen("Auswahl übernehmen");
 			Assert.IsType<PageTermin>(Host.TopPage);
-			Assert.Equal("1 1 0", Server("select group_concat(status, ' ') from (select status from aufablist where id in (4, 6, 16) order by id)"));
-			Assert.Equal(Stempel(beginn) + ":00", Server("select ananmeldungen from aufablist where id=6"));
-			Assert.Equal("1", Server("select rueckwirkendgestartet from aufablist where id=4"));
+			Assert.Equal("1 1 0", erp.Text("select group_concat(status, ' ') from (select status from aufablist where id in (4, 6, 16) order by id)"));
+			Assert.Equal(Stempel(beginn) + ":00", erp.Text("select ananmeldungen from aufablist where id=6"));
+			Assert.Equal("1", erp.Text("select rueckwirkendgestartet from aufablist where id=4"));
 
 			// Stopped, with 6.
 			Host.Tippen("Aufnahme_weiss.png");
@@ -151,12 +93,12 @@ namespace ZENLEVIA.Tests
 			if (Host.Dialog?.Titel == "Arbeitsschein fehlt")
 				Host.Antworten("OK");
 			Host.Tippen("Auswahl übernehmen");
-			Assert.Equal("3 3", Server("select group_concat(status, ' ') from (select status from aufablist where id in (4, 6) order by id)"));
-			Assert.Equal("3", Server("select status from aufablistmitarbeiter where ablist_id=4"));
-			Assert.StartsWith(Stempel(beginn) + ":00;" + DateTime.Now.ToString("dd.MM.yyyy"), Server("select ananmeldungen from aufablist where id=4"));
-			Assert.Equal(3, Lokal.ExecuteScalar<int>("select Status from Termin where Ablist_id=4"));
+			Assert.Equal("3 3", erp.Text("select group_concat(status, ' ') from (select status from aufablist where id in (4, 6) order by id)"));
+			Assert.Equal("3", erp.Text("select status from aufablistmitarbeiter where ablist_id=4"));
+			Assert.StartsWith(Stempel(beginn) + ":00;" + DateTime.Now.ToString("dd.MM.yyyy"), erp.Text("select ananmeldungen from aufablist where id=4"));
+			Assert.Equal(3, app.Db.ExecuteScalar<int>("select Status from Termin where Ablist_id=4"));
 			// The back-dated start stays marked after the later, current changes.
-			Assert.Equal("1", Server("select rueckwirkendgestartet from aufablist where id=4"));
+			Assert.Equal("1", erp.Text("select rueckwirkendgestartet from aufablist where id=4"));
 		}
 
 		[Fact]
@@ -174,8 +116,8 @@ namespace ZENLEVIA.Tests
 
 			var vorschau = Host.Eintraege.Where(e => e.Text.Contains("image from stream")).ToList();
 			Assert.Equal(3, vorschau.Count);
-			Assert.Equal(3, Lokal.ExecuteScalar<int>("select count(*) from TerminFotos where Ablist_id=3 and Art=2"));
-			Assert.Equal("3", Server("select count(*) from mabfotos where aufablist_id=3 and anm_art=2 and unterschrift=0"));
+			Assert.Equal(3, app.Db.ExecuteScalar<int>("select count(*) from TerminFotos where Ablist_id=3 and Art=2"));
+			Assert.Equal("3", erp.Text("select count(*) from mabfotos where aufablist_id=3 and anm_art=2 and unterschrift=0"));
 
 			Host.Execute(vorschau[1].Nummer.ToString());
 			var anzeige = Assert.IsType<PageImageanzeige>(Host.TopPage);
@@ -191,8 +133,8 @@ namespace ZENLEVIA.Tests
 			Host.Tippen("muelleimer_weiss.png");
 			Host.Antworten("Ja");
 			Assert.Contains("Es gibt noch keine Fotos/Bilder.", Host.Ausgabe);
-			Assert.Equal(0, Lokal.ExecuteScalar<int>("select count(*) from TerminFotos where Ablist_id=3"));
-			Assert.Equal("0", Server("select count(*) from mabfotos where aufablist_id=3"));
+			Assert.Equal(0, app.Db.ExecuteScalar<int>("select count(*) from TerminFotos where Ablist_id=3"));
+			Assert.Equal("0", erp.Text("select count(*) from mabfotos where aufablist_id=3"));
 		}
 
 		[Fact]
@@ -204,7 +146,7 @@ namespace ZENLEVIA.Tests
 			Assert.IsType<PageKommentar>(Host.TopPage);
 			Host.Eingeben("edKommentar", "Verkaufsraum erledigt\nTheke morgen");
 			Host.Tippen("haken_kreis_gruen.png");
-			Assert.Equal("Verkaufsraum erledigt\nTheke morgen", Server("select kommentar from aufablist where id=3"));
+			Assert.Equal("Verkaufsraum erledigt\nTheke morgen", erp.Text("select kommentar from aufablist where id=3"));
 
 			Host.Tippen("bemerkungen_weiss.png");
 			Host.Eingeben("edKommentar", "verworfen");
@@ -213,8 +155,8 @@ namespace ZENLEVIA.Tests
 
 			Host.Tippen("muelleimer_weiss.png");
 			Host.Antworten("Ja");
-			Assert.Equal("", Server("select kommentar from aufablist where id=3"));
-			Assert.Equal("", Lokal.ExecuteScalar<string>("select Kommentar from Termin where Ablist_id=3"));
+			Assert.Equal("", erp.Text("select kommentar from aufablist where id=3"));
+			Assert.Equal("", app.Db.ExecuteScalar<string>("select Kommentar from Termin where Ablist_id=3"));
 		}
 
 		[Fact]
@@ -232,7 +174,7 @@ namespace ZENLEVIA.Tests
 				Assert.True(bild.Pixels.Count(p => p.Red < 100) > 500);
 			Zurueck();
 
-			MenuWaehlen("Positions-/Ausführungstext");
+			Menue("Positions-/Ausführungstext");
 			Assert.IsType<PagePositionstext>(Host.TopPage);
 		}
 
@@ -248,7 +190,7 @@ namespace ZENLEVIA.Tests
 			Assert.Contains("\"Hohenzollernstraße 40\\n80801 München\"", Host.Ausgabe);
 			Zurueck();
 
-			MenuWaehlen("Ausführungsort");
+			Menue("Ausführungsort");
 			Assert.IsType<PageObjektdetails>(Host.TopPage);
 			Assert.Contains("\"Wohnanlage Schwabing\"", Host.Ausgabe);
 		}
@@ -258,13 +200,13 @@ namespace ZENLEVIA.Tests
 		{
 			Anmelden();
 			Oeffnen(4);
-			MenuWaehlen("Nächster Termin");
+			Menue("Nächster Termin");
 			Assert.Equal("Kein nächster Termin", Host.Dialog?.Titel);
 			Host.Antworten("OK");
 			Zurueck();
 
 			Oeffnen(2);
-			MenuWaehlen("Nächster Termin");
+			Menue("Nächster Termin");
 			Assert.IsType<PageTerminkalender>(Host.TopPage);
 			Assert.Equal(DateTime.Today.AddDays(4).ToString("dd.MM.yyyy") + " 07:30", ((Label)Host.Suchen("lblTermin").Element).Text);
 			Zurueck();
@@ -284,7 +226,7 @@ namespace ZENLEVIA.Tests
 
 			Assert.IsType<PageTermin>(Host.TopPage);
 			Assert.StartsWith(DateTime.Today.AddDays(-1).ToString("dd.MM.yyyy") + " 07:30:00;" + DateTime.Today.ToString("dd.MM.yyyy"),
-				Server("select ananmeldungen from aufablist where id=2"));
+				erp.Text("select ananmeldungen from aufablist where id=2"));
 		}
 	}
 }

@@ -1,34 +1,20 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using FormsHost;
-using SQLite;
 using Xamarin.Forms;
 using Xunit;
 
 namespace ZENLEVIA.Tests
 {
 	/// <summary>J7: the calendar of the overview (PageTerminkalender) against the ERP stand-in.</summary>
-	public class TerminkalenderTests : IDisposable
+	public class TerminkalenderTests : ErpTest
 	{
-		readonly ErpSitzung erp = new ErpSitzung();
-		readonly AppSitzung app = new AppSitzung();
-
-		Host Host => app.Host;
-
-		public void Dispose()
-		{
-			app.Dispose();
-			erp.Dispose();
-		}
-
 		[Fact]
 		public void J7_MonatTageslisteUndTerminVerschieben()
 		{
 			var de = new CultureInfo("de-DE");
 			DateTime heute = DateTime.Today, ziel = heute.AddDays(3);
-			erp.Anmelden(app);
-			Host.Antworten("OK");
+			Anmelden();
 			Host.Tippen("imgKalender");
 
 			Assert.IsType<PageTerminkalender>(Host.TopPage);
@@ -53,7 +39,7 @@ namespace ZENLEVIA.Tests
 			Host.Tippen("btnUebernehmen");
 
 			Assert.Equal(1, erp.Zahl($"select count(*) from aufablist where id={termin.Ablist_id} and datum='{ziel:yyyy-MM-dd}' and uhrzeit='09:15'"));
-			SQLiteConnection db = DependencyService.Get<ISQLiteDb>().GetSyncConnection();
+			var db = app.Db;
 			Assert.Equal(ziel, db.ExecuteScalar<DateTime>("select Datum from Termin where Ablist_id=?", termin.Ablist_id));
 			Assert.Equal(0, db.ExecuteScalar<int>("select count(*) from Sendeprotokoll"));
 

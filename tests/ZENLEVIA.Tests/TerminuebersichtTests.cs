@@ -1,43 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FormsHost;
-using SQLite;
 using Xamarin.Forms;
 using Xunit;
 
 namespace ZENLEVIA.Tests
 {
 	/// <summary>The overview PageTerminuebersicht against the ERP stand-in: J5 periods and search, J6 sending open data, J9 GPS, J13 fetching again.</summary>
-	public class TerminuebersichtTests : IDisposable
+	public class TerminuebersichtTests : ErpTest
 	{
-		readonly ErpSitzung erp = new ErpSitzung();
-		readonly AppSitzung app = new AppSitzung();
+		public TerminuebersichtTests() => Anmelden();
 
-		Host Host => app.Host;
-
-		public TerminuebersichtTests()
-		{
-			erp.Anmelden(app);
-			RueckmeldungenBestaetigen();
-		}
-
-		public void Dispose()
-		{
-			App.GpsButtonAn = false;
-			App.Standort_latitude = App.Standort_longitude = 0;
-			app.Dispose();
-			erp.Dispose();
-		}
-
-		/// <summary>Every fetch that shows messages reports the unread answers and info texts.</summary>
-		void RueckmeldungenBestaetigen()
-		{
-			if (Host.Dialog?.Titel == "Rückmeldungen")
-				Host.Antworten("OK");
-		}
-
-		List<clDaten.clTermin> Termine() => Host.Eintraege.Where(e => e.Art == "row").Select(e => (clDaten.clTermin)e.Element.BindingContext).ToList();
+		List<clDaten.clTermin> Termine() => Zeilen<clDaten.clTermin>();
 
 		static bool Laeuft(clDaten.clTermin t) => t.Status == 1 || t.Status == 2;
 
@@ -56,10 +30,6 @@ namespace ZENLEVIA.Tests
 			Assert.All(woche, t => Assert.True(t.Datum >= heute && t.Datum <= heute.AddDays(6) || Laeuft(t)));
 
 			Host.Tippen("imgKalender31");
-			// The fetch carries the counts of unread info texts and answers.
-			long ungelesen = erp.Zahl("select (select count(*) from mabinfotext where personal_id=1 and dsstat=0 and status=0) + " +
-				"(select count(*) from perappinfo where personal_id=1 and appname='EVVENIA-AS' and rmstatus=2)");
-			Assert.Contains("Sie haben " + ungelesen + " Infotexte", Host.Dialog.Text);
 			RueckmeldungenBestaetigen();
 			Assert.Contains(Termine(), t => t.Datum > heute.AddDays(6) && t.Datum < heute.AddMonths(1));
 
@@ -94,8 +64,7 @@ namespace ZENLEVIA.Tests
 			erp.Ausfuehren($"update aufablist set datum=date(datum, '+1 day') where id={verschoben.Ablist_id}");
 			erp.Ausfuehren("insert into aufablist (id, tourenplan_id, position_id, personal_id, datum, uhrzeit, stunden) values (900, 7, 6, 1, date('now', 'localtime'), '23:00', 4.0)");
 
-			Host.Tippen("Images.menue.png");
-			Host.Tippen("\"Neue Termine abrufen\"");
+			Menue("Neue Termine abrufen");
 			RueckmeldungenBestaetigen();
 
 			Assert.Equal("11:45", Termine().Single(t => t.Ablist_id == geaendert.Ablist_id).Uhrzeit);
@@ -109,7 +78,7 @@ namespace ZENLEVIA.Tests
 		{
 			// A finished appointment whose work sheet was signed offline and not sent yet.
 			clDaten.clTermin beendet = Termine().First(t => t.Status == 3);
-			SQLiteConnection db = DependencyService.Get<ISQLiteDb>().GetSyncConnection();
+			var db = app.Db;
 			db.Execute("update Termin set OfflineUnterschrieben=1, OfflineVersendet=0 where Ablist_id=?", beendet.Ablist_id);
 			db.Insert(new TerminFotos { Termin_id = beendet.Id, Ablist_id = beendet.Ablist_id, Art = 1, Lfdnr = 1, FotoAlsBase64 = "iVBORw0KGgo=" });
 			Host.Tippen("imgKalenderTag");

@@ -1,12 +1,5 @@
 // Stand-in for the Mapsui package (2.x API, not served here): namespaces the app imports without
 // using anything from them. Each holds one type of the real package so that the namespace exists.
-namespace Mapsui.Projections
-{
-	public interface IProjection
-	{
-	}
-}
-
 namespace Mapsui.Utilities
 {
 	public static class ZoomHelper
@@ -39,10 +32,6 @@ namespace Mapsui.Logging
 {
 	public enum LogLevel
 	{
-		Error,
-		Warning,
-		Information,
-		Debug
 	}
 }
 
