@@ -23,22 +23,30 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J1_ServerUndPortBleibenNachNeustartErhalten()
+		public void J1_EinstellungenLadenDieFirmaUndBleibenNachNeustartErhalten()
 		{
-			MenuWaehlen("Einstellungen");
-			Assert.IsType<PageEinstellungen>(Host.TopPage);
-			Host.Eingeben("txServer", "127.0.0.1");
-			Host.Eingeben("txPort", "8090");
-			Host.Tippen("Speichern und Firmendaten laden");
-			// Without user name and password no company data can be fetched; server and port are stored all the same.
-			Assert.Equal("Angaben fehlen!", Host.Dialog?.Titel);
-			Host.Antworten("OK");
+			using (var erp = new ErpSitzung())
+			{
+				MenuWaehlen("Einstellungen");
+				Assert.IsType<PageEinstellungen>(Host.TopPage);
+				Host.Eingeben("txServer", "127.0.0.1");
+				Host.Eingeben("txPort", erp.Server.Port.ToString());
+				Host.Tippen("Speichern und Firmendaten laden");
+				// Without user name and password no company data can be fetched; server and port are stored all the same.
+				Assert.Equal("Angaben fehlen!", Host.Dialog?.Titel);
+				Host.Antworten("OK");
 
-			app.Neustart();
-			MenuWaehlen("Einstellungen");
+				app.Neustart();
+				erp.Einstellen(app);
+				// The company came from the server, and the login page shows its logo.
+				Assert.Equal(erp.Text("select bezeichnung from firma where id=1"), app.Db.ExecuteScalar<string>("select Bezeichnung from Firma"));
+				Assert.IsType<StreamImageSource>(((Image)Host.Suchen("PelveBexLogo").Element).Source);
 
-			Assert.Equal("127.0.0.1", ((Entry)Host.Suchen("txServer").Element).Text);
-			Assert.Equal("8090", ((Entry)Host.Suchen("txPort").Element).Text);
+				app.Neustart();
+				MenuWaehlen("Einstellungen");
+				Assert.Equal("127.0.0.1", ((Entry)Host.Suchen("txServer").Element).Text);
+				Assert.Equal(erp.Server.Port.ToString(), ((Entry)Host.Suchen("txPort").Element).Text);
+			}
 		}
 
 		[Fact]
