@@ -339,7 +339,7 @@ namespace ZENLEVIA
                         }
                         else
                         {
-                            if (s.Taetigkeitsbereich.IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0)
+                            if (s.Leistungsbereich.IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0)
                             {
                                 ok = true;
                             }

@@ -637,7 +637,7 @@ namespace ZENLEVIA
         }
         /// <summary>
         /// In the selected appointments, paused ones get status 3 without a new entry. Running ones
-        /// also get the stop time. Their staff at 1 or 2 always get an entry.
+        /// also get the stop time. So do their staff: running ones get an entry, paused ones only status 3.
         /// </summary>
         private async void StopTerminauswahlZumKndObj_Disappearing(object sender, EventArgs e)
         {
@@ -668,8 +668,9 @@ namespace ZENLEVIA
                         {
                             if (m.Status > 0 && m.Status < 3)
                             {
+                                if (m.Status != 2)
+                                    m.AnAbmeldungen = AddAnAbmeldung(m.AnAbmeldungen, LetztesVerwendetesDatum);
                                 m.Status = 3;
-                                m.AnAbmeldungen = AddAnAbmeldung(m.AnAbmeldungen, LetztesVerwendetesDatum);
                             }
                         }
                         await clDaten.TerminAenderungenPruefenAsync(t);

@@ -70,5 +70,10 @@ namespace ZENLEVIA
 		/// </summary>
 		public bool OfflineVersendet { get; set; } = false;
 		public bool OfflineUnterschrieben { get; set; } = false;
+		/// <summary>
+		/// The TerminAenderungen text as read from the server or queued last; only a state that
+		/// differs from it is sent.
+		/// </summary>
+		public string ZuletztGemeldet { get; set; }
 	}//class Termin
 }

@@ -382,14 +382,9 @@ namespace ZENLEVIA
 					neu.Id = alt.Id;
 					neu.OfflineUnterschrieben = alt.OfflineUnterschrieben;
 					neu.OfflineVersendet = alt.OfflineVersendet;
-					if (!LokaleAenderungen && (alt.Status != neu.Status || alt.AnAbmeldungen != neu.AnAbmeldungen || alt.Kommentar != neu.Kommentar))
-					{
-						// The server no longer holds what was reported last, so the next check
-						// reports again.
-						ZuletztGemeldet.Remove(AenderungenKopf(alt.Ablist_id, alt.Tourenplan_id));
-					}
 					if (LokaleAenderungen)
 					{
+						neu.ZuletztGemeldet = alt.ZuletztGemeldet;
 						neu.Status = alt.Status;
 						neu.AnAbmeldungen = alt.AnAbmeldungen;
 						neu.Kommentar = alt.Kommentar;
@@ -410,6 +405,10 @@ namespace ZENLEVIA
 						m.Tourenplan_id = neu.Tourenplan_id;
 						conn.Insert(m);
 					}
+					// The state as read counts as reported: only a later change on the phone is sent.
+					clTermin Gelesen = new clTermin(neu);
+					Gelesen.Mitarbeiter = conn.Query<TerminMitarbeiter>("select * from TerminMitarbeiter where Termin_id=? order by Id", neu.Id).Select(x => new clMitarbeiter(x)).ToList();
+					conn.Execute("update Termin set ZuletztGemeldet=? where Id=?", AenderungenText(conn, Gelesen), neu.Id);
 				}
 			}
 		}
@@ -485,15 +484,10 @@ namespace ZENLEVIA
 		#region -- Termin-Änderungen --
 
 		/// <summary>
-		/// The last TerminAenderungen text queued per appointment since the app started, so an
-		/// unchanged appointment is not queued again.
-		/// </summary>
-		static Dictionary<string, string> ZuletztGemeldet = new Dictionary<string, string>();
-
-		/// <summary>
 		/// Stores the appointment's state in the local tables (Termin, TerminMitarbeiter,
 		/// TerminFotos, new staff in Personal), queues it as a Sendeprotokoll row "TerminAenderungen"
-		/// when it differs from what was queued last, and then sends what is open.
+		/// when it differs from what was read from the server or queued last (Termin.ZuletztGemeldet),
+		/// and then sends what is open.
 		/// </summary>
 		public static async Task TerminAenderungenPruefenAsync(clTermin t)
 		{
@@ -566,13 +560,8 @@ namespace ZENLEVIA
 				if (!Fotos.Select(x => x.FotoAlsBase64).SequenceEqual(FotosNeu))
 				{
 					conn.Execute("delete from TerminFotos where Ablist_id=? and Art=?", t.Ablist_id, (int)DokumentArt.Foto);
-					Fotos.Clear();
 					for (int i = 0; i < FotosNeu.Count; i++)
-					{
-						TerminFotos f = new TerminFotos { Termin_id = t.Id, Ablist_id = t.Ablist_id, Art = (int)DokumentArt.Foto, Lfdnr = i + 1, FotoAlsBase64 = FotosNeu[i] };
-						conn.Insert(f);
-						Fotos.Add(f);
-					}
+						conn.Insert(new TerminFotos { Termin_id = t.Id, Ablist_id = t.Ablist_id, Art = (int)DokumentArt.Foto, Lfdnr = i + 1, FotoAlsBase64 = FotosNeu[i] });
 				}
 			}
 
@@ -596,6 +585,28 @@ namespace ZENLEVIA
 			#endregion
 
 			#region Meldung
+			string Daten = AenderungenText(conn, t);
+			if (Zeile.ZuletztGemeldet != Daten)
+			{
+				// An older unsent state of this appointment is replaced by the new one.
+				string Kopf = AenderungenKopf(t.Ablist_id, t.Tourenplan_id);
+				conn.Execute("delete from Sendeprotokoll where gesendet=0 and Aktion=? and substr(Daten,1,?)=?", "TerminAenderungen", Kopf.Length, Kopf);
+				conn.Insert(new Sendeprotokoll { ErstelltAm = DateTime.Now, Aktion = "TerminAenderungen", Daten = Daten, gesendet = 0 });
+				conn.Execute("update Termin set ZuletztGemeldet=? where Id=?", Daten, t.Id);
+			}
+			#endregion
+
+			await clSenden.OffeneDatenSenden();
+		}
+
+		/// <summary>
+		/// The TerminAenderungen text of an appointment: its state, its staff with a Personal, the
+		/// articles and services (from the local tables until the lists were read) and the stored photos.
+		/// </summary>
+		static string AenderungenText(SQLiteConnection conn, clTermin t)
+		{
+			List<clMitarbeiter> MaNeu = t.Mitarbeiter.Where(x => x.Personal != null).ToList();
+			List<TerminFotos> Fotos = conn.Query<TerminFotos>("select * from TerminFotos where Ablist_id=? and Art=? order by Lfdnr, Id", t.Ablist_id, (int)DokumentArt.Foto);
 			List<clArtikel> Artikel = t.ArtikelListe;
 			if (!t.ArtikelAusDBgelesen || Artikel == null)
 			{
@@ -630,18 +641,7 @@ namespace ZENLEVIA
 			sb.Append("fotos_anzahl=" + Fotos.Count);
 			for (int i = 0; i < Fotos.Count; i++)
 				sb.Append("\nfoto_" + (i + 1) + "=" + Fotos[i].FotoAlsBase64);
-			string Daten = sb.ToString();
-
-			if (!ZuletztGemeldet.TryGetValue(Kopf, out string Gemeldet) || Gemeldet != Daten)
-			{
-				// An older unsent state of this appointment is replaced by the new one.
-				conn.Execute("delete from Sendeprotokoll where gesendet=0 and Aktion=? and substr(Daten,1,?)=?", "TerminAenderungen", Kopf.Length, Kopf);
-				conn.Insert(new Sendeprotokoll { ErstelltAm = DateTime.Now, Aktion = "TerminAenderungen", Daten = Daten, gesendet = 0 });
-				ZuletztGemeldet[Kopf] = Daten;
-			}
-			#endregion
-
-			await clSenden.OffeneDatenSenden();
+			return sb.ToString();
 		}
 
 		#endregion

@@ -97,6 +97,8 @@ namespace FormsHost
 				Xamarin.Essentials.Geolocation.Position = null;
 				lock (Plugin.Media.CrossMedia.Pictures)
 					Plugin.Media.CrossMedia.Pictures.Clear();
+				// The user allowed notifications on this phone: it is subscribed under its device id.
+				OneSignalSDK.Xamarin.OneSignal.Default.Subscribe(new Geraet().GetDeviceId());
 				App = new ZENLEVIA.App();
 				App.PropertyChanged += App_PropertyChanged;
 				App.ModalPushed += App_ModalGeaendert;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using FormsHost;
 using SQLite;
 using Xamarin.Forms;
@@ -25,11 +24,10 @@ namespace ZENLEVIA.Tests
 
 		public AppSitzung()
 		{
-			// A fresh phone: what the app keeps in statics (its appointments, what it reported last, the position)
+			// A fresh phone: what the app keeps in statics (its appointments, its staff, the position)
 			// starts empty, as after a start (the tests share one process).
 			clDaten.ListeTermine.Clear();
 			clDaten.ListePersonal.Clear();
-			((System.Collections.IDictionary)typeof(clDaten).GetField("ZuletztGemeldet", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			App.GpsButtonAn = false;
 			App.Standort_latitude = App.Standort_longitude = 0;
 			DatenOrdner = Path.Combine(Path.GetTempPath(), "zenlevia-test-" + Guid.NewGuid().ToString("N"));

@@ -202,6 +202,9 @@ namespace ZENLEVIA.Tests
 			Menue("Leistungsverzeichnis");
 
 			Assert.Contains("row lvListe \"Unterhaltsreinigung\"", Host.Ausgabe);
+			Host.Eingeben("Suche...", "Büroflächen");
+			Assert.Contains("row lvListe \"Unterhaltsreinigung\"", Host.Ausgabe);
+			Assert.DoesNotContain("\"Sanitärreinigung\"", Host.Ausgabe);
 			Host.Eingeben("Suche...", "wc");
 			Assert.DoesNotContain("\"Unterhaltsreinigung\"", Host.Ausgabe);
 			Host.Tippen("TN.png");

@@ -241,10 +241,8 @@ namespace ZENLEVIA.Tests
 		[Fact]
 		public void J35_PushLoestDenAbrufAusUndDieIdGehtMitDerAnmeldung()
 		{
-			OneSignalSDK.Xamarin.OneSignal.Default.Subscribe("push-4711");
-			app.Neustart();
 			Anmelden();
-			Assert.Equal(1, erp.Zahl("select count(*) from appbenutzer where personal_id=1 and push_user_id='push-4711'"));
+			Assert.Equal(Xamarin.Forms.DependencyService.Get<PlatformSpecificInterface>().GetDeviceId(), erp.Text("select push_user_id from appbenutzer where personal_id=1"));
 			erp.Ausfuehren("insert into aufablist (id, tourenplan_id, position_id, personal_id, datum, uhrzeit, stunden) values (40, 7, 6, 1, date('now', 'localtime'), '16:00', 4); " +
 				"insert into aufablistmitarbeiter (ablist_id, personal_id) values (40, 1)");
 

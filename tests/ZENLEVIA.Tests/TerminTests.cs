@@ -87,7 +87,13 @@ namespace ZENLEVIA.Tests
 			Assert.Equal(Stempel(beginn) + ":00", erp.Text("select ananmeldungen from aufablist where id=6"));
 			Assert.Equal("1", erp.Text("select rueckwirkendgestartet from aufablist where id=4"));
 
-			// Stopped, with 6.
+			// 6 paused on its own, then stopped with 4: its paused staff get no further entry.
+			Zurueck();
+			Oeffnen(6);
+			Host.Tippen("Aufnahme_stop_weiss.png");
+			Host.Antworten("Nein");
+			Zurueck();
+			Oeffnen(4);
 			Host.Tippen("Aufnahme_weiss.png");
 			Host.Antworten("Ja");
 			if (Host.Dialog?.Titel == "Arbeitsschein fehlt")
@@ -95,6 +101,7 @@ namespace ZENLEVIA.Tests
 			Host.Tippen("Auswahl übernehmen");
 			Assert.Equal("3 3", erp.Text("select group_concat(status, ' ') from (select status from aufablist where id in (4, 6) order by id)"));
 			Assert.Equal("3", erp.Text("select status from aufablistmitarbeiter where ablist_id=4"));
+			Assert.Equal(0, erp.Text("select ananmeldungen from aufablistmitarbeiter where ablist_id=6").Split(';').Length % 2);
 			Assert.StartsWith(Stempel(beginn) + ":00;" + DateTime.Now.ToString("dd.MM.yyyy"), erp.Text("select ananmeldungen from aufablist where id=4"));
 			Assert.Equal(3, app.Db.ExecuteScalar<int>("select Status from Termin where Ablist_id=4"));
 			// The back-dated start stays marked after the later, current changes.

@@ -76,15 +76,17 @@ namespace ZENLEVIA.Tests
 		[Fact]
 		public void J6_OffeneDatenSendenUebertraegtBeendeteUndOfflineUnterschriebeneTermine()
 		{
-			// A finished appointment whose work sheet was signed offline and not sent yet.
-			clDaten.clTermin beendet = Termine().First(t => t.Status == 3);
+			// Appointment 2 stopped on the phone, its work sheet signed offline and not sent yet; 1, finished
+			// before the phone read it, stays untouched.
+			clDaten.clTermin beendet = Termine().Single(t => t.Ablist_id == 2);
 			var db = app.Db;
-			db.Execute("update Termin set OfflineUnterschrieben=1, OfflineVersendet=0 where Ablist_id=?", beendet.Ablist_id);
+			db.Execute("update Termin set Status=3, AnAbmeldungen=AnAbmeldungen || ?, OfflineUnterschrieben=1, OfflineVersendet=0 where Ablist_id=2",
+				DateTime.Now.ToString(";dd.MM.yyyy HH:mm:ss"));
 			db.Insert(new TerminFotos { Termin_id = beendet.Id, Ablist_id = beendet.Ablist_id, Art = 1, Lfdnr = 1, FotoAlsBase64 = "iVBORw0KGgo=" });
 			Host.Tippen("imgKalenderTag");
+			Host.Execute("net off");
 
 			// Without network the user is told so, and nothing leaves the phone.
-			Host.Execute("net off");
 			Host.Tippen("btnOffeneDatenSenden");
 			Assert.Equal("Keine Internetverbindung", Host.Dialog?.Titel);
 			Host.Antworten("OK");
@@ -98,7 +100,10 @@ namespace ZENLEVIA.Tests
 
 			Assert.Equal(1, erp.Zahl($"select count(*) from offlinearbeitsscheine where ablist_id={beendet.Ablist_id} and unterschrift='iVBORw0KGgo='"));
 			Assert.Equal(1, erp.Zahl($"select offlineversendet from aufablist where id={beendet.Ablist_id}"));
-			Assert.Equal(1, erp.Zahl($"select count(*) from zenleviadaten where aktion='TerminAenderungen' and result=1 and daten like 'ablist_id={beendet.Ablist_id}%'"));
+			Assert.Equal(1, erp.Zahl($"select count(*) from zenleviadaten where aktion='TerminAenderungen' and result=1 and daten like 'ablist_id={beendet.Ablist_id}\ntourenplan%'"));
+			// 1 was not changed on the phone: it is not sent, and the office's article and service stay.
+			Assert.Equal(0, erp.Zahl("select count(*) from zenleviadaten where aktion='TerminAenderungen' and daten like 'ablist_id=1\ntourenplan%'"));
+			Assert.Equal("1 1", erp.Text("select (select count(*) from aufablistartikel where ablist_id=1) || ' ' || (select count(*) from aufablistdienstleistungen where ablist_id=1)"));
 			Assert.Equal(0, db.ExecuteScalar<int>("select count(*) from Sendeprotokoll"));
 			Assert.True(db.ExecuteScalar<bool>("select OfflineVersendet from Termin where Ablist_id=?", beendet.Ablist_id));
 		}
