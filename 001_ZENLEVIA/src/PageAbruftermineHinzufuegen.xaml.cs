@@ -383,6 +383,7 @@ namespace ZENLEVIA
             if (await DisplayAlert("Abrufpositionen übernehmen?", "Möchten Sie die Abrufpositionen zu Ihren Terminen hinzufügen?", "Ja", "Nein") == true)
             {
                 List<clDaten.clTermin> goodTerm = new List<clDaten.clTermin>();
+                if (lvTermine.ItemsSource == null) return;
                 foreach (var term in lvTermine.ItemsSource)
                 {
                     try
