@@ -157,6 +157,7 @@ namespace ZENLEVIA
                         SetUhrzeit(item, 8, DateTime.MinValue);
                     }
                     catch { }
+                    item.DatenGeaendert = false;
 
                     continue;
                 }
@@ -740,9 +741,8 @@ namespace ZENLEVIA
                 clGuidObjekt go = Controlliste[b.Id];
                 if (go != null)
                 {
-                    // Stamps the current time including today's date, not the date of the
-                    // displayed day.
-                    SetUhrzeit(go.t, go.kz, DateTime.Now);
+                    // Stamps the current time on the date of the displayed day.
+                    SetUhrzeit(go.t, go.kz, go.t.datum.Date.Add(DateTime.Now.TimeOfDay));
                     ArbeitszeitenAnzeigen();
                 }
             }
@@ -759,7 +759,7 @@ namespace ZENLEVIA
                 clGuidObjekt go = Controlliste[b.Id];
                 if (go != null)
                 {
-                    SetUhrzeit(go.t, go.kz, DateTime.Now);
+                    SetUhrzeit(go.t, go.kz, go.t.datum.Date.Add(DateTime.Now.TimeOfDay));
                     ArbeitszeitenAnzeigen();
                 }
             }
