@@ -938,7 +938,7 @@ namespace ZENLEVIA
                 ilListe.Base64ImageListe.Clear();
                 ilListe.Base64ImageListe = null;
                 Termin.FotosBase64ImageListe.Clear();
-                Termin.FotosBase64ImageListe = null;
+                Termin.FotosBase64ImageListe = new List<string>();
                 DatenGeaendert = true;
                 imgLoeschen.IsVisible = false;
 
