@@ -229,7 +229,14 @@ namespace ZENLEVIA
                                     await DisplayAlert("Die Daten wurden gesendet", "Die Daten wurden zum Server gesendet.", "OK");
                                     await Navigation.PopAsync(); // Seite verlassen
                                 }
-
+                                else
+                                {
+                                    await DisplayAlert("Fehler beim Senden", "Die Daten konnten nicht zum Server gesendet werden.", "OK");
+                                }
+                            }
+                            else
+                            {
+                                await DisplayAlert("Fehler beim Senden", "Die Daten konnten nicht zum Server gesendet werden.", "OK");
                             }
 
                         }
