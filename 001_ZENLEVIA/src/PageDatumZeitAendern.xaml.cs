@@ -322,6 +322,7 @@ namespace ZENLEVIA
                     {
                         await DisplayAlert("Falsches Datum.", "Das Datum muss größer oder gleich als das vorige Datum sein.", "OK");
                         // On rejection the list keeps its previous value for this entry.
+                        CurrentPicker.Time = AnAbmeldungenIntern[PlatzInListe].TimeOfDay;
                         return;
                     }
                 }
@@ -331,6 +332,7 @@ namespace ZENLEVIA
                     if (dt > AnAbmeldungenIntern[PlatzInListe + 1])
                     {
                         await DisplayAlert("Falsches Datum.", "Das Datum muss kleiner oder gleich als das nächste Datum sein.", "OK");
+                        CurrentPicker.Time = AnAbmeldungenIntern[PlatzInListe].TimeOfDay;
                         return;
                     }
                 }
@@ -375,6 +377,7 @@ namespace ZENLEVIA
                 if (dt < AnAbmeldungenIntern[PlatzInListe - 1])
                 {
                     await DisplayAlert("Falsches Datum.", "Das Datum muss größer oder gleich als das vorige Datum sein.", "OK");
+                    CurrentPicker.Date = AnAbmeldungenIntern[PlatzInListe].Date;
                     return;
                 }
             }
@@ -384,6 +387,7 @@ namespace ZENLEVIA
                 if (dt > AnAbmeldungenIntern[PlatzInListe + 1])
                 {
                     await DisplayAlert("Falsches Datum.", "Das Datum muss kleiner oder gleich als das nächste Datum sein.", "OK");
+                    CurrentPicker.Date = AnAbmeldungenIntern[PlatzInListe].Date;
                     return;
                 }
             }
