@@ -266,10 +266,31 @@ namespace ZENLEVIA
                     j.Mengeneinheit = this.Dienstleistung.Mengeneinheit;
                     j.Menge = this.Dienstleistung.Menge;
                     j.Bezeichnung = this.Dienstleistung.Bezeichnung;
-                    j.Lfdnr = this.Termin.DienstleistungsListe.Count + 1;
+                    j.Lfdnr = Index + 1;
                     j.Nummer = this.Dienstleistung.Nummer;
                     j.Text = this.Dienstleistung.Text;
                     _connection.Insert(j);
+
+                    // The delete above also removed rows of other entries with the same service,
+                    // so those entries are written again.
+                    for (int i = 0; i < this.Termin.DienstleistungsListe.Count; i++)
+                    {
+                        clDaten.clDienstleistung d = this.Termin.DienstleistungsListe[i];
+                        if (ReferenceEquals(d, this.Dienstleistung) || d.Dienstleistung_id != this.DienstleistungOriginal.Dienstleistung_id)
+                            continue;
+
+                        TerminDienstleistung w = new TerminDienstleistung();
+                        w.Dienstleistung_id = d.Dienstleistung_id;
+                        w.Termin_id = this.Termin.Id;
+                        w.Ablist_id = this.Termin.Ablist_id;
+                        w.Mengeneinheit = d.Mengeneinheit;
+                        w.Menge = d.Menge;
+                        w.Bezeichnung = d.Bezeichnung;
+                        w.Lfdnr = i + 1;
+                        w.Nummer = d.Nummer;
+                        w.Text = d.Text;
+                        _connection.Insert(w);
+                    }
                 }
             }
 
