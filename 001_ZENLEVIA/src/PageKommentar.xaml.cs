@@ -7,7 +7,7 @@ namespace ZENLEVIA
     public partial class PageKommentar : ContentPage
     {
         /// <summary>
-        /// Stays false until SetKommentar receives text or the save button is tapped; the caller
+        /// Stays false until the save button is tapped; the caller
         /// reads it through WurdeDerKommentarGespeichert after the page is popped.
         /// </summary>
         bool WurdeGespeichert;
@@ -56,7 +56,7 @@ namespace ZENLEVIA
                 return;
             }
 
-            WurdeGespeichert = true;
+            WurdeGespeichert = false;
 
             edKommentar.Text = edKommentar.Text + Kommentar;
         }
