@@ -355,8 +355,13 @@ namespace ZENLEVIA
                     imgbtn.Clicked += Imgbtn_Clicked;
 
                 }
+                sl.IsVisible = true;
             }
-            sl.IsVisible = true;
+            else
+            {
+                sl.IsVisible = false;
+                LastTag = null;
+            }
 
         }
 
