@@ -57,6 +57,7 @@ namespace ZENLEVIA
             {
                 //Die Datumsliste wurde geändert, daher muss der AnAbmeldungen neugeschrieben werden.
                 Mitarbeiter.AnAbmeldungen = clFunktionen.GetAnAbmeldungenAlsString(pdta.GetAnAbmeldungen());
+                _connection.Execute("update TerminMitarbeiter set AnAbmeldungen=? where Ablist_id=? and Tourenplan_id=? and Personal_id=?", Mitarbeiter.AnAbmeldungen, Termin.Ablist_id, Termin.Tourenplan_id, Mitarbeiter.Personal.Personal_id);
 
                 // Must be reset before PersonaldatenLesen, otherwise the guard there skips the
                 // rebuild and the old times stay on screen.
@@ -187,6 +188,7 @@ namespace ZENLEVIA
                 //Auch bei Termin auf pausiert setzen
                 Termin.Status = 2;
                 Termin.AnAbmeldungen = clFunktionen.AddAnAbmeldung(Termin.AnAbmeldungen, DateTime.Now);
+            }
 
 
                 //Prüfen ob Mitarbeiter bereits vorhanden ist: TerminMitarbeiter
@@ -225,6 +227,8 @@ namespace ZENLEVIA
                     }
                 }
 
+            if (Termin.Mitarbeiter.Count == 1)
+            {
                 //Update Termin auf Pausiert
                 _connection.Execute("update Termin set AnAbmeldungen=?,Status=? where Ablist_id=? and Tourenplan_id=?", Termin.AnAbmeldungen, Termin.Status, Termin.Ablist_id, Termin.Tourenplan_id);
             }
@@ -260,8 +264,11 @@ namespace ZENLEVIA
                 {
                     await DisplayAlert("Achtung", "Es muss solange der Termin gestartet ist auch mindestens\neine Person angemeldet sein!\nUm alle Mitarbeiter beenden zu können, müssen Sie den Termin beenden.", "Okay");
                     // Puts the in-memory status back to started before the rebuild so the worker
-                    // keeps its Pause and Stop buttons.
-                    Mitarbeiter.Status = 1; //wieder auf gestartet zurücksetzen um ihn auch wieder in der Liste darzustellen
+                    // keeps its Pause and Stop buttons; a paused worker stays paused.
+                    if (Mitarbeiter.Status != 2)
+                    {
+                        Mitarbeiter.Status = 1; //wieder auf gestartet zurücksetzen um ihn auch wieder in der Liste darzustellen
+                    }
                     
                     DatenWurdenErstellt = false;
                     PersonaldatenLesen();
