@@ -306,7 +306,9 @@ namespace ZENLEVIA
 
         private int ListeSort(Rueckmeldung x, Rueckmeldung y)
         {
-            return y.GesendetAm.CompareTo(x.GesendetAm);
+            DateTime dtX = (x.Kz == 6) ? x.GesendetAm : x.Angefordert;
+            DateTime dtY = (y.Kz == 6) ? y.GesendetAm : y.Angefordert;
+            return dtY.CompareTo(dtX);
         }
 
         private async void RueckmeldungenAlsAbgeholtKennzeichnen(List<long> RueckmeldeIds)
