@@ -480,9 +480,8 @@ namespace ZENLEVIA
                 DatenWurdenErstellt = false;
                 TermindatenLesen();
 
-                // Matches on Ablist_id only, unlike the save in Kommentar_Disappearing, which also
-                // filters by Tourenplan_id.
-                _connection.Execute("update Termin set Kommentar=? where Ablist_id=?", string.Empty, Termin.Ablist_id);
+                // Matches on Ablist_id and Tourenplan_id, like the save in Kommentar_Disappearing.
+                _connection.Execute("update Termin set Kommentar=? where Ablist_id=? and Tourenplan_id=?", string.Empty, Termin.Ablist_id, Termin.Tourenplan_id);
 
                 await clDaten.TerminAenderungenPruefenAsync(Termin);
             }
@@ -792,7 +791,7 @@ namespace ZENLEVIA
                 }
 
                 if (!String.IsNullOrWhiteSpace(Termin.mobas_email)
-                    && Connectivity.NetworkAccess >= NetworkAccess.None)
+                    && Connectivity.NetworkAccess != NetworkAccess.None)
                 {
                     // The e-mail request is for the first appointment of the form only. The server
                     // is expected to handle the sheet for that Ablist_id.
