@@ -98,6 +98,7 @@ namespace ZENLEVIA
 			if (Termin.nt_termin.Date == AktuellerTag.Date)
 				return;
 			bool Result = false;
+			bool Erledigt = false;
 			if (Termin.nt_termin == DateTime.MinValue)
 				Result = await DisplayAlert("Termin anlegen", "Möchten Sie am " + AktuellerTag.ToShortDateString() + " einen neuen Termin anlegen?",
 														"Ja", "Nein");
@@ -111,6 +112,7 @@ namespace ZENLEVIA
 			if (Termin.nt_id == 0) 
 				{ // Termin hinzufügen
 				TerminWurdeVerschobenOderhinzugefuegt = true;
+				Erledigt = true;
 				Termin.nt_termin = AktuellerTag.Date;
 				lblTermin.Text = Termin.nt_termin.ToShortDateString();
 				var Conn = DependencyService.Get<ISQLiteDb>().GetSyncConnection();
@@ -135,6 +137,7 @@ namespace ZENLEVIA
 					if (TerminX.Ablist_id == Termin.nt_id)
 						{
 						TerminWurdeVerschobenOderhinzugefuegt = true;
+						Erledigt = true;
 						Termin.nt_termin = AktuellerTag.Date;
 						lblTermin.Text = Termin.nt_termin.ToShortDateString();
 						TerminX.Datum = Termin.nt_termin;
@@ -154,7 +157,7 @@ namespace ZENLEVIA
 						}
 					}
 				}
-			if (TerminWurdeVerschobenOderhinzugefuegt != true)
+			if (Erledigt != true)
 				{
 				if (Termin.nt_id == 0)
 					await DisplayAlert("Fehler", "Der Termin konnte nicht angelegt werden!", "OK");
