@@ -203,11 +203,14 @@ public partial class PageTerminuebersicht : ContentPage
                 if (result!.ToLower() == "true")
                 {
                     XmlNode? xmlnode01 = clXML.TabelleOpen(x, null, "SetDatenAusZENLEVIA");
-                    // Walks every SetDatenAusZENLEVIA entry; the per-entry result is read but not
-                    // used, so a successful login shows no message.
+                    // Walks every SetDatenAusZENLEVIA entry; an entry whose result is not "true"
+                    // shows a message, while a successful entry shows none.
                     while (xmlnode01 != null)
                     {
-                        clXML.GetElementAlsString(x, xmlnode01, "result").ToLower();
+                        if (clXML.GetElementAlsString(x, xmlnode01, "result")?.ToLower() != "true")
+                        {
+                            await DisplayAlert("Fehler", "Das Offlineformular konnte nicht übertragen werden.", "OK");
+                        }
                         xmlnode01 = clXML.TabelleNext(x, "SetDatenAusZENLEVIA", xmlnode01!);
                     }
                 }
