@@ -22,15 +22,18 @@ namespace ZENLEVIA
             double height = Constants.ScreenHeight;
             if (height == -1)
             {
-                // ScreenHeight == -1 means the display size is not known yet; it is read and the
-                // layout set on a worker task, so the constructor returns before the icons and
-                // fonts are sized.
-                Task task = new Task(async () =>
+                // ScreenHeight == -1 means the display size is not known yet; a worker task queues
+                // the reading of the size and the layout on the main thread, so the constructor
+                // returns before the icons and fonts are sized.
+                Task task = new Task(() =>
                 {
                     // The size must be stored in Constants before InitViewLayout runs, because
                     // every width and font size there is derived from Constants.ScreenWidth.
-                    await GetDisplaySize();
-                    InitViewLayout();
+                    MainThread.BeginInvokeOnMainThread(async () =>
+                    {
+                        await GetDisplaySize();
+                        InitViewLayout();
+                    });
                 });
                 task.Start();
 
