@@ -180,7 +180,7 @@ namespace ZENLEVIA
                     if (clXML.GetElementAlsString(xml, xn, "Result").ToLower() == "true")
                     {
                         // The loading overlay is hidden once the login succeeds. If SetAppInfo is
-                        // missing or not "true", the page stays open with no message.
+                        // missing or not "true", the page stays open and a message is shown.
                         HideLoading();
 
                         //Login ist ok
@@ -196,8 +196,11 @@ namespace ZENLEVIA
                                 await DisplayAlert("Die Daten wurden gesendet", "Die Daten wurden zum Server gesendet.", "OK");
 
                                 await Navigation.PopAsync();
+                                return;
                             }
                         }
+
+                        await DisplayAlert("Fehler beim Senden", "Die Daten wurden vom Server nicht angenommen. Bitte versuchen Sie es erneut.", "OK");
                     }
                     else
                     {
