@@ -94,7 +94,7 @@ namespace ZENLEVIA
 
                 // Only the TerminArtikel rows are deleted here; the in-memory removal above is
                 // what makes the list refresh drop the entry.
-                _connection.Execute("delete from TerminArtikel where Ablist_id=? and Artikel_id=?", new object[] { Termin.Ablist_id, Artikel.Artikel_id });
+                _connection.Execute("delete from TerminArtikel where Id=(select Id from TerminArtikel where Ablist_id=? and Artikel_id=? and Menge=? order by Id limit 1)", new object[] { Termin.Ablist_id, Artikel.Artikel_id, Artikel.Menge });
 
                 // Renumbering walks the remaining rows in Id order, so Lfdnr stays 1..n without
                 // gaps; e.g. deleting the second of three rows leaves numbers 1 and 2.
