@@ -80,8 +80,8 @@ namespace ZENLEVIA
         }
 
         /// <summary>
-        /// Removes the entry from the in-memory list first, then deletes its TerminDienstleistung
-        /// rows, then renumbers what is left. The list is redrawn from Termin.DienstleistungsListe,
+        /// Removes the entry from the in-memory list first, then deletes one matching TerminDienstleistung
+        /// row, then renumbers what is left. The list is redrawn from Termin.DienstleistungsListe,
         /// not from the database, so skipping the Remove would leave the deleted entry visible.
         /// </summary>
         private async void Loeschen_Clicked(Object sender, EventArgs e)
@@ -94,9 +94,9 @@ namespace ZENLEVIA
                     {
 
                         Termin.DienstleistungsListe.Remove(Dienstleistung);
-                        // Every row of this appointment with the same Dienstleistung_id is
-                        // deleted, so a service booked twice loses both rows here.
-                        _connection.Execute("delete from TerminDienstleistung where Ablist_id=? and Dienstleistung_id=? ", Termin.Ablist_id, Dienstleistung.Dienstleistung_id);
+                        // Only one row of this appointment with the same Dienstleistung_id, quantity
+                        // and text is deleted, matching the single entry removed from the list above.
+                        _connection.Execute("delete from TerminDienstleistung where Id = (select Id from TerminDienstleistung where Ablist_id=? and Dienstleistung_id=? and Menge=? and Text is ? order by Id limit 1)", Termin.Ablist_id, Dienstleistung.Dienstleistung_id, Dienstleistung.Menge, Dienstleistung.Text);
 
                         List<TerminDienstleistung> TerminDienstleistungList = _connection.Query<TerminDienstleistung>
                         ("select * from TerminDienstleistung where  Ablist_id=?  order by Id", Termin.Ablist_id);
