@@ -317,8 +317,13 @@ namespace ZENLEVIA
             bool answer = await DisplayAlert("Löschen!", "Sollen alle weiteren Mitarbeiter gelöscht werden?", "Ja", "Nein");
             if (answer == true)
             {
-                // This clears only the in-memory list; no TerminMitarbeiter rows are deleted here.
+                // This deletes the stored TerminMitarbeiter rows of the listed persons and clears the in-memory list.
                 // With an empty list the method returns before asking, so no dialog appears.
+                foreach (clDaten.clMitarbeiter eMitarbeiter in Termin.Mitarbeiter)
+                {
+                    _connection.Execute("delete from TerminMitarbeiter where Ablist_id=? and Personal_id=? ",
+                              new object[] { Termin.Ablist_id, eMitarbeiter.Personal.Personal_id });
+                }
                 Termin.Mitarbeiter.Clear();
                 PersonallisteFuellen();
             }
@@ -351,7 +356,7 @@ namespace ZENLEVIA
                 // The local row is deleted by Ablist_id and Personal_id, not by Termin_id. That
                 // removes the person from every TerminMitarbeiter row that shares this Ablist_id.
                 _connection.Execute("delete from TerminMitarbeiter where Ablist_id=? and Personal_id=? ",
-                          new object[] { p.Ablist_id, p.Personal.Personal_id });
+                          new object[] { Termin.Ablist_id, p.Personal.Personal_id });
                 PersonallisteFuellen();
             }
         }
