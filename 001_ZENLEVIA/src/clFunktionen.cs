@@ -203,14 +203,14 @@ namespace ZENLEVIA
 			Color mycolor = Color.Empty;
 			if (string.IsNullOrEmpty(s)) return mycolor;
 			// Eight characters are read as AARRGGBB. The alpha pair at index 0-1 is skipped, so
-			// the colour is always opaque. Any other length is looked up as a colour name.
+			// the colour is always opaque. Any other text is looked up as a colour name.
 			if (s.Length == 8)
 			{
 				//muster sind meist wie folgt AARRGGBB
-				int R = System.Convert.ToInt32(s.Substring(2, 2), 16);
-				int G = System.Convert.ToInt32(s.Substring(4, 2), 16);
-				int B = System.Convert.ToInt32(s.Substring(6, 2), 16);
-				mycolor = Color.FromArgb(R, G, B);
+				if (int.TryParse(s.Substring(2, 2), System.Globalization.NumberStyles.AllowHexSpecifier, null, out int R)
+					&& int.TryParse(s.Substring(4, 2), System.Globalization.NumberStyles.AllowHexSpecifier, null, out int G)
+					&& int.TryParse(s.Substring(6, 2), System.Globalization.NumberStyles.AllowHexSpecifier, null, out int B))
+					mycolor = Color.FromArgb(R, G, B);
 			}
 			if (mycolor.IsEmpty) mycolor = Color.FromName(s);
 			return mycolor;
