@@ -50,6 +50,7 @@ namespace ZENLEVIA.Tests
 			Anmelden();
 			Host.Tippen("Wohnanlage Schwabing");
 			Host.Tippen("Images.Aufnahme_weiss.png");
+			UeberZehnStunden();
 			Assert.Equal("Arbeitsschein fehlt", Host.Dialog?.Titel);
 			Host.Antworten("OK");
 			ArtikelErfassen("reiniger", "Allzweckreiniger", "2,5");
@@ -112,6 +113,7 @@ namespace ZENLEVIA.Tests
 			Host.Antworten("OK");
 			Host.Execute("back");
 			Host.Tippen("Images.Aufnahme_weiss.png");
+			UeberZehnStunden();
 			Host.Execute("back");
 			Assert.Equal(0, erp.Zahl("select count(*) from offlinearbeitsscheine"));
 

@@ -121,6 +121,13 @@ namespace ZENLEVIA.Tests
 				Host.Antworten("OK");
 		}
 
+		/// <summary>The seed's running appointment began in the morning: late in the day a pause or stop asks first.</summary>
+		protected void UeberZehnStunden()
+		{
+			if (Host.Dialog?.Titel == "Über 10 Stunden")
+				Host.Antworten("Ja");
+		}
+
 		/// <summary>An entry of the overview's or the appointment's menu.</summary>
 		protected void Menue(string eintrag)
 		{

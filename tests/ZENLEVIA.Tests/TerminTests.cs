@@ -23,13 +23,6 @@ namespace ZENLEVIA.Tests
 			Assert.IsType<PageTermin>(Host.TopPage);
 		}
 
-		/// <summary>The seed's running appointment began in the morning: late in the day a pause asks first.</summary>
-		protected void UeberZehnStunden()
-		{
-			if (Host.Dialog?.Titel == "Über 10 Stunden")
-				Host.Antworten("Ja");
-		}
-
 		protected static string Stempel(DateTime t) => t.ToString("dd.MM.yyyy HH:mm");
 	}
 
