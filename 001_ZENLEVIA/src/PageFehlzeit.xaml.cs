@@ -303,7 +303,7 @@ namespace ZENLEVIA
                         HideLoading();
                         //erfolgreich, aber ist der Befehl auch gesendet worden
                         xmlnode = clXML.TabelleOpen(xmldokument, null, "SetAppInfo");
-                        // If login succeeds but SetAppInfo is missing or not "true", no message is
+                        // If login succeeds but SetAppInfo is missing or not "true", a message is
                         // shown and the record keeps gesendet_kz 0.
                         if (xmlnode != null && clXML.GetElementAlsString(xmldokument, xmlnode, "Result").ToLower() == "true")
                         {
@@ -312,6 +312,10 @@ namespace ZENLEVIA
 
                             await DisplayAlert("Die Daten wurden gesendet", "Die Daten wurden zum Server gesendet.", "OK");
                             await this.Navigation.PopAsync();
+                        }
+                        else
+                        {
+                            await DisplayAlert("Fehler beim Senden", "Die Daten konnten nicht zum Server gesendet werden.", "OK");
                         }
                     }
                     else
