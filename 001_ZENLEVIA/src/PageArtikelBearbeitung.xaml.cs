@@ -536,7 +536,7 @@ namespace ZENLEVIA
                     this.Termin.ArtikelListe.Remove(ArtikelOriginal);
 
                     //löschen, weil PK die die Artikel_id enthält
-                    _connection.Execute("delete from TerminArtikel where Ablist_id=? and Artikel_id=?", new object[] { this.Termin.Ablist_id, ArtikelOriginal.Artikel_id });
+                    _connection.Execute("delete from TerminArtikel where Id=(select Id from TerminArtikel where Ablist_id=? and Artikel_id=? and Menge=? order by Id limit 1)", new object[] { this.Termin.Ablist_id, ArtikelOriginal.Artikel_id, ArtikelOriginal.Menge });
 
                     this.Termin.ArtikelListe.Insert(idx, this.Artikel);
 
@@ -544,7 +544,7 @@ namespace ZENLEVIA
                     row.Artikel_id = this.Artikel.Artikel_id;
                     row.Termin_id = Termin.Id;
                     row.Ablist_id = this.Termin.Ablist_id;
-                    row.Lfdnr = this.Termin.ArtikelListe.Count + 1;
+                    row.Lfdnr = idx + 1;
                     row.Nummer = this.Artikel.Nummer;
                     row.Bezeichnung = this.Artikel.Bezeichnung;
                     row.EAN = this.Artikel.EAN;
