@@ -73,6 +73,11 @@ namespace ZENLEVIA.Tests
 			Markierung(18, 91);
 			Host.Execute("camera " + Bild("foto.png", SKColors.Orange));
 			Host.Tippen("imgKamera");
+			// All photos deleted, then a new one taken on the same page.
+			Host.Tippen("imgLoeschen");
+			Host.Antworten("Ja");
+			Host.Execute("camera " + Bild("foto.png", SKColors.Orange));
+			Host.Tippen("imgKamera");
 			Host.Tippen("btnSpeichern");
 			Assert.Equal("E-Mail", Host.Dialog?.Titel);
 			Host.Antworten("Nein");

@@ -54,6 +54,16 @@ namespace ZENLEVIA.Tests
 			Host.Tippen("kreuz-roterkreis.png");
 			Assert.Equal(0, erp.Zahl("select count(*) from arbeitszeiten"));
 			Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from Arbeitszeiten where gesendet_kz=1 and geloescht_kz=1"));
+
+			// The clock on yesterday's page stamps yesterday; a day deleted and then saved stays deleted.
+			GesternOeffnen();
+			Host.Execute(Feld("Arbeitstag Beginn").ToString());
+			Host.Tippen("haken_kreis_gruen.png");
+			Assert.Equal(DateTime.Today.AddDays(-1), db.Table<Arbeitszeiten>().Single(a => a.geloescht_kz == 0).beginn_uhrzeit.Date);
+			GesternOeffnen();
+			Host.Tippen("muelleimer_kreisblau.png");
+			Host.Tippen("haken_kreis_gruen.png");
+			Assert.Equal(0, db.ExecuteScalar<int>("select count(*) from Arbeitszeiten where geloescht_kz=0"));
 		}
 	}
 }

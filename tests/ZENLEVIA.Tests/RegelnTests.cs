@@ -90,6 +90,13 @@ namespace ZENLEVIA.Tests
 
 		#region clFunktionen
 
+		[Fact]
+		public void FarbeAusHexOderName()
+		{
+			Assert.Equal(System.Drawing.Color.FromArgb(0x12, 0x34, 0x56), clFunktionen.StringToColor("FF123456"));
+			Assert.Equal(System.Drawing.Color.DarkBlue.ToArgb(), clFunktionen.StringToColor("DarkBlue").ToArgb());
+		}
+
 		[Theory]
 		[InlineData("1.234,5", 1234.5)]
 		[InlineData("", 0)]

@@ -51,6 +51,7 @@ namespace ZENLEVIA.Tests
 			Host.Execute($"{Host.Eintraege.First(e => e.Art == "time").Nummer} = {beginn:HH:mm}");
 			Host.Tippen("Speichern");
 			Host.Tippen("Aufnahme_stop_weiss.png");
+			Assert.Equal(2, app.Db.ExecuteScalar<int>("select Status from TerminMitarbeiter where Ablist_id=2 and Personal_id=3"));
 			Host.Tippen("Aufnahme_weiss.png");
 			Assert.Contains("Status (beendet)", Host.Ausgabe);
 			Zurueck();
@@ -62,6 +63,12 @@ namespace ZENLEVIA.Tests
 			Host.Tippen("Aufnahme_weiss.png");
 			Assert.Equal("Achtung", Host.Dialog?.Titel);
 			Host.Antworten("Okay");
+			Zurueck();
+
+			Host.Tippen("team_weiss.png");
+			Host.Tippen("Images.muelleimer.png");
+			Host.Antworten("Ja");
+			Assert.Equal(0, app.Db.ExecuteScalar<int>("select count(*) from TerminMitarbeiter where Ablist_id=2"));
 		}
 
 		[Fact]
@@ -106,6 +113,19 @@ namespace ZENLEVIA.Tests
 			Host.Tippen("Images.Plus.png");
 			Host.Tippen("btnZuletzt");
 			Assert.Equal(2, Zeilen().Count);
+
+			// The same article twice: editing one keeps the other, deleting one removes only its row.
+			Host.Tippen("Glasreiniger");
+			Host.Eingeben("enMenge", "1");
+			Host.Tippen("btnUebernehmen");
+			Host.Tippen("Bestellung_weiss.png");
+			ZeileTippen<clDaten.clArtikel>(a => a.Menge == 2.5);
+			Host.Eingeben("enMenge", "3");
+			Host.Tippen("btnUebernehmen");
+			Assert.Equal(2, app.Db.ExecuteScalar<int>("select count(*) from TerminArtikel where Ablist_id=3 and Artikel_id=2"));
+			MinusTippen<clDaten.clArtikel>(a => a.Menge == 3);
+			Host.Antworten("Ja");
+			Assert.Equal("10", app.Db.ExecuteScalar<string>("select group_concat(cast(Menge*10 as int)) from TerminArtikel where Ablist_id=3"));
 		}
 
 		[Fact]
@@ -142,6 +162,22 @@ namespace ZENLEVIA.Tests
 			Zurueck();
 			Assert.Equal("1:15:Std.:Keller nach Wasserschaden", erp.Text("select group_concat(dienstleistung_id || ':' || cast(menge*10 as int) || ':' || mengeneinheit || ':' || text) from aufablistdienstleistungen where ablist_id=3"));
 			Assert.Equal(1, app.Db.ExecuteScalar<int>("select count(*) from TerminDienstleistung where Ablist_id=3"));
+
+			// The same service twice: editing one keeps the other, deleting one removes only its row.
+			Host.Execute(Host.Eintraege.Where(e => e.Text.Contains("Images.Plus.png")).ElementAt(1).Nummer.ToString());
+			Host.Tippen("suche.png");
+			Host.Tippen("Sonderreinigung");
+			Host.Eingeben("enMenge", "1");
+			Host.Eingeben("enText", "Treppenhaus");
+			Host.Tippen("btnUebernehmen");
+			Host.Tippen("dienstleistung_weiss.png");
+			ZeileTippen<clDaten.clDienstleistung>(d => d.Text == "Keller nach Wasserschaden");
+			Host.Eingeben("enMenge", "2");
+			Host.Tippen("btnUebernehmen");
+			Assert.Equal(2, app.Db.ExecuteScalar<int>("select count(*) from TerminDienstleistung where Ablist_id=3"));
+			MinusTippen<clDaten.clDienstleistung>(d => d.Text == "Treppenhaus");
+			Host.Antworten("Ja");
+			Assert.Equal("Keller nach Wasserschaden", app.Db.ExecuteScalar<string>("select group_concat(Text) from TerminDienstleistung where Ablist_id=3"));
 		}
 	}
 }

@@ -152,6 +152,11 @@ namespace ZENLEVIA.Tests
 			Host.Eingeben("edKommentar", "verworfen");
 			Host.Tippen("kreuz-roterkreis.png");
 			Assert.Contains("Theke morgen", Host.Ausgabe);
+			// The back arrow does not save the edited comment either.
+			Host.Tippen("bemerkungen_weiss.png");
+			Host.Eingeben("edKommentar", "verworfen");
+			Zurueck();
+			Assert.Equal("Verkaufsraum erledigt\nTheke morgen", app.Db.ExecuteScalar<string>("select Kommentar from Termin where Ablist_id=3"));
 
 			Host.Tippen("muelleimer_weiss.png");
 			Host.Antworten("Ja");
