@@ -1,4 +1,4 @@
-// Stand-in for the Android head (002_ZENLEVIADroid, not buildable here): starts ZENLEVIA on a
+// Stand-in for the Android head (ZENLEVIA.Droid, not buildable here): starts ZENLEVIA on a
 // headless phone and draws each page as text. Commands, one per line on stdin:
 //   N              tap/click/select element N (button, tappable image/label/frame, list row,
 //                  context menu; toggles a switch/checkbox; search on a search bar; a canvas is
