@@ -2,11 +2,11 @@ using Xunit;
 
 namespace ZENLEVIA.Tests
 {
-	/// <summary>J2: logging in on PageLoginNeu against the ERP stand-in.</summary>
+	/// <summary>Logging in on PageLoginNeu against the ERP stand-in.</summary>
 	public class AnmeldungTests : ErpTest
 	{
 		[Fact]
-		public void J2_AnmeldenOeffnetDieTerminuebersicht()
+		public void AnmeldenOeffnetDieTerminuebersicht()
 		{
 			erp.Anmelden(app);
 			Host.Antworten("OK"); // unread answers and info texts
@@ -24,7 +24,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J2_FalschesPasswortZeigtDieMeldungDesServers()
+		public void FalschesPasswortZeigtDieMeldungDesServers()
 		{
 			erp.Einstellen(app);
 			Host.Eingeben("txPasswort", "falsch");

@@ -8,8 +8,8 @@ using ZXing;
 namespace ZENLEVIA.Tests
 {
 	/// <summary>
-	/// Work sheets against the ERP stand-in: J30 online sheet, J31 offline sheet, J32 e-mail, J14 take over
-	/// an archived sheet, J33 Leistungsverzeichnis.
+	/// Work sheets against the ERP stand-in: online sheet, offline sheet, e-mail, take over
+	/// an archived sheet, Leistungsverzeichnis.
 	/// </summary>
 	public class ArbeitsscheinTests : ErpTest
 	{
@@ -45,7 +45,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J30_ArbeitsscheinAusfuellenUnterschreibenUndSenden()
+		public void ArbeitsscheinAusfuellenUnterschreibenUndSenden()
 		{
 			Anmelden();
 			Host.Tippen("Wohnanlage Schwabing");
@@ -96,7 +96,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J31_OfflineArbeitsscheinWartetOhneNetzUndGehtMitDenOffenenDaten()
+		public void OfflineArbeitsscheinWartetOhneNetzUndGehtMitDenOffenenDaten()
 		{
 			Anmelden();
 			Host.Tippen("Wohnanlage Schwabing");
@@ -137,7 +137,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J32_ArbeitsscheinPerEMailAnZweiAdressenOhneAbsenderkontoAus()
+		public void ArbeitsscheinPerEMailAnZweiAdressenOhneAbsenderkontoAus()
 		{
 			Anmelden();
 			Host.Tippen("Unterhaltsreinigung Büroflächen");
@@ -173,7 +173,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J14_ArbeitsscheinPerQrCodeUebernehmenBringtDenTerminMit()
+		public void ArbeitsscheinPerQrCodeUebernehmenBringtDenTerminMit()
 		{
 			Anmelden();
 			Menue("Arbeitsschein übernehmen");
@@ -202,7 +202,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J33_LeistungsverzeichnisZeigtDieListenDesObjekts()
+		public void LeistungsverzeichnisZeigtDieListenDesObjekts()
 		{
 			Anmelden();
 			Host.Tippen("Unterhaltsreinigung Büroflächen");

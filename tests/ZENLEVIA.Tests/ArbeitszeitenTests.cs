@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ZENLEVIA.Tests
 {
-	/// <summary>J8: working times of a day (PageArbeitszeiten) recorded, edited and deleted, and sent to the ERP stand-in.</summary>
+	/// <summary>Working times of a day (PageArbeitszeiten) recorded, edited and deleted, and sent to the ERP stand-in.</summary>
 	public class ArbeitszeitenTests : ErpTest
 	{
 		/// <summary>The input next to a field's label: the clock button, or the time picker once set.</summary>
@@ -26,7 +26,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J8_ErfassenAendernLoeschenErreichtDenServer()
+		public void ErfassenAendernLoeschenErreichtDenServer()
 		{
 			string gestern = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
 			Anmelden();

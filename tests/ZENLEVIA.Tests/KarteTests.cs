@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ZENLEVIA.Tests
 {
-	/// <summary>J18: the map of the listed appointments' customers/sites (PageMap from the overview's menu).</summary>
+	/// <summary>The map of the listed appointments' customers/sites (PageMap from the overview's menu).</summary>
 	public class KarteTests : ErpTest
 	{
 		/// <summary>Logs in, sets the position and opens the map from the menu; the sites of the listed appointments.</summary>
@@ -17,7 +17,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J18_PinsDetailsUndUebernehmenInDieSuche()
+		public void PinsDetailsUndUebernehmenInDieSuche()
 		{
 			var orte = KarteOeffnen();
 			var pins = Host.Eintraege.Where(e => e.Art == "pin" && e.Text.StartsWith("pin \"pin")).Select(e => e.Text).ToList();

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ZENLEVIA.Tests
 {
-	/// <summary>The start page (PageLoginNeu) and its menu: J1 settings, J3 Impressum, J4 delete the local database.</summary>
+	/// <summary>The start page (PageLoginNeu) and its menu: settings, Impressum, delete the local database.</summary>
 	public class LoginseiteTests : IDisposable
 	{
 		readonly AppSitzung app = new AppSitzung();
@@ -23,7 +23,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J1_EinstellungenLadenDieFirmaUndBleibenNachNeustartErhalten()
+		public void EinstellungenLadenDieFirmaUndBleibenNachNeustartErhalten()
 		{
 			using (var erp = new ErpSitzung())
 			{
@@ -50,7 +50,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J3_ImpressumZeigtDenText()
+		public void ImpressumZeigtDenText()
 		{
 			MenuWaehlen("Impressum");
 
@@ -60,7 +60,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J4_DatenbankLoeschenLeertDieTabellenNachDerRueckfrage()
+		public void DatenbankLoeschenLeertDieTabellenNachDerRueckfrage()
 		{
 			var db = app.Db;
 			db.Insert(new Firma { Firma_id = 1, Bezeichnung = "Firma" });

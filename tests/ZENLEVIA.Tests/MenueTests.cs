@@ -7,8 +7,8 @@ using Xunit;
 namespace ZENLEVIA.Tests
 {
 	/// <summary>
-	/// The overview's menu against the ERP stand-in: J10 remark, J12 staff, J15 on-call appointments, J16 forward,
-	/// J17 release, J19 leave, J20 absence, J21 sent log, J35 push.
+	/// The overview's menu against the ERP stand-in: remark, staff, on-call appointments, forward,
+	/// release, leave, absence, sent log, push.
 	/// </summary>
 	public class MenueTests : ErpTest
 	{
@@ -17,7 +17,7 @@ namespace ZENLEVIA.Tests
 		static string Iso(int tage) => DateTime.Today.AddDays(tage).ToString("yyyy-MM-dd");
 
 		[Fact]
-		public void J10_BemerkungMitFotosKommtMitAnlagenBeimServerAn()
+		public void BemerkungMitFotosKommtMitAnlagenBeimServerAn()
 		{
 			Anmelden();
 			Menue("Bemerkung (Info/Foto) senden");
@@ -47,7 +47,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J12_MitarbeiterUebersichtSuchtSortiertUndZeigtDetails()
+		public void MitarbeiterUebersichtSuchtSortiertUndZeigtDetails()
 		{
 			Anmelden();
 			Menue("Mitarbeiter");
@@ -64,7 +64,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J12_PersonalHinzufuegenZaehltUndSuchtAufDemServerOhneNetzLokalMitNummer()
+		public void PersonalHinzufuegenZaehltUndSuchtAufDemServerOhneNetzLokalMitNummer()
 		{
 			Anmelden();
 			Host.Tippen("Verkaufsraum");
@@ -86,7 +86,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J15_AbrufpositionenWerdenTermineUndKommenBeimNaechstenAbruf()
+		public void AbrufpositionenWerdenTermineUndKommenBeimNaechstenAbruf()
 		{
 			Anmelden();
 			long vorher = erp.Zahl("select count(*) from aufablist where personal_id=1");
@@ -117,7 +117,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J16_TermineAnEinTeamWeiterleitenEntferntSieLokal()
+		public void TermineAnEinTeamWeiterleitenEntferntSieLokal()
 		{
 			Anmelden();
 			int termine = app.Db.ExecuteScalar<int>("select count(*) from Termin");
@@ -145,7 +145,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J17_TerminFreigebenEntferntNurIhnLokal()
+		public void TerminFreigebenEntferntNurIhnLokal()
 		{
 			Anmelden();
 			Menue("Termine freigeben/zurückschicken");
@@ -167,7 +167,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J19_UrlaubsantragZeigtAnspruchUndSendetVonBis()
+		public void UrlaubsantragZeigtAnspruchUndSendetVonBis()
 		{
 			Anmelden();
 			Menue("Urlaubsantrag stellen");
@@ -190,7 +190,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J20_KrankmeldungMitFotosErstMitNetz()
+		public void KrankmeldungMitFotosErstMitNetz()
 		{
 			Anmelden();
 			Menue("Krankheit/Fehlzeit melden");
@@ -215,7 +215,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J21_ProtokollZeigtGesendetesUndNichtGesendetesNeuestesZuerst()
+		public void ProtokollZeigtGesendetesUndNichtGesendetesNeuestesZuerst()
 		{
 			Anmelden();
 			Menue("Bemerkung (Info/Foto) senden");
@@ -239,7 +239,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J35_PushLoestDenAbrufAusUndDieIdGehtMitDerAnmeldung()
+		public void PushLoestDenAbrufAusUndDieIdGehtMitDerAnmeldung()
 		{
 			Anmelden();
 			Assert.Equal(Xamarin.Forms.DependencyService.Get<PlatformSpecificInterface>().GetDeviceId(), erp.Text("select push_user_id from appbenutzer where personal_id=1"));

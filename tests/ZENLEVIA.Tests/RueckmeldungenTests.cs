@@ -4,14 +4,14 @@ using Xunit;
 
 namespace ZENLEVIA.Tests
 {
-	/// <summary>J11: answers and info texts from the office (PageRueckmeldungen), marked read on the server.</summary>
+	/// <summary>Answers and info texts from the office (PageRueckmeldungen), marked read on the server.</summary>
 	public class RueckmeldungenTests : ErpTest
 	{
 		/// <summary>The rows' texts.</summary>
 		string[] Texte() => Zeilen().Select(z => z.Split('"')[1]).ToArray();
 
 		[Fact]
-		public void J11_AntwortenUndInfotexteWerdenGefiltertUndAlsGelesenGemeldet()
+		public void AntwortenUndInfotexteWerdenGefiltertUndAlsGelesenGemeldet()
 		{
 			erp.Anmelden(app);
 			Assert.Equal("Sie haben 3 Infotexte oder Rückmeldungen auf Ihre Anfragen erhalten.", Host.Dialog?.Text);

@@ -5,11 +5,11 @@ using ZXing;
 
 namespace ZENLEVIA.Tests
 {
-	/// <summary>What an appointment lists: J27 staff, J28 articles, J29 services.</summary>
+	/// <summary>What an appointment lists: staff, articles, services.</summary>
 	public class TerminPositionenTests : TerminSitzung
 	{
 		[Fact]
-		public void J27_MitarbeiterHinzufuegenEntfernenStartenPausierenStoppen()
+		public void MitarbeiterHinzufuegenEntfernenStartenPausierenStoppen()
 		{
 			Anmelden();
 			// Taken on in the office after the phone fetched its staff list.
@@ -72,7 +72,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J28_ArtikelSuchenScannenMengeAendernLoeschen()
+		public void ArtikelSuchenScannenMengeAendernLoeschen()
 		{
 			Anmelden();
 			Oeffnen(3);
@@ -129,7 +129,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J29_DienstleistungenErfassenAendernLoeschen()
+		public void DienstleistungenErfassenAendernLoeschen()
 		{
 			Anmelden();
 			Oeffnen(3);

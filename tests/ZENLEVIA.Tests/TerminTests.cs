@@ -26,11 +26,11 @@ namespace ZENLEVIA.Tests
 		protected static string Stempel(DateTime t) => t.ToString("dd.MM.yyyy HH:mm");
 	}
 
-	/// <summary>The appointment page PageTermin: J22 start/pause/stop, J23 photos, J24 comment, J25 position text, J26 site details, J34 next appointment and stamps.</summary>
+	/// <summary>The appointment page PageTermin: start/pause/stop, photos, comment, position text, site details, next appointment and stamps.</summary>
 	public class TerminTests : TerminSitzung
 	{
 		[Fact]
-		public void J22_StartPauseStopAuchRueckwirkendUndFuerMehrereTermineDesObjekts()
+		public void StartPauseStopAuchRueckwirkendUndFuerMehrereTermineDesObjekts()
 		{
 			// A third appointment at the Leopoldstraße site (with 4 today and 6 in two days), tomorrow.
 			erp.Ausfuehren("insert into aufablist (id, tourenplan_id, position_id, personal_id, datum, uhrzeit, stunden) values " +
@@ -102,7 +102,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J23_FotosAufnehmenAuswaehlenAnsehenLoeschen()
+		public void FotosAufnehmenAuswaehlenAnsehenLoeschen()
 		{
 			Anmelden();
 			Oeffnen(3);
@@ -138,7 +138,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J24_KommentarSpeichernVerwerfenLoeschen()
+		public void KommentarSpeichernVerwerfenLoeschen()
 		{
 			Anmelden();
 			Oeffnen(3);
@@ -165,7 +165,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J25_PositionstextAlsMetafile()
+		public void PositionstextAlsMetafile()
 		{
 			Anmelden();
 			Oeffnen(2);
@@ -184,7 +184,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J26_ObjektdetailsAusDemMenueUndPerTipp()
+		public void ObjektdetailsAusDemMenueUndPerTipp()
 		{
 			Anmelden();
 			Oeffnen(2);
@@ -201,7 +201,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J34_NaechsterTerminUndDatumZeitAendern()
+		public void NaechsterTerminUndDatumZeitAendern()
 		{
 			Anmelden();
 			Oeffnen(4);

@@ -6,11 +6,11 @@ using Xunit;
 
 namespace ZENLEVIA.Tests
 {
-	/// <summary>J7: the calendar of the overview (PageTerminkalender) against the ERP stand-in.</summary>
+	/// <summary>The calendar of the overview (PageTerminkalender) against the ERP stand-in.</summary>
 	public class TerminkalenderTests : ErpTest
 	{
 		[Fact]
-		public void J7_MonatTageslisteUndTerminVerschieben()
+		public void MonatTageslisteUndTerminVerschieben()
 		{
 			var de = new CultureInfo("de-DE");
 			DateTime heute = DateTime.Today, ziel = heute.AddDays(3);

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ZENLEVIA.Tests
 {
-	/// <summary>The overview PageTerminuebersicht against the ERP stand-in: J5 periods and search, J6 sending open data, J9 GPS, J13 fetching again.</summary>
+	/// <summary>The overview PageTerminuebersicht against the ERP stand-in: periods and search, sending open data, GPS, fetching again.</summary>
 	public class TerminuebersichtTests : ErpTest
 	{
 		public TerminuebersichtTests() => Anmelden();
@@ -16,7 +16,7 @@ namespace ZENLEVIA.Tests
 		static bool Laeuft(clDaten.clTermin t) => t.Status == 1 || t.Status == 2;
 
 		[Fact]
-		public void J5_ZeitraeumeSucheUndTerminAufrufen()
+		public void ZeitraeumeSucheUndTerminAufrufen()
 		{
 			DateTime heute = DateTime.Today;
 			var tag = Termine();
@@ -54,7 +54,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J13_NeueTermineAbrufenZeigtNeueUndGeaenderteTermine()
+		public void NeueTermineAbrufenZeigtNeueUndGeaenderteTermine()
 		{
 			Host.Tippen("imgKalenderWoche");
 			var offen = Termine().Where(t => t.Status == 0 && t.Datum < DateTime.Today.AddDays(6)).ToList();
@@ -74,7 +74,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J6_OffeneDatenSendenUebertraegtBeendeteUndOfflineUnterschriebeneTermine()
+		public void OffeneDatenSendenUebertraegtBeendeteUndOfflineUnterschriebeneTermine()
 		{
 			// Appointment 2 stopped on the phone, its work sheet signed offline and not sent yet; 1, finished
 			// before the phone read it, stays untouched.
@@ -109,7 +109,7 @@ namespace ZENLEVIA.Tests
 		}
 
 		[Fact]
-		public void J9_GpsZeigtEntfernungenUndOhneStandortDenHinweis()
+		public void GpsZeigtEntfernungenUndOhneStandortDenHinweis()
 		{
 			Host.Execute("gps 48.1374 11.5755");
 			Host.Tippen("btnGps");
