@@ -293,23 +293,21 @@ namespace ZENLEVIA
                     return;
                 }
 
-                var CurrentPicker = (TimePicker)sender;
-
-                if (!Guidliste.ContainsKey(CurrentPicker.Id))
+                if (!Guidliste.ContainsKey(picker.Id))
                 {
                     // Key nicht gefunden
                     return;
                 }
 
-                int PlatzInListe = Guidliste[CurrentPicker.Id];
+                int PlatzInListe = Guidliste[picker.Id];
 
                 // The stored date is kept and only the hour and minute come from the picker.
                 // Seconds are always set to 0.
                 int year = AnAbmeldungenIntern[PlatzInListe].Year;
                 int month = AnAbmeldungenIntern[PlatzInListe].Month;
                 int day = AnAbmeldungenIntern[PlatzInListe].Day;
-                int hour = CurrentPicker.Time.Hours;
-                int minute = CurrentPicker.Time.Minutes;
+                int hour = picker.Time.Hours;
+                int minute = picker.Time.Minutes;
 
                 DateTime dt = new DateTime(year, month, day, hour, minute, 0);
 
@@ -322,7 +320,7 @@ namespace ZENLEVIA
                     {
                         await DisplayAlert("Falsches Datum.", "Das Datum muss größer oder gleich als das vorige Datum sein.", "OK");
                         // On rejection the list keeps its previous value for this entry.
-                        CurrentPicker.Time = AnAbmeldungenIntern[PlatzInListe].TimeOfDay;
+                        picker.Time = AnAbmeldungenIntern[PlatzInListe].TimeOfDay;
                         return;
                     }
                 }
@@ -332,7 +330,7 @@ namespace ZENLEVIA
                     if (dt > AnAbmeldungenIntern[PlatzInListe + 1])
                     {
                         await DisplayAlert("Falsches Datum.", "Das Datum muss kleiner oder gleich als das nächste Datum sein.", "OK");
-                        CurrentPicker.Time = AnAbmeldungenIntern[PlatzInListe].TimeOfDay;
+                        picker.Time = AnAbmeldungenIntern[PlatzInListe].TimeOfDay;
                         return;
                     }
                 }
@@ -352,19 +350,17 @@ namespace ZENLEVIA
                 return;
             }
 
-            var CurrentPicker = (DatePicker)sender;
-
-            if (!Guidliste.ContainsKey(CurrentPicker.Id))
+            if (!Guidliste.ContainsKey(picker.Id))
             {
                 // Key nicht gefunden
                 return;
             }
 
-            int PlatzInListe = Guidliste[CurrentPicker.Id];
+            int PlatzInListe = Guidliste[picker.Id];
 
-            int year = CurrentPicker.Date.Year;
-            int month = CurrentPicker.Date.Month;
-            int day = CurrentPicker.Date.Day;
+            int year = picker.Date.Year;
+            int month = picker.Date.Month;
+            int day = picker.Date.Day;
             // The stored hour and minute are kept and only the calendar date comes from the
             // picker. A date edit and a time edit on the same entry therefore combine.
             int hour = AnAbmeldungenIntern[PlatzInListe].Hour;
@@ -377,7 +373,7 @@ namespace ZENLEVIA
                 if (dt < AnAbmeldungenIntern[PlatzInListe - 1])
                 {
                     await DisplayAlert("Falsches Datum.", "Das Datum muss größer oder gleich als das vorige Datum sein.", "OK");
-                    CurrentPicker.Date = AnAbmeldungenIntern[PlatzInListe].Date;
+                    picker.Date = AnAbmeldungenIntern[PlatzInListe].Date;
                     return;
                 }
             }
@@ -387,7 +383,7 @@ namespace ZENLEVIA
                 if (dt > AnAbmeldungenIntern[PlatzInListe + 1])
                 {
                     await DisplayAlert("Falsches Datum.", "Das Datum muss kleiner oder gleich als das nächste Datum sein.", "OK");
-                    CurrentPicker.Date = AnAbmeldungenIntern[PlatzInListe].Date;
+                    picker.Date = AnAbmeldungenIntern[PlatzInListe].Date;
                     return;
                 }
             }

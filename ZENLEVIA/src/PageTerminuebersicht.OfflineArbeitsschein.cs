@@ -207,7 +207,7 @@ public partial class PageTerminuebersicht : ContentPage
                     // shows a message, while a successful entry shows none.
                     while (xmlnode01 != null)
                     {
-                        if (clXML.GetElementAlsString(x, xmlnode01, "result")?.ToLower() != "true")
+                        if (clXML.GetElementAlsString(x, xmlnode01, "result").ToLower() != "true")
                         {
                             await DisplayAlert("Fehler", "Das Offlineformular konnte nicht übertragen werden.", "OK");
                         }

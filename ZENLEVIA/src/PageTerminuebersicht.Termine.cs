@@ -779,7 +779,7 @@ namespace ZENLEVIA
             {
             }
 
-            Tuple<int, double, double, double, string> ret = await clGEO.GetKoordinatenAsync().ConfigureAwait(continueOnCapturedContext: true);
+            Tuple<int, double, double, double, string> ret = await clGEO.GetKoordinatenAsync();
             if (ret.Item1 == 1 || ret.Item1 == 2)
             {
                 App.Standort_latitude = ret.Item2;
