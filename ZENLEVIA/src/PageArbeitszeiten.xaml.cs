@@ -146,7 +146,8 @@ namespace ZENLEVIA
                     try
                     {
                         // Clearing every code from 1 to 8 goes through SetUhrzeit, which also sets
-                        // DatenGeaendert on each section.
+                        // DatenGeaendert on each section; it is reset below, so a later save does
+                        // not write the cleared section back.
                         SetUhrzeit(item, 1, DateTime.MinValue);
                         SetUhrzeit(item, 2, DateTime.MinValue);
                         SetUhrzeit(item, 3, DateTime.MinValue);

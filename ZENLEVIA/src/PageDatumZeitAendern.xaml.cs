@@ -319,7 +319,7 @@ namespace ZENLEVIA
                     if (dt < AnAbmeldungenIntern[PlatzInListe - 1])
                     {
                         await DisplayAlert("Falsches Datum.", "Das Datum muss größer oder gleich als das vorige Datum sein.", "OK");
-                        // On rejection the list keeps its previous value for this entry.
+                        // On rejection the list keeps its previous value for this entry and the picker shows it again.
                         picker.Time = AnAbmeldungenIntern[PlatzInListe].TimeOfDay;
                         return;
                     }
