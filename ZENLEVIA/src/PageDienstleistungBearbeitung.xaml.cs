@@ -255,7 +255,8 @@ namespace ZENLEVIA
                     // same slot and the list order stays as it was.
                     int Index = this.Termin.DienstleistungsListe.IndexOf(this.DienstleistungOriginal);
                     this.Termin.DienstleistungsListe.Remove(this.DienstleistungOriginal);
-                    _connection.Execute("delete from TerminDienstleistung where Ablist_id=? and Dienstleistung_id=?", this.Termin.Ablist_id, this.DienstleistungOriginal.Dienstleistung_id);
+                    // Only this entry's row is deleted, so a second booking of the same service stays.
+                    _connection.Execute("delete from TerminDienstleistung where Id=(select Id from TerminDienstleistung where Ablist_id=? and Dienstleistung_id=? and Menge=? and Text is ? order by Id limit 1)", this.Termin.Ablist_id, this.DienstleistungOriginal.Dienstleistung_id, this.DienstleistungOriginal.Menge, this.DienstleistungOriginal.Text);
 
                     this.Termin.DienstleistungsListe.Insert(Index, this.Dienstleistung);
 
@@ -270,27 +271,6 @@ namespace ZENLEVIA
                     j.Nummer = this.Dienstleistung.Nummer;
                     j.Text = this.Dienstleistung.Text;
                     _connection.Insert(j);
-
-                    // The delete above also removed rows of other entries with the same service,
-                    // so those entries are written again.
-                    for (int i = 0; i < this.Termin.DienstleistungsListe.Count; i++)
-                    {
-                        clDaten.clDienstleistung d = this.Termin.DienstleistungsListe[i];
-                        if (ReferenceEquals(d, this.Dienstleistung) || d.Dienstleistung_id != this.DienstleistungOriginal.Dienstleistung_id)
-                            continue;
-
-                        TerminDienstleistung w = new TerminDienstleistung();
-                        w.Dienstleistung_id = d.Dienstleistung_id;
-                        w.Termin_id = this.Termin.Id;
-                        w.Ablist_id = this.Termin.Ablist_id;
-                        w.Mengeneinheit = d.Mengeneinheit;
-                        w.Menge = d.Menge;
-                        w.Bezeichnung = d.Bezeichnung;
-                        w.Lfdnr = i + 1;
-                        w.Nummer = d.Nummer;
-                        w.Text = d.Text;
-                        _connection.Insert(w);
-                    }
                 }
             }
 
