@@ -203,6 +203,9 @@ namespace ZENLEVIA.Tests
 		[Fact]
 		public void NaechsterTerminUndDatumZeitAendern()
 		{
+			// Appointment 2 started yesterday at 07:30, so the stop below lies after its start at any hour.
+			erp.Ausfuehren("update aufablist set ananmeldungen = strftime('%d.%m.%Y', 'now', 'localtime', '-1 day') || ' 07:30:00' where id=2; " +
+				"update aufablistmitarbeiter set ananmeldungen = (select ananmeldungen from aufablist where id=2) where ablist_id=2");
 			Anmelden();
 			Oeffnen(4);
 			Menue("Nächster Termin");
@@ -226,11 +229,11 @@ namespace ZENLEVIA.Tests
 			Host.Execute($"{daten[0].Nummer} = {DateTime.Today.AddDays(1):dd.MM.yyyy}");
 			Assert.Equal("Falsches Datum.", Host.Dialog?.Titel);
 			Host.Antworten("OK");
-			Host.Execute($"{daten[0].Nummer} = {DateTime.Today.AddDays(-1):dd.MM.yyyy}");
+			Host.Execute($"{daten[0].Nummer} = {DateTime.Today.AddDays(-2):dd.MM.yyyy}");
 			Host.Tippen("Speichern");
 
 			Assert.IsType<PageTermin>(Host.TopPage);
-			Assert.StartsWith(DateTime.Today.AddDays(-1).ToString("dd.MM.yyyy") + " 07:30:00;" + DateTime.Today.ToString("dd.MM.yyyy"),
+			Assert.StartsWith(DateTime.Today.AddDays(-2).ToString("dd.MM.yyyy") + " 07:30:00;" + DateTime.Today.ToString("dd.MM.yyyy"),
 				erp.Text("select ananmeldungen from aufablist where id=2"));
 		}
 	}
