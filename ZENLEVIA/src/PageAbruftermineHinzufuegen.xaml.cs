@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -403,7 +404,7 @@ namespace ZENLEVIA
                     ShowLoading("Die Abruftermine des Kunden werden übernommen.");
                     foreach (var term in goodTerm)
                     {
-                        TerminSpeichern(term.Position_id);
+                        await TerminSpeichern(term.Position_id);
                     }
                     HideLoading();
                     await DisplayAlert("Termine angelegt", "Die Termine wurden angelegt.", "OK");
@@ -438,7 +439,7 @@ namespace ZENLEVIA
         
 
 
-        private async void TerminSpeichern(long position_id)
+        private async Task TerminSpeichern(long position_id)
         {
             var main = Application.Current;
             string buffer = "";

@@ -339,7 +339,8 @@ namespace ZENLEVIA
                         }
                         else
                         {
-                            if (s.Leistungsbereich.IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0)
+                            if (s.Leistungsbereich.IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0 ||
+                                s.Leistungsverzeichnis.IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0)
                             {
                                 ok = true;
                             }

@@ -606,8 +606,8 @@ namespace ZENLEVIA
                             }
                         }
                     }
-                    // Status 3 is set after the row was written. The stored staff row keeps the
-                    // status it had at that write.
+                    // Status 3 is set after the row was written; TerminAenderungenPruefenAsync
+                    // below writes the staff rows again with it.
                     m.Status = 3;
                 }
             }

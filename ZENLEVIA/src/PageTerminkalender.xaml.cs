@@ -381,14 +381,16 @@ namespace ZENLEVIA
             }
 
             // Without a passed appointment the first of the month is selected. If the passed
-            // appointment falls in the shown month, its day is selected; otherwise its Datum is
-            // used.
+            // appointment's next date, or else its Datum, falls in the shown month, that day is
+            // selected; otherwise the first of the month.
             if (Termin == null)
                 TermineFuerTagAnzeigen(AktuellerMonat);
             else if (Termin.nt_termin.Year == AktuellerMonat.Year && Termin.nt_termin.Month == AktuellerMonat.Month)
                 TermineFuerTagAnzeigen(Termin.nt_termin);
-            else
+            else if (Termin.Datum.Year == AktuellerMonat.Year && Termin.Datum.Month == AktuellerMonat.Month)
                 TermineFuerTagAnzeigen(this.Termin.Datum);
+            else
+                TermineFuerTagAnzeigen(AktuellerMonat);
 
             // The scroll is not awaited. It only brings the grid back to the top after a redraw.
             svScrollView.ScrollToAsync(Kalender, ScrollToPosition.Start, false);

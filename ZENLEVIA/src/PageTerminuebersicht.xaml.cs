@@ -236,28 +236,37 @@ namespace ZENLEVIA
             // This iterates the current list source, so only appointments in the selected period
             // are checked. The send button is shown only in the "Tag" view. Status 3 marks a
             // finished appointment.
-            foreach (clDaten.clTermin termin in lvTermine.ItemsSource)
+            try
             {
-                if (termin.Status == 3)
+                foreach (clDaten.clTermin termin in lvTermine.ItemsSource)
                 {
-                    if (termin.OfflineUnterschrieben && !termin.OfflineVersendet)
+                    if (termin.Status == 3)
                     {
-                        // The offline form is built, then the flag is set both on the in-memory
-                        // item and on the stored row, so it is not sent again. The row lookup
-                        // expects a match for Ablist_id plus Tourenplan_id; an empty result would
-                        // throw at ofTermin[0].
-                        OfflineASErstellen(termin);
-                        termin.OfflineVersendet = true;
-                        List<Termin> ofTermin = _connection.Query<Termin>($"select * from Termin where Ablist_id=? and Tourenplan_id=?", termin.Ablist_id, termin.Tourenplan_id);
-                        ofTermin[0].OfflineVersendet = true;
-                        _connection.Update(ofTermin[0]);
-                        await clDaten.TerminAenderungenPruefenAsync(termin);
-                    }
-                    else if (!termin.OfflineVersendet)
-                    {
-                        await clDaten.TerminAenderungenPruefenAsync(termin);
+                        if (termin.OfflineUnterschrieben && !termin.OfflineVersendet)
+                        {
+                            // The offline form is built, then the flag is set both on the in-memory
+                            // item and on the stored row, so it is not sent again. The row lookup
+                            // expects a match for Ablist_id plus Tourenplan_id; an empty result throws
+                            // at ofTermin[0], and the catch below reports it.
+                            OfflineASErstellen(termin);
+                            termin.OfflineVersendet = true;
+                            List<Termin> ofTermin = _connection.Query<Termin>($"select * from Termin where Ablist_id=? and Tourenplan_id=?", termin.Ablist_id, termin.Tourenplan_id);
+                            ofTermin[0].OfflineVersendet = true;
+                            _connection.Update(ofTermin[0]);
+                            await clDaten.TerminAenderungenPruefenAsync(termin);
+                        }
+                        else if (!termin.OfflineVersendet)
+                        {
+                            await clDaten.TerminAenderungenPruefenAsync(termin);
+                        }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                HideLoading();
+                await DisplayAlert("Fehler", ex.Message, "OK");
+                return;
             }
             HideLoading();
             await DisplayAlert("Hinweis", "Die Übermittlung war erfolgreich.", "OK");

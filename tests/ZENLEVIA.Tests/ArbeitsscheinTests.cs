@@ -212,6 +212,9 @@ namespace ZENLEVIA.Tests
 			Host.Eingeben("Suche...", "Büroflächen");
 			Assert.Contains("row lvListe \"Unterhaltsreinigung\"", Host.Ausgabe);
 			Assert.DoesNotContain("\"Sanitärreinigung\"", Host.Ausgabe);
+			// The Leistungsverzeichnis's name is searched too.
+			Host.Eingeben("Suche...", "Leopold");
+			Assert.Contains("\"Sanitärreinigung\"", Host.Ausgabe);
 			Host.Eingeben("Suche...", "wc");
 			Assert.DoesNotContain("\"Unterhaltsreinigung\"", Host.Ausgabe);
 			Host.Tippen("TN.png");

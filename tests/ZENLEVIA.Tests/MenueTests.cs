@@ -103,6 +103,14 @@ namespace ZENLEVIA.Tests
 			Assert.Equal(2, Zeilen().Count);
 			Host.Tippen("Winterdienst Gehwege");
 			Host.Tippen("Glasreinigung Fensterfront");
+			// The password was changed in the office: each refusal comes before the closing message.
+			erp.Ausfuehren("update appbenutzer set passwort='neu' where benutzername='mueller'");
+			Host.Tippen("imgSenden");
+			Host.Antworten("Ja");
+			Assert.Equal("Kein Login möglich!", Host.Dialog?.Titel);
+			while (Host.Dialog != null)
+				Host.Antworten("OK");
+			erp.Ausfuehren("update appbenutzer set passwort='geheim' where benutzername='mueller'");
 			Host.Tippen("imgSenden");
 			Host.Antworten("Ja");
 			Assert.Equal("Termine angelegt", Host.Dialog?.Titel);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using SkiaSharp;
@@ -217,6 +218,10 @@ namespace ZENLEVIA.Tests
 			Menue("Nächster Termin");
 			Assert.IsType<PageTerminkalender>(Host.TopPage);
 			Assert.Equal(DateTime.Today.AddDays(4).ToString("dd.MM.yyyy") + " 07:30", ((Label)Host.Suchen("lblTermin").Element).Text);
+			// In the next month, which holds neither this appointment nor its next one, its first day is shown.
+			Host.Tippen("pfeil_blau_rechts.png");
+			DateTime erster = DateTime.Today.AddDays(4).AddDays(1 - DateTime.Today.AddDays(4).Day).AddMonths(1);
+			Assert.Contains(erster.ToString("D", new CultureInfo("de-DE")), ((Label)Host.Suchen("lblTerminedestages").Element).Text);
 			Zurueck();
 
 			// Paused: two stamps. The start cannot move behind the pause; a day earlier it can.
